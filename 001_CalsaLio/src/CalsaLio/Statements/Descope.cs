@@ -1,0 +1,21 @@
+using System;
+using CalsaLio;
+
+namespace CalsaLio.Statements {
+    /**
+     * the DESCOPE statement
+     */
+    public class Descope : LineUnit {
+
+        // toString
+        public override string toString() {
+            String str = "DESCOPE";
+            return str;
+        }
+
+        // no args
+        public Descope() {
+            this.setPrimaryOp(Ops.DESCOPE);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using CalsaLio.Expressions;
+
+namespace CalsaLio.Statements
+{
+    public class Goto : LineUnit
+        // BASIC:  GOTO  expr
+    {
+        private Expression expression;
+
+        public Expression Expression
+        {
+            get { return expression; }
+            set { expression = value; }
+        }  
+
+        public Goto(Expression expression)
+           : base()
+        {
+           this.setPrimaryOp(3);
+           this.expression = expression;
+        }
+
+        public Goto()
+            : base()
+        {
+            this.setPrimaryOp(3);
+        }
+
+        public override string toString()
+        {
+            return "GOTO " + expression.toString();
+        }
+
+    }  
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CalsaLio
+{
+    public class TorlafenBasicUserInterrupt : Exception
+    {
+        public TorlafenBasicUserInterrupt() { }
+    }
+}
