@@ -26,7 +26,7 @@ namespace CalsaLio
             Application.SetCompatibleTextRenderingDefault(false);
             fullConsole = new ConsoleFull ((AttributeManager) options);
             interp.setIOObject (fullConsole);
-            FreeConsole ();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) FreeConsole ();
             Application.Run (fullConsole);
         }
 
@@ -36,7 +36,7 @@ namespace CalsaLio
             Application.SetCompatibleTextRenderingDefault(false);
             liteConsole = new ConsoleLite ((AttributeManager) options);
             interp.setIOObject (liteConsole);
-            FreeConsole ();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) FreeConsole ();
             Application.Run (liteConsole);
         }
 
@@ -46,7 +46,7 @@ namespace CalsaLio
             Application.SetCompatibleTextRenderingDefault(false);
             microConsole = new ConsoleMicro ((AttributeManager) options);
             interp.setIOObject (microConsole);
-            FreeConsole ();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) FreeConsole ();
             Application.Run (microConsole);
         }
 
@@ -70,7 +70,7 @@ namespace CalsaLio
         [STAThread]
         public static void Main (string[] args)
         {
-            AttributeManager attrs = new AttributeManager (Environment.GetEnvironmentVariable ("AppData") + "\\calsalio.cfg");
+            AttributeManager attrs = new AttributeManager (System.IO.Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData), "calsalio.cfg"));
             AttributeManager defaults = new AttributeManager ();
             OptionManager options = new OptionManager(args);
 
@@ -95,7 +95,7 @@ namespace CalsaLio
              * Set up the defaults.
              */
             defaults.addString ("default.gui", "console");
-            defaults.addString ("user.home", Environment.GetEnvironmentVariable ("userprofile"));
+            defaults.addString ("user.home", Environment.GetFolderPath (Environment.SpecialFolder.UserProfile));
             defaults.addBool ("default.pragmas", true);
             defaults.addBool ("variable.observer", false);
             defaults.addString ("plugins.path", "");

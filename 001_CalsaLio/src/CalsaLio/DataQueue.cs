@@ -142,7 +142,7 @@ namespace CalsaLio
             }
             else
             {
-                Env.error(Err.NO_DATA_LINE, "line " + lineNum);
+                Env.error(Messages.NO_DATA_LINE, "line " + lineNum);
             }
             // done
         }
@@ -155,7 +155,7 @@ namespace CalsaLio
         {
             if (q.Count == 0)
             {
-                Env.error(Err.DATA_FINISHED);
+                Env.error(Messages.DATA_FINISHED);
             }
             DataLine dataLine = q.ElementAt(this.currentIndex);
             if (this.currentItem >= dataLine.data.Length)
@@ -164,7 +164,7 @@ namespace CalsaLio
                 this.currentItem = 0;
                 if (this.currentIndex >= q.Count)
                 {
-                    Env.error(Err.DATA_FINISHED);
+                    Env.error(Messages.DATA_FINISHED);
                 }
                 dataLine = q.ElementAt(this.currentIndex);
             }

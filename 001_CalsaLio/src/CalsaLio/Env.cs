@@ -1368,13 +1368,13 @@ namespace CalsaLio
                 return "No program lines" + "\r\n";
             for (i = 0; i < Op.ops.Length; i++)
             {
-                if (Op.ops[i].token == 14 || Op.ops[i].token == 15 || Op.ops[i].token == 18)
+                if (Op.ops[i].token == Op.TO_TOKEN || Op.ops[i].token == Op.STEP_TOKEN || Op.ops[i].token == Op.ASSIGNMENT_TOKEN)
                     continue;
                 int[] otokens = buffer.countOperations(Op.ops[i].token, true);
                 result += "[" + Op.ops[i].name + " : " + ((otokens == null) ? 0 : otokens.Length) + "]" + "\r\n";
                 if (otokens != null)
                 {
-                    if (Op.ops[i].token == 10)
+                    if (Op.ops[i].token == Op.REM_TOKEN)
                     {
                         comments = otokens.Length;
                     }

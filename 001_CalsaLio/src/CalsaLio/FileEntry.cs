@@ -56,7 +56,7 @@ namespace CalsaLio
             // check the validity of the file mode
             if (mode != 1 && mode != 2 && mode != 6 && mode != 10 && mode != 14)
             {
-                Env.error(Err.INVALID_FILE_MODE, "mode " + mode);
+                Env.error(Messages.INVALID_FILE_MODE, "mode " + mode);
             }
 
             // check existance
@@ -180,7 +180,7 @@ namespace CalsaLio
             }
             else
             {
-                Env.error(Err.FILE_ACCESS, this.theFile.FullName);
+                Env.error(Messages.FILE_ACCESS, this.theFile.FullName);
             }
         }
 

@@ -104,7 +104,7 @@ namespace CalsaLio.Statements {
         /// Default constructor.
         /// </summary>
         public Bitmap() {
-            setPrimaryOp(12);
+            setPrimaryOp(Op.BITMAP_TOKEN);
             screenId = null;
             bmpId = null;
             bx = null;
@@ -127,7 +127,7 @@ namespace CalsaLio.Statements {
         /// <param name="x">The X coordinate on the console to print the bitmap to.</param>
         /// <param name="y">The Y coordinate on the console to print the bitmap to.</param>
         public Bitmap(Expression screenId, Expression bmpId, Expression bx, Expression by, Expression bw, Expression bh, Expression x, Expression y) {
-            setPrimaryOp(12);
+            setPrimaryOp(Op.BITMAP_TOKEN);
             this.screenId = screenId;
             this.bmpId = bmpId;
             this.bx = bx;

@@ -15,13 +15,13 @@ namespace CalsaLio.Statements
 		// Constructors
 		public Cls()
 		{
-			setPrimaryOp(Opcode.Cls);
+			setPrimaryOp(Op.CLS_TOKEN);
 			this.screen = null;
 		}
 
 		public Cls(Expressions.Expression screen)
 		{
-			setPrimaryOp(Opcode.Cls);
+			setPrimaryOp(Op.CLS_TOKEN);
 			this.screen = screen;
 		}
 		// --------------------------------------------------

@@ -27,7 +27,7 @@ namespace CalsaLio.Statements
         {
             this.moduleId = moduleId;
             this.lineNumber = lineNumber;
-            setPrimaryOp(41);
+            setPrimaryOp(Op.MODULE_TOKEN);
         }
 
         public Module()
@@ -35,7 +35,7 @@ namespace CalsaLio.Statements
         {
             moduleId = null;
             lineNumber = null;
-            setPrimaryOp(41);
+            setPrimaryOp(Op.MODULE_TOKEN);
         }
 
         public override string toString()

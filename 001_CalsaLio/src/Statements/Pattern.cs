@@ -41,7 +41,7 @@ namespace CalsaLio.Statements
 		// Constructors
 		public Pattern()
 		{
-			setPrimaryOp(Opcode.Pattern);
+			setPrimaryOp(Op.PATTERN_TOKEN);
 			this.type = -1;
 			this.id = null;
 			this.patternData = null;
@@ -50,7 +50,7 @@ namespace CalsaLio.Statements
 
 		public Pattern(int type, Expressions.Expression id, Expressions.Expression patternData, Expressions.Expression transparency)
 		{
-			setPrimaryOp(Opcode.Pattern);
+			setPrimaryOp(Op.PATTERN_TOKEN);
 			this.type = type;
 			this.id = id;
 			this.patternData = patternData;

@@ -16,13 +16,13 @@ namespace CalsaLio.Statements
 		// Constructors
 		public Run()
 		{
-			setPrimaryOp(Opcode.Run);
+			setPrimaryOp(Op.RUN_TOKEN);
 			this.lineNumber = null;
 		}
 
 		public Run(Expressions.Expression lineNumber)
 		{
-			setPrimaryOp(Opcode.Run);
+			setPrimaryOp(Op.RUN_TOKEN);
 			this.lineNumber = lineNumber;
 		}
 		// --------------------------------------------------

@@ -30,7 +30,7 @@ namespace CalsaLio.Statements
 		// Constructors
 		public On(Expressions.Expression expression, Expressions.Expression targetArray, bool isGosubFlag)
 		{
-			setPrimaryOp(Opcode.On);
+			setPrimaryOp(Op.ON_TOKEN);
 			this.expression = expression;
 			this.targetArray = targetArray;
 			this.isGosubFlag = isGosubFlag;
@@ -38,7 +38,7 @@ namespace CalsaLio.Statements
 
 		public On()
 		{
-			setPrimaryOp(Opcode.On);
+			setPrimaryOp(Op.ON_TOKEN);
 			this.isGosubFlag = false;
 			this.expression = null;
 			this.targetArray = null;

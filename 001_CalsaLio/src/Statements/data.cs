@@ -23,7 +23,7 @@ namespace CalsaLio.Statements {
         /// </summary>
         public Data() {
             data = null;
-            setPrimaryOp(9);
+            setPrimaryOp(Op.DATA_TOKEN);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace CalsaLio.Statements {
         /// <param name="data">The values of the data statement.</param>
         public Data(LinkedList<Value> data) {
             this.data = data;
-            setPrimaryOp(9);
+            setPrimaryOp(Op.DATA_TOKEN);
         }
 
         /// <summary>

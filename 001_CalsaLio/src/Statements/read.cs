@@ -24,7 +24,7 @@ namespace CalsaLio.Statements {
         /// </summary>
         public Read() {
             parameters = null;
-            setPrimaryOp(8);
+            setPrimaryOp(Op.READ_TOKEN);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace CalsaLio.Statements {
         /// <param name="parameters">The parameters of the read statement.</param>
         public Read(LinkedList<Expression> parameters) {
             this.parameters = parameters;
-            setPrimaryOp(8);
+            setPrimaryOp(Op.READ_TOKEN);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
+using Bitmap = System.Drawing.Bitmap;
 using System.Drawing.Imaging;
 using System.Collections;
 using System.Linq;
@@ -385,6 +386,7 @@ namespace CalsaLio
 					moduleInstance.initStacks();
 					moduleInstance.code = newBuffer;
 					moduleInstance.description = filename;
+					initiateRun( moduleInstance, true, -1 );	// run(false) then runs it
 					return true;
 				}
 			}
@@ -550,164 +552,164 @@ namespace CalsaLio
 
 						switch( op )
 						{
-							case Op.PATTERN:
+							case Op.PATTERN_TOKEN:
 								doPattern();
 								break;
-							case Op.SOUND:
+							case Op.SOUND_TOKEN:
 								doSound();
 								break;
-							case Op.SPRITE:
+							case Op.SPRITE_TOKEN:
 								doSprite();
 								break;
-							case Op.BITMAP:
+							case Op.BITMAP_TOKEN:
 								doBitmap();
 								break;
-							case Op.FOR:
+							case Op.FOR_TOKEN:
 								doFor();
 								break;
-							case Op.VOID:
+							case Op.VOID_TOKEN:
 								doVoid();
 								break;
-							case Op.WRITE:
+							case Op.WRITE_TOKEN:
 								doWrite();
 								break;
-							case Op.RESTORE:
+							case Op.RESTORE_TOKEN:
 								doRestore();
 								break;
-							case Op.ARRAYINFO:
+							case Op.ARRAYINFO_TOKEN:
 								doArrayInfo();
 								break;
-							case Op.STATS:
+							case Op.STATS_TOKEN:
 								doStats();
 								break;
-							case Op.NEXT:
+							case Op.NEXT_TOKEN:
 								doNext();
 								break;
-							case Op.IF:
+							case Op.IF_TOKEN:
 								if( doIf() ) break;
 								continue;
 
-							case Op.DIM:
+							case Op.DIM_TOKEN:
 								doDim();
 								break;
-							case Op.GOTO:
+							case Op.GOTO_TOKEN:
 								doGoto();
 								continue;
 
-							case Op.ERROR:
+							case Op.ERROR_TOKEN:
 								doError();
 								break;
-							case Op.GOSUB:
+							case Op.GOSUB_TOKEN:
 								doGosub();
 								continue;
 
-							case Op.SCREEN:
+							case Op.SCREEN_TOKEN:
 								doScreen();
 								break;
 
-							case Op.PAINT:
+							case Op.PAINT_TOKEN:
 								doPaint();
 								break;
 
-							case Op.ERASE:
+							case Op.ERASE_TOKEN:
 								doErase();
 								break;
 
-							case Op.CLOSE:
+							case Op.CLOSE_TOKEN:
 								doClose();
 								break;
-							case Op.PUT:
+							case Op.PUT_TOKEN:
 								doPut();
 								break;
 
-							case Op.CIRCLE:
+							case Op.CIRCLE_TOKEN:
 								doCircle();
 								break;
 
-							case Op.PLOT:
+							case Op.PLOT_TOKEN:
 								doPlot();
 								break;
 
-							case Op.RETURN:
+							case Op.RETURN_TOKEN:
                 if (gosubStack.isEmpty()) Env.error(178);
                 currentBuffer.setCodeRef( gosubStack.pop() );
                 break;
 
-							case Op.ON:
+							case Op.ON_TOKEN:
 								doOn();
                 continue;
 
-							case Op.READ:
+							case Op.READ_TOKEN:
 								doRead();
                 break;
 
-							case Op.ASSIGNMENT:
+							case Op.ASSIGNMENT_TOKEN:
 								doAssignment();
 								break;
 
-							case Op.CLEAR:
+							case Op.CLEAR_TOKEN:
 								doClear();
 								break;
 
-							case Op.PRINT:
+							case Op.PRINT_TOKEN:
 								doPrint();
 								break;
 
-							case Op.SCOPE:
+							case Op.SCOPE_TOKEN:
 								doScope();
 								break;
-							case Op.DESCOPE:
+							case Op.DESCOPE_TOKEN:
 								doDescope();
 								break;
 
-							case Op.MODULE:
+							case Op.MODULE_TOKEN:
 								doModule();
 								fin = true;
                 continue;
-							case Op.LOAD:
+							case Op.LOAD_TOKEN:
 								doLoad();
 								break;
-							case Op.SAVE:
+							case Op.SAVE_TOKEN:
 								doSave();
 								break;
-							case Op.NEW:
+							case Op.NEW_TOKEN:
 								doNew();
 								break;
 
-							case Op.DEFFN:
+							case Op.DEFFN_TOKEN:
 								doDefFn();
 								break;
 
-							case Op.RUN:
+							case Op.RUN_TOKEN:
                 doRun();
                 fin = true;
                 continue;
 
-							case Op.LINE:
+							case Op.LINE_TOKEN:
 								doLine();
 								break;
 
-							case Op.CURSOR:
+							case Op.CURSOR_TOKEN:
 								doCursor();
 								break;
 
-							case Op.SCROLL:
+							case Op.SCROLL_TOKEN:
 								doScroll();
 								break;
 
-							case Op.INPUT:
+							case Op.INPUT_TOKEN:
 								doInput();
 								break;
 
-							case Op.CLS:
+							case Op.CLS_TOKEN:
 								doCls();
 								break;
 
-							case Op.POP:
+							case Op.POP_TOKEN:
 								doPop();
 								break;
 
-							case Op.STOP:
+							case Op.STOP_TOKEN:
 								currentBuffer.nextUnit();
 								runningModule.departurePoint = currentBuffer.getCodeRef();
 								outputDiag( "** STOPPED **\r\n" );
@@ -716,7 +718,7 @@ namespace CalsaLio
                 continue;
 
 							// Special case for CONTINUING after strange things on the command line
-							case Op.CONT:
+							case Op.CONT_TOKEN:
 								if( runningModule.interactive && runtimeStack.Size > 1 )
 								{
 									runtimeStack.pop();
@@ -726,20 +728,20 @@ namespace CalsaLio
 								Env.error( Env.GENERAL_ERROR, "Can't CONTinue" );
 								break;
 
-							case Op.PRAGMA:
+							case Op.REM_TOKEN:
                 if (!pragmasEnabled) break;
 								doComment();
 								break;
 
 							// Special opcodes for ending programs
 
-							case Op.END:
+							case Op.END_TOKEN:
 								endCurrentExecution();
 								fin = true;
 								continue;
 
-							case Op.DATA:
-							case Op.LABEL:
+							case Op.DATA_TOKEN:
+							case Op.LABEL_TOKEN:
 								break;
 							default:
                 Env.error( 209 );
@@ -892,7 +894,7 @@ namespace CalsaLio
 			}
 
 			if( defaultPath == null ) defaultPath = "";
-			separator = "\\";
+			separator = Path.DirectorySeparatorChar.ToString();
 
 			currentNamespace = new Namespace();						// Initial namespace
 
@@ -1004,7 +1006,7 @@ namespace CalsaLio
 				closeCaptureFile();
 			}
 
-			captureFile = new StreamWriter( defaultPath + separator + filename );
+			captureFile = new StreamWriter( Path.Combine( defaultPath, filename ) );
 		}
 
 		// Terminate output to file -----------------------------------------------------------
@@ -1208,11 +1210,11 @@ namespace CalsaLio
 				// Examine the element types in the array
 				int		t = Value.getElementType( mValue );
 
-				if( t == Value.FLOAT_TYPE || t == Value.INT_TYPE )
+				if( t == Value.Float || t == Value.Integer )
 				{
 					receiver = source;
 				}
-				else if( t == Value.STRING_TYPE )
+				else if( t == Value.String )
 				{
 					receiver = destination;
 				}
@@ -1312,9 +1314,9 @@ namespace CalsaLio
 
 			switch( type )
 			{
-				case Value.FLOAT_TYPE: return new Value( "FLOAT" );
-				case Value.INT_TYPE: return new Value( "INT" );
-				case Value.STRING_TYPE : return new Value( "STRING" );
+				case Value.Float: return new Value( "FLOAT" );
+				case Value.Integer: return new Value( "INT" );
+				case Value.String : return new Value( "STRING" );
 				default: return new Value( "UNDEFINED" );
 			}
 		}
@@ -2519,125 +2521,125 @@ namespace CalsaLio
 
 			switch( functionOp )
 			{
-				case Op.ABS:
+				case Op.ABS_TOKEN:
           return functionABS(arrayOfvalues);
-				case Op.PTEST:
+				case Op.PTEST_TOKEN:
           return functionPTEST(arrayOfvalues);
-				case Op.PI:
+				case Op.PI_TOKEN:
           return functionPI();
-				case Op.INT:
+				case Op.INT_TOKEN:
           return functionINT(arrayOfvalues);
-				case Op.EOF:
+				case Op.EOF_TOKEN:
           return functionEOF(arrayOfvalues);
-				case Op.OPEN:
+				case Op.OPEN_TOKEN:
           return functionOPEN(arrayOfvalues);
-				case Op.GET:
+				case Op.GET_TOKEN:
 					return functionGET(arrayOfvalues);
-				case Op.DEG:
+				case Op.DEG_TOKEN:
 					return functionDEG(arrayOfvalues);
-				case Op.RAD:
+				case Op.RAD_TOKEN:
 					return functionRAD(arrayOfvalues);
-				case Op.FLOAT:
+				case Op.FLOAT_TOKEN:
 					return functionFLOAT(arrayOfvalues);
-				case Op.ROUND:
+				case Op.ROUND_TOKEN:
 					return functionROUND(arrayOfvalues);
-				case Op.RND:
+				case Op.RND_TOKEN:
 					return functionRND(arrayOfvalues);
-				case Op.HEX:
+				case Op.HEX_TOKEN:
 					return functionHEX(arrayOfvalues);
-				case Op.OCT:
+				case Op.OCT_TOKEN:
 					return functionOCT(arrayOfvalues);
-				case Op.BIN:
+				case Op.BIN_TOKEN:
 					return functionBIN(arrayOfvalues);
-				case Op.SQR:
+				case Op.SQR_TOKEN:
 					return functionSQR(arrayOfvalues);
-				case Op.LN:
+				case Op.LN_TOKEN:
 					return functionLN(arrayOfvalues);
-				case Op.EXP:
+				case Op.EXP_TOKEN:
 					return functionEXP(arrayOfvalues);
-				case Op.LOG:
+				case Op.LOG_TOKEN:
 					return functionLOG(arrayOfvalues);
-				case Op.SIN:
+				case Op.SIN_TOKEN:
 					return functionSIN(arrayOfvalues);
-				case Op.COS:
+				case Op.COS_TOKEN:
 					return functionCOS(arrayOfvalues);
-				case Op.TAN:
+				case Op.TAN_TOKEN:
 					return functionTAN(arrayOfvalues);
-				case Op.ACOS:
+				case Op.ACOS_TOKEN:
 					return functionACOS(arrayOfvalues);
-				case Op.ASIN:
+				case Op.ASIN_TOKEN:
 					return functionASIN(arrayOfvalues);
-				case Op.ATAN:
+				case Op.ATAN_TOKEN:
 					return functionATAN(arrayOfvalues);
-				case Op.STR:
+				case Op.STR_TOKEN:
 					return functionSTR(arrayOfvalues);
-				case Op.CHR:
+				case Op.CHR_TOKEN:
 					return functionCHR(arrayOfvalues);
-				case Op.VAL:
+				case Op.VAL_TOKEN:
 					return functionVAL(arrayOfvalues);
-				case Op.MID:
+				case Op.MID_TOKEN:
 					return functionMID(arrayOfvalues);
-				case Op.LEFT:
+				case Op.LEFT_TOKEN:
 					return functionLEFT(arrayOfvalues);
-				case Op.RIGHT:
+				case Op.RIGHT_TOKEN:
 					return functionRIGHT(arrayOfvalues);
-				case Op.LENGTH:
+				case Op.LEN_TOKEN:
 					return functionLENGTH(arrayOfvalues);
-				case Op.CONTAINS:
+				case Op.CONTAINS_TOKEN:
 					return functionCONTAINS(arrayOfvalues);
-				case Op.MATCHES:
+				case Op.MATCHES_TOKEN:
 					return functionMATCHES(arrayOfvalues);
-				case Op.TIME:
+				case Op.TIME_TOKEN:
 					return functionTIME(arrayOfvalues);
-				case 46:
+				case Op.ERRORSTRING_TOKEN:
 					return functionERROR(arrayOfvalues);
-				case Op.ERRORCODE:
+				case Op.ERRORCODE_TOKEN:
 					return functionERRORcode(arrayOfvalues);
-				case Op.ASC:
+				case Op.ASC_TOKEN:
 					return functionASC(arrayOfvalues);
-				case Op.SGN:
+				case Op.SGN_TOKEN:
 					return functionSGN(arrayOfvalues);
-				case Op.UPPER:
+				case Op.UPPER_TOKEN:
 					return functionUPPER(arrayOfvalues);
-				case Op.LOWER:
+				case Op.LOWER_TOKEN:
 					return functionLOWER(arrayOfvalues);
-				case Op.INKEY:
+				case Op.INKEY_TOKEN:
 					return functionINKEY(arrayOfvalues);
-				case Op.INMOUSE:
+				case Op.INMOUSE_TOKEN:
 					return functionINMOUSE(arrayOfvalues);
-				case Op.FILES:
+				case Op.FILES_TOKEN:
 					return functionFILES(arrayOfvalues);
-				case Op.PLUGIN:
+				case Op.PLUGIN_TOKEN:
 					return functionPLUGIN(arrayOfvalues);
-				case 56:
+				case Op.SCOPEFUNCTION_TOKEN:
 					return functionSCOPE();
-				case Op.KEYPRESSED:
+				case Op.KEYPRESSED_TOKEN:
 					return functionKEYPRESSED( arrayOfvalues );
-				case Op.MOUSEPRESSED:
+				case Op.MOUSEPRESSED_TOKEN:
 					return functionMOUSEPRESSED(arrayOfvalues);
-				case Op.FORMAT:
+				case Op.FORMAT_TOKEN:
 					return functionFORMAT(arrayOfvalues);
-				case 50:
+				case Op.MODULEFUNCTION_TOKEN:
 					return functionMODULE(arrayOfvalues);
-				case Op.INJECT:
+				case Op.INJECT_TOKEN:
 					return functionINJECT(arrayOfvalues);
-				case Op.TYPEOF:
+				case Op.TYPEOF_TOKEN:
 					return functionTYPEOF(arrayOfvalues);
-				case Op.ELEMENTTYPE:
+				case Op.ELEMENTTYPE_TOKEN:
 					return functionELEMENTTYPE(arrayOfvalues);
-				case Op.PROJECT:
+				case Op.PROJECT_TOKEN:
 					return functionPROJECT(arrayOfvalues);
-				case Op.SHELL:
+				case Op.SHELL_TOKEN:
 					return functionSHELL(arrayOfvalues);
-				case Op.KEYTOCHAR:
+				case Op.KEYTOCHARFUNCTION_TOKEN:
 					return functionKEYTOCHAR(arrayOfvalues);
-				case Op.CHARTOKEY:
+				case Op.CHARTOKEYFUNCTION_TOKEN:
 					return functionCHARTOKEY(arrayOfvalues);
-				case Op.TRIM:
+				case Op.TRIMFUNCTION_TOKEN:
 					return functionTRIM(arrayOfvalues);
-				case Op.SPLIT:
+				case Op.SPLITFUNCTION_TOKEN:
 					return functionSPLIT(arrayOfvalues);
-				case Op.DIMENSIONS:
+				case Op.DIMENSIONSFUNCTION_TOKEN:
 					return functionDIMENSIONS(arrayOfvalues);
 				default:
 					{
@@ -2706,7 +2708,7 @@ namespace CalsaLio
 
 				switch( opShunter.operation )
 				{
-					case Shunt.GET:		// Must ensure immediate mode value is copied as this is 
+					case Shunt.S_IDENTIFIER:		// Must ensure immediate mode value is copied as this is 
 										// a mutable value???
 
 						returnValue = currentNamespace.getGlobal( opShunter.name );
@@ -2721,12 +2723,12 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.LITERAL:
+					case Shunt.S_VALUE:
 						opShunter.value.CopyIfAssigned = true;				// Don't copy on first use (assume second use is a copy
 						outputStack.push( opShunter.value );
 						break;
 
-					case Shunt.DEREFERENCE:
+					case Shunt.S_DEREF:
 						returnValue = outputStack.pop();
 						iIndex = returnValue.getInteger();
             Output.debug("Array dereference: " + iIndex + " indices", 4);
@@ -2749,7 +2751,7 @@ namespace CalsaLio
 						outputStack.push( returnValue );
 						break;
 
-					case Shunt.AND:
+					case Shunt.S_BITWISE_AND:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( (!leftHand.isNumber()) || (!rightHand.isNumber()) )
@@ -2767,7 +2769,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.OR:
+					case Shunt.S_BITWISE_OR:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2785,7 +2787,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.XOR:
+					case Shunt.S_BITWISE_XOR:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2803,7 +2805,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.SUB:
+					case Shunt.S_MINUS:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2821,7 +2823,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.ADD:
+					case Shunt.S_PLUS:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( (rightHand.isInteger() )  && (leftHand.isInteger() ) )
@@ -2851,7 +2853,7 @@ namespace CalsaLio
 
 						break;
 
-					case Shunt.MULT:
+					case Shunt.S_TIMES:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2869,7 +2871,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.DIV:
+					case Shunt.S_DIVIDE:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( (!leftHand.isNumber()) || (!rightHand.isNumber()) )
@@ -2887,7 +2889,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.MOD:
+					case Shunt.S_MOD:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2905,7 +2907,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.EXP:
+					case Shunt.S_POWER:
 						rightHand = outputStack.pop();
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) || ( !rightHand.isNumber() ) )
@@ -2923,7 +2925,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.MINUS:
+					case Shunt.S_UNARY_MINUS:
 						leftHand = outputStack.pop();
 						if( ( !leftHand.isNumber() ) )
 						{
@@ -2940,14 +2942,14 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.ARRAY:
+					case Shunt.S_MKARRAY:
 						iIndex = outputStack.pop().getInteger();
 						var elements = new LinkedList<Value>();
 						for( int i = 0; i < iIndex; i++ ) elements.AddFirst( outputStack.pop() );
 						outputStack.push( new Value( elements ) );
 						break;
 
-					case Shunt.FUNCTION:
+					case Shunt.S_PARAMETERISED:
 						iIndex = outputStack.pop().getInteger();
 						name = opShunter.name;
 						returnValue = currentNamespace.getIfDefinedGlobal( name );
@@ -3003,7 +3005,7 @@ namespace CalsaLio
 						}
 						break;
 
-					case Shunt.INTRINSIC:
+					case Shunt.S_FUNCTION:
 						iIndex = outputStack.pop().getInteger();
             var arrayValues = new LinkedList<Value>();
             int n = outputStack.Size - iIndex;
@@ -3034,12 +3036,12 @@ namespace CalsaLio
 
 			switch( bex.Relop )
 			{
-				case BooleanExpression.RELOP_NOT:
+				case BooleanExpression.BEX_NESTED:
 
 					returnValue = evaluateLogicalExpression( bex.Nested );
 					break;
 
-					case BooleanExpression.RELOP_EQ:
+					case BooleanExpression.BEX_RELOP_EQ:
 					
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
@@ -3053,19 +3055,19 @@ namespace CalsaLio
 						// Only works if the type of rightHand is equal, otherwise the instance of the <<from>> type
 						// is used for the comparision.
 
-  						case Value.ARRAY_TYPE:
+  						case Value.Array:
 							returnValue.setBoolean( leftHand.convertToString().Equals( rightHand.convertToString()) );
 							break;
 
-  						case Value.FLOAT_TYPE:
+  						case Value.Float:
 							returnValue.setBoolean( leftHand.getFloat() == rightHand.getFloat() );
 							break;
 
-  						case Value.INT_TYPE:
+  						case Value.Integer:
 							returnValue.setBoolean( leftHand.getInteger() == rightHand.getInteger() );
 							break;
 
-  						case Value.STRING_TYPE:
+  						case Value.String:
 							returnValue.setBoolean( leftHand.getString().Equals( rightHand.getString() ) );
 							break;
 
@@ -3076,7 +3078,7 @@ namespace CalsaLio
 					}
 					break;
 
-					case BooleanExpression.RELOP_NE:
+					case BooleanExpression.BEX_RELOP_NE:
 					
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
@@ -3086,19 +3088,19 @@ namespace CalsaLio
 					returnValue = new Value();
 					switch( leftHand.getType() )
 					{
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							returnValue.setBoolean( !leftHand.toString().Equals( rightHand.toString()) );
 							break;
 
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							returnValue.setBoolean( !(leftHand.getFloat() == rightHand.getFloat()) );
 							break;
 
-						case Value.INT_TYPE:
+						case Value.Integer:
 							returnValue.setBoolean( !(leftHand.getInteger() == rightHand.getInteger()) );
 							break;
 
-						case Value.STRING_TYPE:
+						case Value.String:
 							returnValue.setBoolean( !leftHand.getString().Equals( rightHand.getString() ) );
 							break;
 
@@ -3108,7 +3110,7 @@ namespace CalsaLio
 					}
 					break;
 
-					case BooleanExpression.RELOP_GE:
+					case BooleanExpression.BEX_RELOP_GE:
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
 
@@ -3120,19 +3122,19 @@ namespace CalsaLio
 					returnValue = new Value();
 					switch( leftHand.getType() )
 					{
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							Env.error( 2 );
 							break;
 
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							returnValue.setBoolean( leftHand.getFloat() >= rightHand.getFloat() );
 							break;
 
-						case Value.INT_TYPE:
+						case Value.Integer:
 							returnValue.setBoolean( leftHand.getInteger() >= rightHand.getInteger() );
 							break;
 
-						case Value.STRING_TYPE:
+						case Value.String:
 							String			s1 = leftHand.getString();
 							String			s2 = rightHand.getString();
 							int				cmp = s1.CompareTo( s2 );
@@ -3146,7 +3148,7 @@ namespace CalsaLio
 					}
 					break;
 
-					case BooleanExpression.RELOP_GT:
+					case BooleanExpression.BEX_RELOP_GT:
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
 
@@ -3156,19 +3158,19 @@ namespace CalsaLio
 
 					switch( leftHand.getType() )
 					{
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							Env.error( 3 );
 							break;
 
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							returnValue.setBoolean( leftHand.getFloat() > rightHand.getFloat() );
 							break;
 
-						case Value.INT_TYPE:
+						case Value.Integer:
 							returnValue.setBoolean( leftHand.getInteger() > rightHand.getInteger() );
 							break;
 
-						case Value.STRING_TYPE:
+						case Value.String:
 							String			s1 = leftHand.getString( );
 							String			s2 = rightHand.getString();
 							int				cmp = s1.CompareTo( s2 );
@@ -3182,7 +3184,7 @@ namespace CalsaLio
 					}
 					break;
 
-					case BooleanExpression.RELOP_LE:
+					case BooleanExpression.BEX_RELOP_LE:
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
 					if( leftHand.getType() != rightHand.getType() ) Env.error( 33 );
@@ -3191,19 +3193,19 @@ namespace CalsaLio
 
 					switch( leftHand.getType() )
 					{
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							Env.error( 0 );
 							break;
 
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							returnValue.setBoolean( leftHand.getFloat() <= rightHand.getFloat() );
 							break;
 
-						case Value.INT_TYPE:
+						case Value.Integer:
 							returnValue.setBoolean( leftHand.getInteger() <= rightHand.getInteger() );
 							break;
 
-						case Value.STRING_TYPE:
+						case Value.String:
 							String			s1 = leftHand.getString( );
 							String			s2 = rightHand.getString( );
 							int				cmp = s1.CompareTo( s2 );
@@ -3217,7 +3219,7 @@ namespace CalsaLio
 					}
 					break;
 
-					case BooleanExpression.RELOP_LT:
+					case BooleanExpression.BEX_RELOP_LT:
 					leftHand = evaluateExpression( ex1 );
 					rightHand = evaluateExpression( ex2 );
 
@@ -3226,19 +3228,19 @@ namespace CalsaLio
 					returnValue = new Value();
 					switch( leftHand.getType() )
 					{
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							Env.error( 1 );
 							break;
 
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							returnValue.setBoolean( leftHand.getFloat() < rightHand.getFloat() );
 							break;
 
-						case Value.INT_TYPE:
+						case Value.Integer:
 							returnValue.setBoolean( leftHand.getInteger() < rightHand.getInteger() );
 							break;
 
-						case Value.STRING_TYPE:
+						case Value.String:
 							String	s1 = leftHand.getString();
 							String	s2 = rightHand.getString();
 							int		cmp = s1.CompareTo( s2 );
@@ -3271,7 +3273,7 @@ namespace CalsaLio
 
 				// Unary expressions
 
-				case LogicalExpression.NULL:
+				case LogicalExpression.BEXPR:
 
 					returnValue = evaluateBooleanExpression( beL );
 					if( !returnValue.isBoolean() ) Env.error( 82 );
@@ -3349,14 +3351,14 @@ namespace CalsaLio
 
 		private bool loadAnyFile( string filename, LineBuffer newBuffer )
 		{
-			FileInfo fileObject = new FileInfo( defaultPath + separator + filename );
+			FileInfo fileObject = new FileInfo( Path.Combine( defaultPath, filename ) );
 
 			if( !fileObject.Exists )
 			{
 				return false;
 			}
 
-			StreamReader readIn = new StreamReader( defaultPath + separator + filename );
+			StreamReader readIn = new StreamReader( Path.Combine( defaultPath, filename ) );
 
 			// Get first non-empty line...
 
@@ -3367,7 +3369,7 @@ namespace CalsaLio
 				teststr = readIn.ReadLine().Trim();
 			}
 
-			if( readIn.EndOfStream )
+			if( teststr.Equals( "" ) )
 			{
 				readIn.Close();
 				return false;
@@ -3394,13 +3396,13 @@ namespace CalsaLio
 			int				lineNo = 10;
 			bool			bAborted = false;
 
-			fileObject = new FileInfo( defaultPath + separator + filename );
+			fileObject = new FileInfo( Path.Combine( defaultPath, filename ) );
 			if( !fileObject.Exists )
 			{
 				return false;
 			}
 
-			readIn = new StreamReader( defaultPath + separator + filename );
+			readIn = new StreamReader( Path.Combine( defaultPath, filename ) );
 
 			while( line != null )
 			{
@@ -3422,7 +3424,7 @@ namespace CalsaLio
 						}
 						else
 						{
-							if( line.Length > 0 )
+							if( line.Trim().Length > 0 )
 							{
 								Line newLine = new Line( line );
 
@@ -3477,7 +3479,7 @@ namespace CalsaLio
 				outStr = Env.dumpBuffer( buff, true, lineMap[0], lineMap[1] );
 			}
 
-			StreamWriter		writeOut = new StreamWriter( defaultPath + separator + filename );
+			StreamWriter		writeOut = new StreamWriter( Path.Combine( defaultPath, filename ) );
 			writeOut.Write( outStr );
 			writeOut.Close();
 		}
@@ -3801,9 +3803,9 @@ namespace CalsaLio
 					{
             defaultPath = new DirectoryInfo(defaultPath).Parent.FullName;
 					}
-					else if( Directory.Exists(defaultPath + @"\" + args[1] ) )
+					else if( Directory.Exists(Path.Combine( defaultPath, args[1] ) ) )
 					{
-						defaultPath = new DirectoryInfo(defaultPath + @"\" + args[1]).FullName;
+						defaultPath = new DirectoryInfo(Path.Combine( defaultPath, args[1] )).FullName;
 					}
 					else
 					{
@@ -3812,7 +3814,7 @@ namespace CalsaLio
 				}
 				else
 				{
-					defaultPath = Environment.GetEnvironmentVariable( "userprofile" );
+					defaultPath = Environment.GetFolderPath( Environment.SpecialFolder.UserProfile );
 				}
 				saveInterpreterOptions();
 				endShellCommand( fullArgs );
@@ -3915,16 +3917,16 @@ namespace CalsaLio
 
 
 					shellOutput( Formatting.formatHeading( "Lines with GOTO", true, true) );
-					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.GOTO, false ), true ) + "\r\n" );
+					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.GOTO_TOKEN, false ), true ) + "\r\n" );
 
 					shellOutput( Formatting.formatHeading( "Lines with ERROR", true, true) );
-					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.ERROR, false ), true ) + "\r\n" );
+					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.ERROR_TOKEN, false ), true ) + "\r\n" );
 
 					shellOutput( Formatting.formatHeading( "Lines with GOSUB", true, true) );
-					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.GOSUB, false ), true ) + "\r\n" );
+					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.GOSUB_TOKEN, false ), true ) + "\r\n" );
 
 					shellOutput( Formatting.formatHeading( "Lines with RUN", true, true) );
-					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.RUN, false ), true ) + "\r\n" );
+					shellOutput( Formatting.formatIntList( moduleInstance.code.countOperations( Op.RUN_TOKEN, false ), true ) + "\r\n" );
 
 					endShellCommand( fullArgs );
 				}
@@ -4736,14 +4738,14 @@ namespace CalsaLio
             stat = buffer.getCurrentUnit();
             switch (stat.getPrimaryOp())
             {
-              case Op.DATA:
+              case Op.DATA_TOKEN:
                 data = (Data)stat;
                 for (int i = 0; i < data.DataValues.Count; i++)
                 {
                   dataLine.AddLast(data.DataValues.ElementAt(i));
                 }
                 break;
-              case Op.LABEL:
+              case Op.LABEL_TOKEN:
                 // Register the label globally, so that GOTO can get to it
                 labstat = (CalsaLio.Statements.Label)stat;
                 lab = labstat.LabelName;
@@ -5479,7 +5481,7 @@ namespace CalsaLio
       int[] localStats = new int[7];
       RenroNor.Tools.fillArray<int>(localStats, 0);
 			
-      String qualified = defaultPath + separator + afile;
+      String qualified = Path.Combine( defaultPath, afile );
 
       if (!FileOperations.isDirectory(qualified))
       {
@@ -5541,12 +5543,12 @@ namespace CalsaLio
     {
       if( str.EndsWith( "$" ) )
       {
-        if (type != Value.STRING_TYPE)
+        if (type != Value.String)
         {
           Env.error( 32, str);
         }
       }
-      else if (type == Value.STRING_TYPE)
+      else if (type == Value.String)
       {
         Env.error( 191, str);
       }
@@ -6052,13 +6054,13 @@ namespace CalsaLio
 				
         Expression[] dimSpec = theDeclaration.Dimensions;
 
-				if( declaredType == Resolver.INT_VAR )
+				if( declaredType == Value.Integer )
 				{
 					v = new Value( 0 );
 					currentNamespace.defineLocal( identifier, v );
 					announceChange( identifier, v );
 				}
-				else if( declaredType == Resolver.FLOAT_VAR )
+				else if( declaredType == Value.Float )
 				{
 					if( !identifier.EndsWith( "#" ) ) Env.error( 67 );
 					name = identifier.Substring( 0, identifier.Length - 1 );
@@ -6066,24 +6068,24 @@ namespace CalsaLio
 					currentNamespace.defineLocal( name, v );
 					announceChange( name, v );
 				}
-				else if( declaredType == Resolver.STRING_VAR )
+				else if( declaredType == Value.String )
 				{
 					if( !identifier.EndsWith( "$" ) ) Env.error( 189 );
 					v = new Value( "" );
 					currentNamespace.defineLocal( identifier, v );
 					announceChange( identifier, v );
 				}
-				else if( declaredType == Resolver.ARRAY_TYPE )
+				else if( declaredType == Value.Array )
 				{
-					int		type = Value.INT_TYPE;
+					int		type = Value.Integer;
 
 					if( identifier.EndsWith("$") )
 					{
-						type = Value.STRING_TYPE;
+						type = Value.String;
 					}
 					else if( identifier.EndsWith("#") )
 					{
-						type = Value.FLOAT_TYPE;
+						type = Value.Float;
 						identifier = identifier.Substring( 0, identifier.Length - 1 );
 					}
 					Value arrayv = new Value( createArray( dimSpec, type ) );
@@ -6120,7 +6122,7 @@ namespace CalsaLio
 				for( int i = 0; i<v.getInteger(); i++ )
 				{
           Value z = new Value();
-					if( type == Value.STRING_TYPE )
+					if( type == Value.String )
 					{
 						z.setString( "" );
 					}
@@ -6185,7 +6187,7 @@ namespace CalsaLio
 				Env.error( 189 );
 			}
 			
-      if( type == Value.ARRAY_TYPE )
+      if( type == Value.Array )
 			{
 				type = Value.getElementType( result );
 			}
@@ -6194,7 +6196,7 @@ namespace CalsaLio
 
 			if( dims == null )
 			{
-				if( lhsVar.EndsWith( "$" ) && ( type != Value.STRING_TYPE ) )
+				if( lhsVar.EndsWith( "$" ) && ( type != Value.String ) )
 				{
 					Env.error( 189 );
 				}
@@ -6254,16 +6256,16 @@ namespace CalsaLio
 
 					switch( val.getType() )
 					{
-						case Value.FLOAT_TYPE:
+						case Value.Float:
 							outputText( "" + val.getFloat() );
 							break;
-						case Value.INT_TYPE:
+						case Value.Integer:
 							outputText( "" + val.getInteger() );
 							break;
-						case Value.STRING_TYPE:
+						case Value.String:
 							outputText( val.getString() );
 							break;
-						case Value.ARRAY_TYPE:
+						case Value.Array:
 							outputText( val.toString() );
 							break;
 						default:
@@ -6353,14 +6355,14 @@ namespace CalsaLio
 			{
 				try
 				{
-					if( File.Exists( defaultPath + separator + file.getString() ) )
+					if( File.Exists( Path.Combine( defaultPath, file.getString() ) ) )
 					{
-						File.Delete( defaultPath + separator + file.getString() );
+						File.Delete( Path.Combine( defaultPath, file.getString() ) );
 					}
 				}
 				catch( Exception )
 				{
-					Env.error( 195, defaultPath + separator + file.getString() );
+					Env.error( 195, Path.Combine( defaultPath, file.getString() ) );
 				}
 			}
 			else
@@ -6509,7 +6511,7 @@ namespace CalsaLio
 
     ImageRecord createBitmap(string filename)
     {
-      filename = defaultPath + separator + filename;
+      filename = Path.Combine( defaultPath, filename );
 			if( !File.Exists( filename ) )
 			{
 				Env.error( 55, filename );
@@ -6541,7 +6543,7 @@ namespace CalsaLio
 
     ImageRecord createSprite(string filename, int transparency, Boolean dotrans)
     {
-			filename = defaultPath + separator + filename;
+			filename = Path.Combine( defaultPath, filename );
 			if( !File.Exists( filename ) )
 			{
 				Env.error( 55, filename );
@@ -6678,7 +6680,7 @@ namespace CalsaLio
 					bSync = true;
 				}
 
-        var fileUrl = defaultPath + @"\" + fileName.getString();
+        var fileUrl = Path.Combine( defaultPath, fileName.getString() );
 
 				soundPlayer.Stop();
 

@@ -37,7 +37,7 @@ namespace CalsaLio.Statements {
             this.var = null;
             this.exp = null;
             this.indices = null;
-            this.setPrimaryOp(Ops.ASSIGN);
+            this.setPrimaryOp(Op.ASSIGNMENT_TOKEN);
         }
 
         /**
@@ -50,7 +50,7 @@ namespace CalsaLio.Statements {
             this.var = var;
             this.exp = exp;
             this.indices = indicies;
-            this.setPrimaryOp(Ops.ASSIGN);
+            this.setPrimaryOp(Op.ASSIGNMENT_TOKEN);
         }
 
         // toString

@@ -22,14 +22,14 @@ namespace CalsaLio.Statements
          */
         public Close(Expression expression)
         {
-            this.setPrimaryOp(Ops.CLOSE);
+            this.setPrimaryOp(Op.CLOSE_TOKEN);
             this.expression = expression;
         }
 
         // no args
         public Close()
         {
-            this.setPrimaryOp(Ops.CLOSE);
+            this.setPrimaryOp(Op.CLOSE_TOKEN);
         }
 
         // toString

@@ -15,7 +15,7 @@ namespace CalsaLio.Statements {
 
         // no args
         public Descope() {
-            this.setPrimaryOp(Ops.DESCOPE);
+            this.setPrimaryOp(Op.DESCOPE_TOKEN);
         }
     }
 }

@@ -16,14 +16,14 @@ namespace CalsaLio.Statements
         public Goto(Expression expression)
            : base()
         {
-           this.setPrimaryOp(3);
+           this.setPrimaryOp(Op.GOTO_TOKEN);
            this.expression = expression;
         }
 
         public Goto()
             : base()
         {
-            this.setPrimaryOp(3);
+            this.setPrimaryOp(Op.GOTO_TOKEN);
         }
 
         public override string toString()

@@ -28,14 +28,14 @@ namespace CalsaLio.Statements {
         public Load(Expressions.Expression moduleId, Expressions.Expression filename) {
             this.moduleId = moduleId;
             this.filename = filename;
-            this.setPrimaryOp(Ops.LOAD);
+            this.setPrimaryOp(Op.LOAD_TOKEN);
         }
 
         // no args
         public Load() {
             this.moduleId = null;
             this.filename = null;
-            this.setPrimaryOp(Ops.LOAD);
+            this.setPrimaryOp(Op.LOAD_TOKEN);
         }
     }
 }

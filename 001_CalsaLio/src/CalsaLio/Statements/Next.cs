@@ -23,7 +23,7 @@ namespace CalsaLio.Statements
         public Next()
         {
             identifier = null;
-            this.setPrimaryOp(Ops.NEXT);
+            this.setPrimaryOp(Op.NEXT_TOKEN);
         }
 
         /**
@@ -32,7 +32,7 @@ namespace CalsaLio.Statements
          */
         public Next(String identifier)
         {
-            this.setPrimaryOp(Ops.NEXT);
+            this.setPrimaryOp(Op.NEXT_TOKEN);
             this.identifier = identifier;
         }
 

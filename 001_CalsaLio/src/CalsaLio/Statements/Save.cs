@@ -25,14 +25,14 @@ namespace CalsaLio.Statements
        {
            this.moduleId = moduleId;
            this.filename = filename;
-           this.setPrimaryOp(44);
+           this.setPrimaryOp(Op.SAVE_TOKEN);
        }
 
        public Save()
        {
            this.moduleId = null;
            this.filename = null;
-           this.setPrimaryOp(44);
+           this.setPrimaryOp(Op.SAVE_TOKEN);
        }
 
        public override string toString()

@@ -15,7 +15,7 @@ namespace CalsaLio.Statements {
 
         // no args
         public Stop() {
-            this.setPrimaryOp(Ops.STOP);
+            this.setPrimaryOp(Op.STOP_TOKEN);
         }
     }
 }

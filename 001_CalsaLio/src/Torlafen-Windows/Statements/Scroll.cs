@@ -18,14 +18,14 @@ namespace CalsaLio.Statements
         public Scroll(Expression numLines)
             : base()
         {
-            setPrimaryOp(66);
+            setPrimaryOp(Op.SCROLL_TOKEN);
             this.numLines = numLines;
         }
 
         public Scroll()
             : base()
         {
-            setPrimaryOp(66);
+            setPrimaryOp(Op.SCROLL_TOKEN);
         }
 
         public override string toString()

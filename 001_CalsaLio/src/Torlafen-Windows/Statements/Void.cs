@@ -20,13 +20,13 @@ namespace CalsaLio.Statements
         public Void()
             : base()
         {
-            setPrimaryOp(59);
+            setPrimaryOp(Op.VOID_TOKEN);
         }
 
         public Void(Expression[] expressions)
             : base()
         {
-            setPrimaryOp(59);
+            setPrimaryOp(Op.VOID_TOKEN);
             this.expressions = expressions;
         }
 

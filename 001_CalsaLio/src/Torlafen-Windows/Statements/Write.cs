@@ -67,7 +67,7 @@ namespace CalsaLio.Statements
         public Write()
             : base()
         {
-            setPrimaryOp(51);
+            setPrimaryOp(Op.WRITE_TOKEN);
             screen = null;
             x = null;
             y = null;
@@ -82,7 +82,7 @@ namespace CalsaLio.Statements
             Expression text, Expression color, Expression font, Expression mode, Expression rotation)
             : base()
         {
-            setPrimaryOp(51);
+            setPrimaryOp(Op.WRITE_TOKEN);
             this.screen = screen;
             this.x = x;
             this.y = y;

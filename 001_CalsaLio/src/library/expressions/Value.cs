@@ -245,6 +245,9 @@ namespace CalsaLio
 		public bool getBoolean()
 		{ return boolValue; }
 
+		public void setValue(Value value)
+		{ setValue(value, true); }
+
 		public void setValue(Value value, bool checkType)
 		{
 			// Types must match:

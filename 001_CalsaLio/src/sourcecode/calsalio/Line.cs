@@ -141,7 +141,7 @@ namespace CalsaLio
 			    {
 				    s += parsedUnits[i].toString();
 
-				    if (i < parsedUnits.Length -1 && (parsedUnits[i].getPrimaryOp() != Op.IF)) 
+				    if (i < parsedUnits.Length -1 && (parsedUnits[i].getPrimaryOp() != Op.IF_TOKEN)) 
                         s += " : ";
 			    }
 		    }
@@ -510,7 +510,7 @@ namespace CalsaLio
 
 		    type = array[0].getType();
 		
-		    if (type == Value.ARRAY)
+		    if (type == Value.Array)
 			    length = array[0].getArray().Length;
 		
 		    for (int i = 0; i < array.Length; i++)
@@ -518,7 +518,7 @@ namespace CalsaLio
 			    if (array[i].getType() != type)
 				    syntax(Messages.MIXED_TYPES_NOT_ALLOWED);
 
-			    if (type == Value.ARRAY)
+			    if (type == Value.Array)
                 {
 				    if (array[i].getArray().Length != length)
 					    syntax(Messages.COL_RANGE_EXCCEEDED);
@@ -687,7 +687,7 @@ namespace CalsaLio
 		    //---------------------------------
 		    if (isComment())
 		    {
-			    opcode = Op.COMMENT;
+			    opcode = Op.REM_TOKEN;
 			    getch();
 			    commentMark = current;
 			    doComment();
@@ -736,7 +736,7 @@ namespace CalsaLio
 
 		    if (opcode == -1)
 		    {
-			    opcode = Op.LET;
+			    opcode = Op.LET_TOKEN;
 			    current = markIndex;
 			    token = getIdentifier();
 			    doAssignment(token);
@@ -748,55 +748,55 @@ namespace CalsaLio
 		    //---------------------
 		    switch (opcode)
 		    {
-			    case Op.CIRCLE: doCircle(); break;
-			    case Op.COMMENT: doComment(); break;
-			    case Op.ERASE: doErase(); break;
-			    case Op.CLEAR: doClear(); break;
-			    case Op.CLOSE: doClose(); break;
-			    case Op.CLS: doCls(); break;
-			    case Op.DATA: doData(); break;
-			    case Op.DIM: doDim(); break;
-			    case Op.END: doEnd(); break;
-			    case Op.FOR: doFor(); break;
-			    case Op.GOSUB: doGosub(); break;
-			    case Op.ON: doOn(); break;
-			    case Op.VOID: doVoid(); break;
-			    case Op.GOTO: doGoto(); break;
-			    case Op.ERROR: doError(); break;
-			    case Op.IF: doIf(); break;
-			    case Op.INPUT: doInput(); break;
-			    case Op.LET: doLet(); break;
-			    case Op.LINE: doLine(); break;
-			    case Op.LABEL: doLabel(); break;
-			    case Op.DEFFN: doDefFn(); break;
-			    case Op.ARRAYINFO: doArrayInfo(); break;
-			    case Op.LOAD: doLoad(); break;
-			    case Op.MODULE: doModule(); break;
-			    case Op.NEW: doNew(); break;
-			    case Op.SAVE: doSave(); break;
-			    case Op.STOP: doStop(); break;
-			    case Op.CONT: doCont(); break;
-			    case Op.POP: doPop(); break;
-			    case Op.NEXT: doNext(); break;
-			    case Op.RESTORE: doRestore(); break;
-			    case Op.PAINT: doPaint(); break;
-			    case Op.PRINT: doPrint(); break;
-			    case Op.PATTERN: doPattern(); break;
-			    case Op.PLOT: doPlot(); break;
-			    case Op.PUT: doPut(); break;
-			    case Op.READ: doRead(); break;
-			    case Op.RETURN: doReturn(); break;
-			    case Op.RUN: doRun(); break;
-			    case Op.SCREEN: doScreen(); break;
-			    case Op.SOUND: doSound(); break;
-			    case Op.CURSOR: doCursor(); break;
-			    case Op.SPRITE: doSprite(); break;
-			    case Op.BITMAP: doBitmap(); break;
-			    case Op.STATS: doStats(); break;
-			    case Op.WRITE: doWrite(); break;
-			    case Op.SCOPE: doScope(); break;
-			    case Op.DESCOPE: doDescope(); break;
-			    case Op.SCROLL: doScroll(); break;
+			    case Op.CIRCLE_TOKEN: doCircle(); break;
+			    case Op.REM_TOKEN: doComment(); break;
+			    case Op.ERASE_TOKEN: doErase(); break;
+			    case Op.CLEAR_TOKEN: doClear(); break;
+			    case Op.CLOSE_TOKEN: doClose(); break;
+			    case Op.CLS_TOKEN: doCls(); break;
+			    case Op.DATA_TOKEN: doData(); break;
+			    case Op.DIM_TOKEN: doDim(); break;
+			    case Op.END_TOKEN: doEnd(); break;
+			    case Op.FOR_TOKEN: doFor(); break;
+			    case Op.GOSUB_TOKEN: doGosub(); break;
+			    case Op.ON_TOKEN: doOn(); break;
+			    case Op.VOID_TOKEN: doVoid(); break;
+			    case Op.GOTO_TOKEN: doGoto(); break;
+			    case Op.ERROR_TOKEN: doError(); break;
+			    case Op.IF_TOKEN: doIf(); break;
+			    case Op.INPUT_TOKEN: doInput(); break;
+			    case Op.LET_TOKEN: doLet(); break;
+			    case Op.LINE_TOKEN: doLine(); break;
+			    case Op.LABEL_TOKEN: doLabel(); break;
+			    case Op.DEFFN_TOKEN: doDefFn(); break;
+			    case Op.ARRAYINFO_TOKEN: doArrayInfo(); break;
+			    case Op.LOAD_TOKEN: doLoad(); break;
+			    case Op.MODULE_TOKEN: doModule(); break;
+			    case Op.NEW_TOKEN: doNew(); break;
+			    case Op.SAVE_TOKEN: doSave(); break;
+			    case Op.STOP_TOKEN: doStop(); break;
+			    case Op.CONT_TOKEN: doCont(); break;
+			    case Op.POP_TOKEN: doPop(); break;
+			    case Op.NEXT_TOKEN: doNext(); break;
+			    case Op.RESTORE_TOKEN: doRestore(); break;
+			    case Op.PAINT_TOKEN: doPaint(); break;
+			    case Op.PRINT_TOKEN: doPrint(); break;
+			    case Op.PATTERN_TOKEN: doPattern(); break;
+			    case Op.PLOT_TOKEN: doPlot(); break;
+			    case Op.PUT_TOKEN: doPut(); break;
+			    case Op.READ_TOKEN: doRead(); break;
+			    case Op.RETURN_TOKEN: doReturn(); break;
+			    case Op.RUN_TOKEN: doRun(); break;
+			    case Op.SCREEN_TOKEN: doScreen(); break;
+			    case Op.SOUND_TOKEN: doSound(); break;
+			    case Op.CURSOR_TOKEN: doCursor(); break;
+			    case Op.SPRITE_TOKEN: doSprite(); break;
+			    case Op.BITMAP_TOKEN: doBitmap(); break;
+			    case Op.STATS_TOKEN: doStats(); break;
+			    case Op.WRITE_TOKEN: doWrite(); break;
+			    case Op.SCOPE_TOKEN: doScope(); break;
+			    case Op.DESCOPE_TOKEN: doDescope(); break;
+			    case Op.SCROLL_TOKEN: doScroll(); break;
 			    default:
 				    syntax(Messages.INVALID_OP);
 				    break;
@@ -1177,10 +1177,10 @@ namespace CalsaLio
 		    checkEOL();
 		    getNextKeyword();
 
-		    if (Op.getToken(token) == Op.GOSUB)
+		    if (Op.getToken(token) == Op.GOSUB_TOKEN)
 		    {
 			    gosub = true;
-		    } else if (Op.getToken(token) == Op.GOTO)
+		    } else if (Op.getToken(token) == Op.GOTO_TOKEN)
 		    {
 			    gosub = false;
 		    } else {
@@ -1259,11 +1259,11 @@ namespace CalsaLio
 			    d.Name = varname;
 
 			    if (varname.EndsWith("$")) 
-				    d.VariableType = Value.STRING;
+				    d.VariableType = Value.String;
 			    else if (varname.EndsWith("#")) 
-				    d.VariableType = Value.FLOAT;
+				    d.VariableType = Value.Float;
 			    else 
-				    d.VariableType = Value.INTEGER;
+				    d.VariableType = Value.Integer;
 
 			    skipWhiteSpace();
 
@@ -1286,7 +1286,7 @@ namespace CalsaLio
 						    syntax(56);
 				    }
 
-				    d = new Declaration(varname, Value.ARRAY, dims);
+				    d = new Declaration(varname, Value.Array, dims);
 			    }
 
 			    dlist.AddLast(d);
@@ -1344,7 +1344,7 @@ namespace CalsaLio
 
 		    getNextKeyword();
 
-		    if (Op.getToken(token) != Op.TO) syntax(Messages.EXPECTING_TO);
+		    if (Op.getToken(token) != Op.TO_TOKEN) syntax(Messages.EXPECTING_TO);
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1357,7 +1357,7 @@ namespace CalsaLio
 		    {
 			    mark();
 			    getNextKeyword();
-			    if (Op.getToken(token) == Op.STEP)
+			    if (Op.getToken(token) == Op.STEP_TOKEN)
 			    {
 				    increment = doExpression();
 				    skipWhiteSpace();
@@ -1380,7 +1380,7 @@ namespace CalsaLio
 		
 		    mark();
 		    getNextKeyword();
-		    if (Op.getToken(token) != Op.THEN)
+		    if (Op.getToken(token) != Op.THEN_TOKEN)
 		    {
 			    current = markIndex;
 		    }
@@ -1919,7 +1919,7 @@ namespace CalsaLio
 		    mark();
 		    getNextKeyword();
 
-		    if (Op.getToken(token) == Op.NOT)
+		    if (Op.getToken(token) == Op.NOT_TOKEN)
 		    {
 			    skipWhiteSpace();
 			    checkEOL();
@@ -1952,14 +1952,14 @@ namespace CalsaLio
 		    skipWhiteSpace();
 		    int tok = Op.getToken(token);
 
-		    if (isIn(tok, new int[] {Op.AND, Op.OR, Op.EOR}))
+		    if (isIn(tok, new int[] {Op.AND_TOKEN, Op.OR_TOKEN, Op.XOR_TOKEN}))
 		    {
-			    if (tok == Op.AND) 
+			    if (tok == Op.AND_TOKEN) 
 				    lopx.LogicalOp = LogicalExpression.AND;
-			    else if (tok == Op.OR) 
+			    else if (tok == Op.OR_TOKEN) 
 				    lopx.LogicalOp = LogicalExpression.OR;
-			    else if (tok == Op.EOR)
-				    lopx.LogicalOp = LogicalExpression.EOR;
+			    else if (tok == Op.XOR_TOKEN)
+				    lopx.LogicalOp = LogicalExpression.XOR;
 
 			    lopx.Right = logicalExpression();
 			    return lopx;
@@ -1989,7 +1989,7 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 			    checkEOL();
-			    boolx.Relop = Op.OPPAREN;
+			    boolx.Relop = BooleanExpression.BEX_NESTED;
 			    nested = logicalExpression();
 			    boolx.Nested = nested;
 			    skipWhiteSpace();
@@ -1999,7 +1999,7 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 		    } else {
-			    int operator_ = 20;
+			    int operator_ = BooleanExpression.BEX_UNDEFINED;
 
 			    lhs = doExpression();
 			    boolx.Left = lhs;
@@ -2009,20 +2009,20 @@ namespace CalsaLio
 
 			    if (peekch() == Char.Parse("<"))
 			    {
-				    operator_ = Op.LESS;		
+				    operator_ = BooleanExpression.BEX_RELOP_LT;		
 				    getch();
 				    skipWhiteSpace();
 				    checkEOL();
 
 				    if (peekch() == Char.Parse("="))
 				    {
-					    operator_ = Op.LESSEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_LE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
 				    } else if (peekch() == Char.Parse(">"))
 				    {
-					    operator_ = Op.NOTEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_NE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
@@ -2031,46 +2031,46 @@ namespace CalsaLio
 			    } else if (peekch() == Char.Parse(">"))
 			    {
 
-				    operator_ = Op.MORE;
+				    operator_ = BooleanExpression.BEX_RELOP_GT;
 				    getch();
 				    skipWhiteSpace();
 				    checkEOL();
 
 				    if (peekch() == Char.Parse("="))
 				    {
-					    operator_ = Op.MOREEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_GE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
 				    } else if (peekch() == Char.Parse("<"))
 				    {
-					    operator_ = Op.NOTEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_NE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
 				    }
 			    } else if (peekch() == Char.Parse("="))
 			    {
-				    operator_ = Op.EQ;
+				    operator_ = BooleanExpression.BEX_RELOP_EQ;
 				    getch();
 				    skipWhiteSpace();
 				    checkEOL();
 
 				    if (peekch() == Char.Parse("="))
 				    {
-					    operator_ = Op.EQ;
+					    operator_ = BooleanExpression.BEX_RELOP_EQ;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
 				    } else if (peekch() == Char.Parse("<"))
 				    {
-					    operator_ = Op.LESSEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_LE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
 				    } else if (peekch() == Char.Parse(">"))
 				    {
-					    operator_ = Op.MOREEQ;
+					    operator_ = BooleanExpression.BEX_RELOP_GE;
 					    getch();
 					    skipWhiteSpace();
 					    checkEOL();
@@ -2200,7 +2200,7 @@ namespace CalsaLio
 				    getch();
 			    else if (peekch() == Char.Parse("-"))
 			    {
-				    opstack.AddLast(new Shunt(Op.UNARYMINUS));
+				    opstack.AddLast(new Shunt(Shunt.S_UNARY_MINUS));
 				    getch();
 			    }
 
@@ -2267,7 +2267,7 @@ namespace CalsaLio
 
 				    valcount++;
 				    valqueue.AddLast(new Shunt(new Value(arg)));
-				    valqueue.AddLast(new Shunt(Op.ARRAY));
+				    valqueue.AddLast(new Shunt(Shunt.S_MKARRAY));
 				    rangeOK = false;
 			    } else if (peekch() == Char.Parse("("))
 			    {
@@ -2282,7 +2282,7 @@ namespace CalsaLio
 				    if (count > 1)
 				    {
 					    valqueue.AddLast(new Shunt(new Value(count)));
-					    valqueue.AddLast(new Shunt(Op.TUPLE));
+					    valqueue.AddLast(new Shunt(Shunt.S_DEREF));
 				    } else {
 					    valcount++;
 				    }
@@ -2304,21 +2304,21 @@ namespace CalsaLio
 				    switch(operator_)
 				    {
 					    //	BINARY_OPERATORS
-					    case '+': operation = Op.ADD; break;
-					    case '-': operation = Op.SUB; break;
-					    case '*': operation = Op.MUL; break;
-					    case '/': operation = Op.DIV; break;
-					    case '&': operation = 1; break;
-					    case '^': operation = 4; break;
-					    case '|': operation = 3; break;
-					    case '%': operation = Op.MOD; break;
+					    case '+': operation = Shunt.S_PLUS; break;
+					    case '-': operation = Shunt.S_MINUS; break;
+					    case '*': operation = Shunt.S_TIMES; break;
+					    case '/': operation = Shunt.S_DIVIDE; break;
+					    case '&': operation = Shunt.S_BITWISE_AND; break;
+					    case '^': operation = Shunt.S_BITWISE_XOR; break;
+					    case '|': operation = Shunt.S_BITWISE_OR; break;
+					    case '%': operation = Shunt.S_MOD; break;
 					    default: operation = -1; break;
 				    }
 
 				    //	'**' is the exponent operator
 				    if (peekch() == Char.Parse("*")) 
 				    {
-					    operation = Op.EXPO;
+					    operation = Shunt.S_POWER;
 					    getch();
 				    }
 
@@ -2333,7 +2333,7 @@ namespace CalsaLio
 					    int op2 = Shunt.precedence(operation);
 					    bool inner = false;
 
-					    if (operation == Op.UNARYMINUS) 
+					    if (operation == Shunt.S_UNARY_MINUS) 
 					    {
 						    if (op2 < op1)
 							    inner = true;
@@ -2358,14 +2358,14 @@ namespace CalsaLio
 
 				    String idStr = getIdentifier();
 				    Shunt id = new Shunt(idStr);
-				    id.operation = Op.UFUNCTION;
+				    id.operation = Shunt.S_IDENTIFIER;
 
 				    int fn = Op.isFunction(idStr);
 
 				    if (fn > -1)
 				    {
 					    id.functionOpcode = fn;
-					    id.operation = Op.FUNCTION;
+					    id.operation = Shunt.S_FUNCTION;
 				    }
 
 				    skipWhiteSpace();
@@ -2381,7 +2381,7 @@ namespace CalsaLio
 					    checkEOL();
 
 					    //	check to see if we have an empty parameter list
-					    if (id.operation != Op.FUNCTION) id.operation = Op.FCALL;
+					    if (id.operation != Shunt.S_FUNCTION) id.operation = Shunt.S_PARAMETERISED;
 
 					    if (peekch() != Char.Parse(")"))
 					    {
@@ -2418,7 +2418,7 @@ namespace CalsaLio
 						    skipWhiteSpace();
 					    }
 				    }
-				    else if (id.operation == Op.FUNCTION)
+				    else if (id.operation == Shunt.S_FUNCTION)
 				    {
 					    valqueue.AddLast(new Shunt(new Value (0)));
 				    }
@@ -2448,7 +2448,7 @@ namespace CalsaLio
 			    {
 				    //	force remaining values onto stack
 				    valqueue.AddLast(new Shunt(new Value(1)));
-				    valqueue.AddLast(new Shunt(Op.TUPLE));
+				    valqueue.AddLast(new Shunt(Shunt.S_DEREF));
 			    }
 
 			    return;

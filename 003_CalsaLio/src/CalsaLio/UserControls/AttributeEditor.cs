@@ -31,7 +31,7 @@ namespace CalsaLio {
       if (names.Length == 0) {
         stringGrid.Rows.Clear();
       } else {
-        stringGrid.RowCount = names.Length;
+        stringGrid.RowCount = names.Length + 1;
       }
       if (names.Length > 0) {
         int count = 0;
@@ -46,7 +46,7 @@ namespace CalsaLio {
       if (names.Length == 0) {
         boolGrid.Rows.Clear();
       } else {
-        boolGrid.RowCount = names.Length;
+        boolGrid.RowCount = names.Length + 1;
       }
       if (names.Length > 0) {
         int count = 0;
@@ -61,7 +61,7 @@ namespace CalsaLio {
       if (names.Length == 0) {
         longGrid.Rows.Clear();
       } else {
-        longGrid.RowCount = names.Length;
+        longGrid.RowCount = names.Length + 1;
       }
       if (names.Length > 0) {
         int count = 0;
@@ -76,7 +76,7 @@ namespace CalsaLio {
       if (names.Length == 0) {
         doubleGrid.Rows.Clear();
       } else {
-        doubleGrid.RowCount = names.Length;
+        doubleGrid.RowCount = names.Length + 1;
       }
       if (names.Length > 0) {
         int count = 0;

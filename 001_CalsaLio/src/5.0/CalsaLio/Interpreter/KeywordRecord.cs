@@ -19,5 +19,7 @@ namespace CalsaLio
             this.token = token;
             this.help = help;
         }
+
+        public KeywordRecord(string name, int token) : this(name, token, null) { }
     } // end KeywordRecord
 }

@@ -12,14 +12,14 @@ namespace CalsaLio.Statements
 
         public Cursor(Expression xCoord, Expression yCoord)
         {
-            setPrimaryOp(65);
+            setPrimaryOp(Op.CURSOR_TOKEN);
             this.xCoord = xCoord;
             this.yCoord = yCoord;
         }
 
         public Cursor()
         {
-            setPrimaryOp(65);
+            setPrimaryOp(Op.CURSOR_TOKEN);
         }
 
         public override string toString()

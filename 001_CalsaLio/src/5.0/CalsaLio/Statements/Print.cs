@@ -18,7 +18,7 @@ namespace CalsaLio.Statements
         /// </summary>
         public Print()
         {
-            setPrimaryOp(7);
+            setPrimaryOp(Op.PRINT_TOKEN);
             newLineAtEnd = true;
             expressions = null;
         } // end constructor
@@ -28,7 +28,7 @@ namespace CalsaLio.Statements
         /// </summary>
         public Print(bool newLineAtEnd, LinkedList<Expression> expressions)
         {
-            setPrimaryOp(7);
+            setPrimaryOp(Op.PRINT_TOKEN);
             this.newLineAtEnd = newLineAtEnd;
             this.expressions = expressions;
         } // end constructor

@@ -18,7 +18,7 @@ namespace CalsaLio.Statements
             filename = null;
             statsVector = null;
             numDimensions = null;
-            setPrimaryOp(40);
+            setPrimaryOp(Op.STATS_TOKEN);
         }
 
         public Stats(Expression filename, Expression statsVector, Expression numDimensions)
@@ -26,7 +26,7 @@ namespace CalsaLio.Statements
             this.filename = filename;
             this.statsVector = statsVector;
             this.numDimensions = numDimensions;
-            setPrimaryOp(40);
+            setPrimaryOp(Op.STATS_TOKEN);
         }
 
         //---------------------------------------------------------------------

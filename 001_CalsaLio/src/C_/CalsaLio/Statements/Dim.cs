@@ -16,12 +16,12 @@ namespace CalsaLio.Statements
 		public Dim( )
 		{
             declarations = null;
-            base.setPrimaryOp( 1 );
+            base.setPrimaryOp( Op.DIM_TOKEN );
 		}
 
         public Dim( LinkedList<Declaration> declarations )
         {
-            base.setPrimaryOp( 1 );
+            base.setPrimaryOp( Op.DIM_TOKEN );
             this.declarations = declarations;
         }
 		

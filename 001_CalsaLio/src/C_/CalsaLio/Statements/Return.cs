@@ -4,7 +4,7 @@ namespace CalsaLio.Statements
 	{
         public Return()
         {
-            base.setPrimaryOp( 5 );
+            base.setPrimaryOp( Op.RETURN_TOKEN );
         }
 		
 		public override string toString()

@@ -42,7 +42,7 @@ namespace CalsaLio.Statements
 
 		public Sprite( )
 		{
-            base.setPrimaryOp( 53 );
+            base.setPrimaryOp( Op.SPRITE_TOKEN );
 
             screenId = null;
             spriteId = null;
@@ -54,7 +54,7 @@ namespace CalsaLio.Statements
         public Sprite( Expression screenId, Expression spriteId, Expression x, 
             Expression y, Expression layer )
 		{
-            base.setPrimaryOp( 53 );
+            base.setPrimaryOp( Op.SPRITE_TOKEN );
 
             this.screenId = screenId;
             this.spriteId = spriteId;

@@ -1,0 +1,21 @@
+using System;
+using CalsaLio;
+
+namespace CalsaLio.Statements {
+    /**
+     * the CONT statement
+     */
+    public class Cont : LineUnit {
+
+        // toString
+        public override string toString() {
+            String str = "CONT";
+            return str;
+        }
+
+        // no args
+        public Cont() {
+            this.setPrimaryOp(Op.CONT_TOKEN);
+        }
+    }
+}
