@@ -292,6 +292,7 @@ namespace CalsaLio.Tests {
                 Assert.Equal("width=300 height=200 x=10 y=20", a.getString("full.log.size"));
             }
         }
+
         [Fact]
         public void AttributeEditorSaveKeepsTheLastSettingOfEachType() {
             AttributeManager a = new AttributeManager();
