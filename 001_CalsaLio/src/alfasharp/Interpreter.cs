@@ -1118,7 +1118,7 @@ namespace CalsaLio
 				loader = Assembly.LoadFrom(filePath);
 				if( ( loader.GetExportedTypes()[0] ).Name.Equals( pluginName ) )
 				{
-					plugin = (TorlafenBasicPlugin) loader.CreateInstance( pluginName );
+					plugin = (TorlafenBasicPlugin) loader.CreateInstance( loader.GetExportedTypes()[0].FullName );
 				}
 				else
 				{
@@ -5881,6 +5881,7 @@ namespace CalsaLio
       theTo = evaluateExpression( toExp ).deepCopy();
 
 			if( theFrom.getType() != theTo.getType() ) Env.error( 68 );
+			if( stepExpression == null && theFrom.isFloat() ) theStep = new Value( 1.0f );
 			if( theFrom.getType() != theStep.getType() ) Env.error( 187 );
 
 			if( !theFrom.isNumber() ) Env.error( 71 );

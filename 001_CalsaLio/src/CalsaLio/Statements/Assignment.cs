@@ -60,7 +60,7 @@ namespace CalsaLio.Statements {
             else {
                 String str = "LET " + this.var + "( ";
                 for (int i = 0; i < this.indices.Count; i++) {
-                    str += this.indices.ElementAt(i);
+                    str += this.indices.ElementAt(i).toString();
                     if (i < this.indices.Count - 1) str += ", ";
                 }
                 str = str + " ) = " + this.exp.toString();

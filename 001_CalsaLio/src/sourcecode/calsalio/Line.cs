@@ -881,6 +881,7 @@ namespace CalsaLio
 		    {
 			    Print p = new Print();
 			    p.NewLineAtEnd = false;
+			    getch();
 			    units.AddLast(p);
 			    return;
 		    }
