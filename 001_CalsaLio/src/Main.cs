@@ -184,7 +184,7 @@ namespace CalsaLio
             }
             for (int i = 0; i < programs.Length; i++)
             {
-                if (interp.loadProgram (programs[i])) interp.run(false);
+                if (interp.loadProgram (System.IO.Path.GetFullPath (programs[i]))) interp.run(false);
                 else Output.warning ("Unable to load " + programs[i]);
 
             }

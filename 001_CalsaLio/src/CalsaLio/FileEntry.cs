@@ -84,12 +84,12 @@ namespace CalsaLio
                     this.theFile.Delete();
                     this.theFile.Create().Close();
                 }
-                this.writeInterface = new StreamWriter(fileName);
+                this.writeInterface = new StreamWriter(new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
             }
 
             // try to create the read interface
             this.endFound = false;
-            this.readInterface = new StreamReader(fileName);
+            this.readInterface = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
             // done
         }

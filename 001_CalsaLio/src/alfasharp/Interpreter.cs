@@ -3603,6 +3603,8 @@ namespace CalsaLio
 		{
 			if( captureFile != null )
 			{
+				captureFile.Write( shellOutputString + shellErrorString );
+				shellOutputString = shellErrorString = "";
 				closeCaptureFile();
 			}
 		}
@@ -3670,7 +3672,7 @@ namespace CalsaLio
           args = Tools.copyArray<string>(args, args.Length - 1);
         }
       }
-      else if (args.Length > 2)
+      if (args.Length > 2)
       {
         if( args[args.Length-2].Equals(">"))
         {
@@ -5159,7 +5161,7 @@ namespace CalsaLio
 			
       int ey = y2.getInteger();
 			
-      if( mode > 0 )
+      if( mode > 0 && mode < 4 )
 			{
         int temp;
 				
@@ -5483,7 +5485,6 @@ namespace CalsaLio
 			
       String qualified = Path.Combine( defaultPath, afile );
 
-      if (!FileOperations.isDirectory(qualified))
       {
         if (FileOperations.isExecutable(qualified))
         {
@@ -5514,7 +5515,7 @@ namespace CalsaLio
         {
           localStats[5] = 1;
         }
-        localStats[6] = qualified.Length;
+        if (FileOperations.isFile(qualified)) localStats[6] = (int)new FileInfo(qualified).Length;
       }
 
       numArrayVal = Value.createArrayOfInteger(localStats);
@@ -6760,7 +6761,7 @@ namespace CalsaLio
 				{
           var now = spriteTable.get( spriteId.getInteger() );
 
-          var bm = now.bitmap;
+          var bm = now?.bitmap;
 
 					if( bm == null )
 					{
@@ -6769,7 +6770,7 @@ namespace CalsaLio
 					gs.setSprite( bm, image_x.getInteger(), image_y.getInteger(), image_z.getInteger() );
 				}
 			}
-			catch
+			catch( Exception e ) when( !( e is TorlafenBasicException ) )
 			{
 				Env.error( 175 );
 			}
@@ -6802,7 +6803,7 @@ namespace CalsaLio
 
 			var now = bitmapTable.get(bitmapId.getInteger());
 
-			Bitmap mm = now.bitmap;
+			Bitmap mm = now?.bitmap;
 
 			if( mm == null )
 			{

@@ -847,6 +847,8 @@ namespace CalsaLio
             minl = (int)rect.Left;
             maxl = (int)rect.Right;
             int newColor = color | unchecked((int)0xFF000000);
+            transformGraphics.ResetTransform();
+            transformGraphics.Clear(Color.Black);
             if (rotate)
             {
                 transformGraphics.TranslateTransform(x, y);
@@ -885,7 +887,7 @@ namespace CalsaLio
                 for (int yi = mint; yi <= maxt; yi++)
                 {
                     Color absC = transformImage.GetPixel(xi, yi);
-                    if ((absC.ToArgb() & 0x00FFFFFF) == (Color.White.ToArgb() & 0x00FFFFFF))
+                    if (absC.G > 127)   // white; Mono draws text anti-aliased despite SingleBitPerPixel
                     {
                         if (mode > 0)
                         {
