@@ -1,17 +1,18 @@
-using System;
+using System.Windows.Forms;
 
 namespace CalsaLio
 {
     /// <summary>
-    /// The About box: RenroNor's InfoWindow (read-only text and a Dismiss button that
-    /// hides it, which ends ShowDialog) showing Env.aboutInfoString.
+    /// The About box: RenroNor's InfoWindow showing Env.aboutInfoString.
     /// </summary>
     public class TorlafenBasicAboutBox : RenroNor.InfoWindow
     {
         public TorlafenBasicAboutBox()
         {
             Text = "About CalsaLio";
-            Controls["infoArea"].Text = Env.aboutInfoString + "\r\n\r\nA Torlafen BASIC interpreter.\r\n";
+            Controls["infoArea"].Text = Env.aboutInfoString;
+            // Dismiss ends ShowDialog with a result: after a bare Hide() Mono leaves the console disabled
+            ((Button)Controls["dismissButton"]).DialogResult = DialogResult.OK;
         }
     }
 }

@@ -339,7 +339,7 @@ namespace CalsaLio {
         /// <param name="str">The program to edit.</param>
         /// <returns>The edited program.</returns>
         public string editProgram(string str) {
-            return "";
+            return null;
         }
 
         /// <summary>

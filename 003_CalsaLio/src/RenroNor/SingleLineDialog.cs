@@ -26,6 +26,7 @@ namespace RenroNor {
             Text = title;
             promptLabel.Text = prompt;
             inputText.Text = initial;
+            ActiveControl = inputText;
             return ShowDialog(owner) == DialogResult.OK ? inputText.Text : null;
         }
 

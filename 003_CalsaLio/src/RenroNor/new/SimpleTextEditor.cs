@@ -264,7 +264,7 @@ namespace RenroNor
                     filename = Path.GetFileName(fullname);
 
                     // Open it for writing.
-                    StreamWriter writer = new StreamWriter(new FileStream(fullname, FileMode.OpenOrCreate, FileAccess.Write));
+                    StreamWriter writer = new StreamWriter(new FileStream(fullname, FileMode.Create, FileAccess.Write));
 
                     // Dump everything to the file.
                     writer.Write(editorText.Text);
@@ -361,7 +361,7 @@ namespace RenroNor
 
             // Possibly save contents.
             saveIfNeeded();
-            editorText.Clear();
+            DialogResult = DialogResult.OK; // ends ShowDialog; closing runs saveIfNeeded again, so the text stays
             filename = "";
 
             // And no subsequent screen updates please.
