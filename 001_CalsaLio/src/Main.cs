@@ -140,7 +140,7 @@ namespace CalsaLio
                     t.SetApartmentState (ApartmentState.STA);
                     t.Start (attrs);
                     while (fullConsole == null) Thread.Sleep (100);
-                    while (!fullConsole.Visible || !fullConsole.IsHandleCreated) Thread.Sleep (100);
+                    while (!fullConsole.Visible || !fullConsole.InvokeRequired) Thread.Sleep (100);
                     fullConsole.setInterpreter (interp);
                 }
                 else if (cmdOpts == CommandOptions.LITE || (cmdOpts == CommandOptions.NONE && attrs.getString ("default.gui", "console").ToLower().Equals ("lite")))
@@ -149,7 +149,7 @@ namespace CalsaLio
                     t.SetApartmentState (ApartmentState.STA);
                     t.Start (attrs);
                     while (liteConsole == null) Thread.Sleep (100);
-                    while (!liteConsole.Visible || !liteConsole.IsHandleCreated) Thread.Sleep (100);
+                    while (!liteConsole.Visible || !liteConsole.InvokeRequired) Thread.Sleep (100);
                     liteConsole.setInterpreter (interp);
                 }
                 else if (cmdOpts == CommandOptions.MICRO || (cmdOpts == CommandOptions.NONE && attrs.getString ("default.gui", "console").ToLower().Equals ("micro")))
@@ -158,7 +158,7 @@ namespace CalsaLio
                     t.SetApartmentState (ApartmentState.STA);
                     t.Start (attrs);
                     while (microConsole == null) Thread.Sleep (100);
-                    while (!microConsole.Visible || !microConsole.IsHandleCreated) Thread.Sleep (100);
+                    while (!microConsole.Visible || !microConsole.InvokeRequired) Thread.Sleep (100);
                     microConsole.setInterpreter (interp);
                 }
             }

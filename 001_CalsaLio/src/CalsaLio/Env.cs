@@ -1042,7 +1042,7 @@ namespace CalsaLio
                     if (!original)
                         resultLine = lines.ElementAt(i).toString();
                     else
-                        resultLine = lines.ElementAt(i).getLineNumber() + " " + lines.ElementAt(i).getOriginalText();
+                        resultLine = lines.ElementAt(i).getLineNumber() + " " + lines.ElementAt(i).getOriginalText().TrimStart();
                     result += resultLine + "\r\n";
                 }
             }

@@ -756,7 +756,7 @@ namespace CalsaLio
 
 					Output.debug( "Cleanup after program completion", 3 );
 					resetUserInterrupt();
-					if( !interactive )			// Running without args
+					if( !interactive && runtimeStack.Size == 0 )			// Running without args
 					{
 						break;
 					}
