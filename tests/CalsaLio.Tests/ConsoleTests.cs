@@ -12,7 +12,8 @@ namespace CalsaLio.Tests
 {
     /**
      * The three Windows Forms consoles, their windows and dialogs and the settings they keep, under Xvfb.
-     * The settings start from Main's defaults, as CalsaLio.exe writes them at `quit.
+     * In-process tests start from Main's defaults, as CalsaLio.exe writes them at `quit, and read lines
+     * from a console on a thread of their own, as the interpreter does.
      */
     public class ConsoleTests
     {
@@ -30,7 +31,7 @@ namespace CalsaLio.Tests
             return new AttributeManager(file);
         }
 
-        // make() runs on a new STA thread with a message loop, as Main does; the form comes back once it can be invoked
+        // make() runs on a new STA thread with a message loop, as in Main; the form comes back once it can be invoked
         static T Show<T>(Func<T> make) where T : Form
         {
             T form = null;
@@ -38,7 +39,7 @@ namespace CalsaLio.Tests
             gui.SetApartmentState(ApartmentState.STA);
             gui.IsBackground = true;
             gui.Start();
-            while (form == null || !form.Visible || !form.InvokeRequired) Thread.Sleep(50);
+            Wait(() => form != null && form.Visible && form.InvokeRequired);
             return form;
         }
 
@@ -48,27 +49,23 @@ namespace CalsaLio.Tests
 
         static T On<T>(Control c, Func<T> f) { return (T)c.Invoke(f); }
 
-        static Thread Run(Interpreter interp, string program)
+        static void Wait(Func<bool> done)
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, program);
-            Assert.True(interp.loadProgram(file));
-            Thread t = new Thread(() => interp.run(false));
-            t.IsBackground = true;
-            t.Start();
-            return t;
+            for (int i = 0; !done(); i++)
+            {
+                if (i > 500) throw new TimeoutException();
+                Thread.Sleep(20);
+            }
         }
 
-        // waits for the console to ask for a line, types text after the prompt, presses the keys and waits for the line to go
-        static void Type(ConsoleFull c, string text, params Keys[] keys)
+        // reads a line on another thread, as the interpreter does, while the text and keys are typed after the prompt
+        static string Read(ConsoleFull c, string text, params Keys[] keys)
         {
-            while (!(bool)Get(c, "waitingForInput")) Thread.Sleep(20);
-            Key(c, text, keys);
-            while ((bool)Get(c, "waitingForInput")) Thread.Sleep(20);
-        }
-
-        static void Key(ConsoleFull c, string text, params Keys[] keys)
-        {
+            string line = null;
+            Thread reader = new Thread(() => line = c.readLine());
+            reader.IsBackground = true;
+            reader.Start();
+            Wait(() => (bool)Get(c, "waitingForInput"));
             RichTextBox area = (RichTextBox)Get(c, "consoleArea");
             MethodInfo keyDown = typeof(ConsoleFull).GetMethod("consoleArea_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
             c.Invoke(new MethodInvoker(() =>
@@ -76,30 +73,170 @@ namespace CalsaLio.Tests
                 area.AppendText(text);
                 foreach (Keys k in keys) keyDown.Invoke(c, new object[] { area, new KeyEventArgs(k) });
             }));
+            Assert.True(reader.Join(10000));
+            return line;
         }
 
         [Fact]
-        public void FullConsoleTakesTypedLinesHistoryMacrosAndEscapeAndPrintsInItsColours()
+        public void EachConsoleRunsAProgramAndSavesTheSettingsAtQuit()
         {
-            AttributeManager a = Settings("string full.macro.f5 = \"MAC\\n\"\n");
-            ConsoleFull c = Show(() => new ConsoleFull(a));
-            Interpreter interp = new Interpreter(a);
-            interp.setIOObject(c);
-            c.setInterpreter(interp);
-            Thread run = Run(interp, "10 INPUT A$\n20 PRINT A$ + \"!\"\n30 INPUT A$\n40 PRINT A$ + \"?\"\n50 INPUT A$\n60 PRINT A$ + \"#\"\n70 GOTO 70\n");
-            Type(c, "hello", Keys.Return);
-            Type(c, "", Keys.Up, Keys.Return);
-            Type(c, "", Keys.F5);
-            Thread.Sleep(300);
-            Key(c, "", Keys.Escape);
-            Assert.True(run.Join(10000));
-            Assert.True(Run(interp, "10 GOTO 99\n").Join(10000));
-            RichTextBox area = (RichTextBox)Get(c, "consoleArea");
-            Func<string, int> colour = s => On(c, () => { area.Find(s); return area.SelectionColor.ToArgb(); });
-            Assert.Equal(Color.Black.ToArgb(), colour("hello!\nhello?\nMAC#\n"));
-            Assert.Equal(Color.Blue.ToArgb(), colour("User stopped execution"));
-            Assert.Equal(Color.Red.ToArgb(), colour("Runtime Error"));
-            End(c);
+            foreach (string[] run in new[] { new[] { "full", "", "full" }, new[] { "lite", "", "lite" }, new[] { "", "string default.gui = \"micro\"\n", "micro" } })
+            {
+                string home = Basic.Home(run[1]);
+                string output = Basic.Run("10 A$ = SHELL$(\"options set test.ran yes\")\n20 A$ = SHELL$(\"quit\")\n", "", home, run[0]);
+                string settings = File.ReadAllText(Path.Combine(home, ".config", "calsalio.cfg"));
+                Assert.Contains("string test.ran = \"yes\"", settings);
+                Assert.Contains("string " + run[2] + ".size = \"width=", settings);
+                Assert.Equal(1, settings.Split('\n').Count(l => l.Contains(".size = \"width=")));
+                Assert.Contains("long full.size.history = \"10\"", settings);
+                Assert.DoesNotContain("rror", output);
+            }
+        }
+
+        [Fact]
+        public void FullConsoleReadsTypedLinesWithHistoryMacrosAndInterruptsAndPrintsInItsColours()
+        {
+            ConsoleFull c = Show(() => new ConsoleFull(Settings("string full.macro.f5 = \"PRINT \"MAC\"\\n\"\n")));
+            try
+            {
+                c.printText("Ready > ");
+                Assert.Equal("PRINT 6*7", Read(c, "PRINT 6*7", Keys.Return));
+                c.printText("42\r\n");
+                Assert.Equal("PRINT 6*7", Read(c, "", Keys.Up, Keys.Return));
+                Assert.Equal("PRINT \"MAC\"", Read(c, "", Keys.F5));
+                Read(c, "", Keys.Escape);
+                Assert.True(c.isEscapePressed());
+                Read(c, "", Keys.Pause);
+                Assert.True(c.isBreakPressed());
+                c.printError("an error\r\n");
+                c.printDebug("a diagnostic\r\n");
+                RichTextBox area = (RichTextBox)Get(c, "consoleArea");
+                Func<string, int> colour = s => On(c, () => { area.Select(area.Find(s), s.Length); return area.SelectionColor.ToArgb(); });
+                Assert.Equal(Color.Black.ToArgb(), colour("42"));
+                Assert.Equal(Color.Red.ToArgb(), colour("an error"));
+                Assert.Equal(Color.Blue.ToArgb(), colour("a diagnostic"));
+            }
+            finally
+            {
+                End(c);
+            }
+        }
+
+        [Fact]
+        public void MicroConsoleKeepsACharacterGridWithCursorScrollAndChangedPatternsAndCannotEdit()
+        {
+            ConsoleMicro m = Show(() => new ConsoleMicro(Settings()));
+            try
+            {
+                m.printText("AB\r\nCD");
+                m.setCursor(5, 3);
+                m.printText("X");
+                m.scroll(1);
+                char[,] screen = (char[,])Get(m, "screen");
+                Assert.Equal("CDX", "" + screen[0, 0] + screen[1, 0] + screen[5, 2]);
+                Assert.Equal(new[] { 60, 30 }, new[] { m.columns(), m.rows() });
+                CharManager.hashCharTableChar(65, "ff00000000000000");
+                Color[] pixels = On(m, () => { Bitmap a = ((Bitmap[])Get(m, "characters"))[65]; return new[] { a.GetPixel(0, 0), a.GetPixel(0, 2) }; });
+                Assert.Equal(new[] { Color.Black.ToArgb(), Color.LightGreen.ToArgb() }, pixels.Select(p => p.ToArgb()));
+                Assert.Null(m.editProgram("10 PRINT 1"));
+            }
+            finally
+            {
+                CharManager.hashCharTableChar(65, CharManager.defaultCharTable[65]);
+                End(m);
+            }
+        }
+
+        [Fact]
+        public void DialogsEndWithTheirResultsAndLeaveTheConsoleEnabled()
+        {
+            AttributeManager a = Settings();
+            Form console = Show(() => new Form());
+            try
+            {
+                object[] r = On(console, () =>
+                {
+                    SimpleTextEditor editor = new SimpleTextEditor(a, "full.editor");
+                    editor.loadTransientText("10 PRINT 1");
+                    editor.Shown += (s, e) => { ((TextBox)Get(editor, "editorText")).Text = "10 PRINT 2"; ((ToolStripMenuItem)Get(editor, "closeToolStripMenuItem")).PerformClick(); };
+                    editor.ShowDialog();
+                    bool enabled = console.Enabled;
+                    TorlafenBasicAboutBox about = new TorlafenBasicAboutBox();
+                    about.Shown += (s, e) => ((Button)about.Controls["dismissButton"]).PerformClick();
+                    about.ShowDialog();
+                    ConsoleFullOptions options = new ConsoleFullOptions();
+                    Font font = new Font("Courier New", 12);
+                    options.setup(font, font, font, Color.Black, Color.Red, Color.Blue, Color.White, 0, 100, "", "", "", "PRINT 8\\n");
+                    options.Shown += (s, e) => options.AcceptButton.PerformClick();
+                    return new object[] { editor.TransientText, enabled, about.Controls["infoArea"].Text, console.Enabled,
+                        options.ShowDialog(), options.NormalFont, options.ErrorColor, options.HistorySize, options.BufferSize, options.F8MacroText };
+                });
+                Assert.Equal(new object[] { "10 PRINT 2", true, Env.aboutInfoString, true, DialogResult.OK, r[5], Color.Red, 1, 100, "PRINT 8\\n" }, r);
+            }
+            finally
+            {
+                End(console);
+            }
+        }
+
+        [Fact]
+        public void ModelessWindowsHideOnCloseAndTheObserverListsTheAnnouncedVariables()
+        {
+            AttributeManager a = Settings();
+            DefaultObserver observer = Show(() => new DefaultObserver(a, "full.observer"));
+            try
+            {
+                observer.changed("A", new Value(5));
+                observer.changed("B", new Value("x"));
+                observer.changed("A", new Value(7));
+                observer.changed("C", new Value(1));
+                observer.changed("C", null);
+                ListView list = (ListView)Get(observer, "variableList");
+                Assert.Equal("A=7 B=x", On(observer, () => string.Join(" ", list.Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text))));
+                observer.changed(null, null);
+                Assert.Equal(0, On(observer, () => list.Items.Count));
+                BASICHelp help = On(observer, () => new BASICHelp(a, "help"));
+                Assert.Contains(Op.helpString("PRINT", false), On(observer, () => help.Controls[0].Text));
+                foreach (Form f in new Form[] { observer, help })
+                {
+                    Assert.Equal("hidden, shown again", On(observer, () =>
+                    {
+                        f.Show();
+                        f.Close();
+                        string state = f.IsDisposed || f.Visible ? "closed" : "hidden";
+                        f.Show();
+                        return state + (f.Visible ? ", shown again" : "");
+                    }));
+                }
+                Assert.Equal("width=400 height=360", a.getString("full.observer.size").Substring(0, 20));
+            }
+            finally
+            {
+                End(observer);
+            }
+        }
+
+        [Fact]
+        public void ConsolesKeepTheirWindowPlaceThroughTheSettingsFile()
+        {
+            foreach (string p in new[] { "full", "lite", "micro" })
+            {
+                Func<AttributeManager, Form> open = s => p == "full" ? new ConsoleFull(s) : p == "lite" ? (Form)new ConsoleLite(s) : new ConsoleMicro(s);
+                AttributeManager a = Settings("string " + p + ".size = \"width=500 height=400 x=20 y=30\"\n");
+                using (Form first = open(a))
+                {
+                    Assert.Equal(new Point(20, 30), first.Location);
+                    first.Location = new Point(40, 50);
+                    first.Size = new Size(520, 380);
+                    ((PersistableStateInterface)first).persistWindowState();
+                    a.writeAttributes();
+                    using (Form again = open(new AttributeManager(a.Filename)))
+                    {
+                        Assert.Equal(new Point(40, 50), again.Location);
+                        if (p != "micro") Assert.Equal(new Size(520, 380), again.Size);
+                    }
+                }
+            }
         }
     }
 }
