@@ -17,13 +17,19 @@ namespace CalsaLio
         private TextBox[] macros = new TextBox[4];
         private TableLayoutPanel table = new TableLayoutPanel();
 
-        public ConsoleFullOptions()
+        public ConsoleFullOptions() : this(true)
+        {
+        }
+
+        /** full false leaves out the error and diagnostic rows and the macros (the Lite console's dialog). */
+        protected ConsoleFullOptions(bool full)
         {
             table.ColumnCount = 2;
             string[] names = { "Normal", "Error", "Diagnostic", "Background" };
             for (int i = 0; i < 4; i++)
             {
                 int n = i;
+                if (!full && (n == 1 || n == 2)) continue;
                 Button font = button(names[n] + " font...", DialogResult.None);
                 font.Click += delegate { FontDialog d = new FontDialog(); d.Font = fonts[n]; if (d.ShowDialog(this) == DialogResult.OK) fonts[n] = d.Font; };
                 Button colour = button(names[n] + " colour...", DialogResult.None);
@@ -38,9 +44,9 @@ namespace CalsaLio
             {
                 macros[i] = new TextBox();
                 macros[i].Width = 300;
-                addRow(label("F" + (i + 5) + " macro"), macros[i]);
+                if (full) addRow(label("F" + (i + 5) + " macro"), macros[i]);
             }
-            addRow(label("A macro ending in \\n also submits the line"), new Label());
+            if (full) addRow(label("A macro ending in \\n also submits the line"), new Label());
             Button ok = button("OK", DialogResult.OK), cancel = button("Cancel", DialogResult.Cancel);
             addRow(ok, cancel);
             table.AutoSize = true;
