@@ -38,17 +38,8 @@ namespace CalsaLio.Statements
         // toString
         public override string toString()
         {
-            String str = "CLEAR";
-            if (identifiers != null && identifiers.Count > 0)
-            {
-                str += " ";
-                for (int i = 0; i < identifiers.Count; i++)
-                {
-                    str += identifiers.ElementAt(i);
-                    if (i < identifiers.Count - 1) str += ", ";
-                }
-            }
-            return str;
+            if (identifiers == null || identifiers.Count == 0) return "CLEAR";
+            return "CLEAR " + String.Join(", ", identifiers);
         }
     }
 }

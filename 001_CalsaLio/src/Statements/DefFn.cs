@@ -54,15 +54,7 @@ namespace CalsaLio.Statements
         {
             String str = "DEFFN " + lambdaFunction;
             if (lambdaNames != null && lambdaNames.Count > 0)
-            {
-                str += "(";
-                for (int i = 0; i < lambdaNames.Count; i++)
-                {
-                    str += lambdaNames.ElementAt(i);
-                    if (i < lambdaNames.Count - 1) str += ", ";
-                }
-                str += ")";
-            }
+                str += "(" + String.Join(", ", lambdaNames) + ")";
             str += " = " + lambdaExpression.toString();
             return str;
         }

@@ -41,12 +41,7 @@ namespace CalsaLio.Statements
         {
             String str = "PUT " + this.handle.toString();
             if (this.expressions != null)
-            {
-                for (int i = 0; i < this.expressions.Count; i++)
-                {
-                    str += ", " + this.expressions.ElementAt(i).toString();
-                }
-            }
+                str += String.Concat(this.expressions.Select(e => ", " + e.toString()));
             return str;
         }
     }
