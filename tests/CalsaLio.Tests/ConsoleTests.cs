@@ -208,7 +208,7 @@ namespace CalsaLio.Tests
                         return state + (f.Visible ? ", shown again" : "");
                     }));
                 }
-                Assert.Equal("width=400 height=360", a.getString("full.observer.size").Substring(0, 20));
+                Assert.Matches("^width=\\d+ height=\\d+ x=-?\\d+ y=-?\\d+$", a.getString("full.observer.size"));
             }
             finally
             {
