@@ -38,7 +38,7 @@ namespace CalsaLio.Tests
             var err = p.StandardError.ReadToEndAsync();
             string output = p.StandardOutput.ReadToEnd();
             if (!p.WaitForExit(60000)) p.Kill();
-            return output + err.Result;
+            return (output + err.Result).Replace("\r", "");
         }
     }
 }

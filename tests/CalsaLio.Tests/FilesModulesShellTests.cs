@@ -8,11 +8,6 @@ namespace CalsaLio.Tests
      */
     public class FilesModulesShellTests
     {
-        static string Run(string program, string input = "", string home = null)
-        {
-            return Basic.Run(program, input, home).Replace("\r", "");
-        }
-
         static string Read(string home, string name)
         {
             return File.ReadAllText(Path.Combine(home, name)).Replace("\r", "");
@@ -21,7 +16,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void FilesAreWrittenReadStatedListedAndErased()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 H = OPEN(\"t.txt\", 14) : PUT H, \"one\", 2 : CLOSE H\n20 H = OPEN(\"t.txt\", 1)\n" +
                 "30 IF EOF(H) = 1 THEN GOTO 50\n40 PRINT GET(H) : GOTO 30\n" +
                 "50 CLOSE H : STATS \"t.txt\", S, N : PRINT S, N : STATS \".\", S, N : PRINT S\n" +
@@ -34,7 +29,7 @@ namespace CalsaLio.Tests
         public void FileModesKeepTruncateCreateAndRefuseAsTheirFlagsSay()
         {
             string home = Basic.Home();
-            string output = Run(null,
+            string output = Basic.Run(null,
                 "H = OPEN(\"m.txt\", 6) : PUT H, \"a\" : CLOSE H\n" +
                 "H = OPEN(\"m.txt\", 2) : PRINT GET(H) : PUT H, \"b\" : CLOSE H\n" +
                 "H = OPEN(\"m.txt\", 1) : PRINT GET(H), GET(H), EOF(H) : CLOSE H\n" +
@@ -53,7 +48,7 @@ namespace CalsaLio.Tests
         {
             string home = Basic.Home();
             File.WriteAllText(Path.Combine(home, "lib.bas"), "10 PRINT \"lib10\"\n20 PRINT \"lib20\"\n");
-            string output = Run(
+            string output = Basic.Run(
                 "10 M = MODULE() : N = MODULE(\"lib.bas\") : PRINT M, N\n20 MODULE N : MODULE N, 20\n" +
                 "30 E$ = INJECT$(M, \"10 PRINT 7 * 6\") : PRINT \"[\" + E$ + \"]\" : MODULE M\n" +
                 "40 PRINT INJECT$(M, \"20 PRINT 1 2\")\n50 SAVE M, \"saved.bas\" : LOAD 5, \"saved.bas\" : MODULE 5\n" +
@@ -67,7 +62,7 @@ namespace CalsaLio.Tests
         public void SaveAndLoadKeepTheProgramTextAsTyped()
         {
             string home = Basic.Home();
-            Run(null, "10 PRINT \"x\"\n20  A(1) = 2\n`save a.bas\n`load a.bas\n`save b.bas\nLOAD 2, \"b.bas\" : SAVE 2, \"c.bas\"\n`quit\n", home);
+            Basic.Run(null, "10 PRINT \"x\"\n20  A(1) = 2\n`save a.bas\n`load a.bas\n`save b.bas\nLOAD 2, \"b.bas\" : SAVE 2, \"c.bas\"\n`quit\n", home);
             Assert.Equal("10 PRINT \"x\"\n20 A(1) = 2\n", Read(home, "a.bas"));
             Assert.Equal(Read(home, "a.bas"), Read(home, "b.bas"));
             Assert.Equal(Read(home, "a.bas"), Read(home, "c.bas"));
@@ -78,11 +73,11 @@ namespace CalsaLio.Tests
         {
             string program = "10 REM @@debug 1\n20 REM @@debug\n30 ' @@requires CLS CURSOR\n40 REM @@minver 0\n50 PRINT \"ok\"\n" +
                 "60 REM @@debug 0\n70 REM @@requires graphics\n";
-            string output = Run(program);
+            string output = Basic.Run(program);
             Assert.Contains("Debug level: 1\n", output);
             Assert.Contains("ok\n", output);
             Assert.Contains("[Runtime Error] Line:70, Statement:0 A required feature is not supported by this console : graphics", output);
-            Assert.Contains("This version of CalsaLio is too low to run this program", Run("10 REM @@minver 99\n20 PRINT \"no\"\n"));
+            Assert.Contains("This version of CalsaLio is too low to run this program", Basic.Run("10 REM @@minver 99\n20 PRINT \"no\"\n"));
             output = Basic.Run(program, "", Basic.Home("bool default.pragmas = \"False\"\n"));
             Assert.DoesNotContain("Debug", output);
             Assert.DoesNotContain("Error", output);
@@ -94,7 +89,7 @@ namespace CalsaLio.Tests
             string home = Basic.Home();
             File.WriteAllText(Path.Combine(home, "m.bas"), "200 PRINT \"merged\"\n");
             File.WriteAllText(Path.Combine(home, "free.txt"), "PRINT \"free\"\n");
-            string output = Run(null,
+            string output = Basic.Run(null,
                 "10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\n30 PRINT \"thirty\"\n`list 10-20\n`dlist 20\n`renum 100 10\n`delete 120\n`list\n" +
                 "`save p.bas\n`new\n`list\n`load p.bas\n`merge m.bas\n`list\nRUN\n`run p.bas\n`freeload free.txt\n`list\n`freerun free.txt\n" +
                 "`module\nM = MODULE(\"m.bas\")\n`module 1\n`module\n`module 9\n`quit\n", home);
@@ -112,7 +107,7 @@ namespace CalsaLio.Tests
             string home = Basic.Home();
             Directory.CreateDirectory(Path.Combine(home, "sub"));
             File.WriteAllText(Path.Combine(home, "lib.bas"), "10 PRINT \"lib\"\n");
-            string output = Run(null, "10 PRINT \"p\"\n20 R = SHELL$(\"bogus\") : PRINT R(1)\n30 R = SHELL$(\"run lib.bas\") : PRINT \"no\"\nRUN\n" +
+            string output = Basic.Run(null, "10 PRINT \"p\"\n20 R = SHELL$(\"bogus\") : PRINT R(1)\n30 R = SHELL$(\"run lib.bas\") : PRINT \"no\"\nRUN\n" +
                 "`files *.bas\n`ls l*\n`cd sub\n`path\n`cd ..\n`path\n`options set kept hello\n`options get kept\n" +
                 "`options set gone x\n`options delete gone\n`options get gone\nX = 5\n`ns\n`diag names\n`reset names\n`ns\n`stats\n" +
                 "`debug 2\n`debug\n`debug 0\n`refresh 30\n`refresh\n`help HEX\n`help\n`bogus\n`quit\n", home);
@@ -134,7 +129,7 @@ namespace CalsaLio.Tests
         public void ShellOutputRedirectedWithEitherFormGoesIntoTheFileOnly()
         {
             string home = Basic.Home();
-            string output = Run(null, "10 PRINT 1\n`list >a.txt\n`list > b.txt\n`help HEX >c.txt\n" +
+            string output = Basic.Run(null, "10 PRINT 1\n`list >a.txt\n`list > b.txt\n`help HEX >c.txt\n" +
                 "R = SHELL$(\"list >d.txt\") : PRINT \"[\" + R(0) + \"]\"\n`quit\n", home);
             Assert.Equal("10 PRINT 1\n", Read(home, "a.txt"));
             Assert.Equal("10 PRINT 1\n", Read(home, "b.txt"));

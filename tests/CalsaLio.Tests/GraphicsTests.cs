@@ -15,15 +15,10 @@ namespace CalsaLio.Tests
      */
     public class GraphicsTests
     {
-        static string Run(string program, string home = null)
-        {
-            return Basic.Run(program, "", home).Replace("\r", "");
-        }
-
         [Fact]
         public void OpensClearsListsAndClosesAScreen()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 60, 40\n20 LINE 1, 0, 0, 59, 39, 2, 0, &HFF0000\n30 PRINT HEX$(PTEST(1, 30, 20))\n" +
                 "40 CLS 1\n50 PRINT HEX$(PTEST(1, 30, 20))\n60 A = SHELL$(\"refresh 30\")\n70 PRINT SHELL$(\"refresh\"), SHELL$(\"diag screens\")\n" +
                 "80 SCREEN 1, 0, 0\n90 FOR J = 1 TO 20000 : NEXT J\n100 PRINT SHELL$(\"diag screens\")\n");
@@ -34,7 +29,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void DrawsLinesBoxesCirclesPaintAndPlots()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 100, 60\n20 LINE 1, 0, 10, 10, 0, 4, 0, &HFF0000\n30 LINE 1, 20, 0, 30, 10, 0, 0, &HFF\n" +
                 "40 LINE 1, 40, 0, 50, 10, 1, 0, &HFF00\n50 LINE 1, 70, 10, 60, 0, 2, 0, &HFF\n60 LINE 1, 62, 2, 68, 8, 3, 0, 0\n" +
                 "70 LINE 1, 60, 1, 70, 1, 0, 1, &HFFFFFF\n80 CIRCLE 1, 10, 30, 8, 0.0, 6.2832, 1.0, 1, &HFF0000, 0\n" +
@@ -50,7 +45,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void WritesSystemAndSegaFontsChangedCharactersAndRotatedText()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 120, 60\n20 WRITE 1, 0, 0, \"A\", &HFF0000, \"sega-1x1\"\n30 PATTERN C#65, \"ff00000000000000\"\n" +
                 "40 WRITE 1, 10, 0, \"A\", &HFF, \"sega-2x2\"\n50 WRITE 1, 40, 20, \"A\", &HFF00, \"sega-1x1\", 0, 1.5708\n" +
                 "60 WRITE 1, 60, 0, \"A\", &HFF0000, \"sega-1x1\"\n70 WRITE 1, 0, 30, \"Hello\", 0, \"Arial-REGULAR-12\"\n" +
@@ -84,13 +79,13 @@ namespace CalsaLio.Tests
                 using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(x.Origin(), Point.Empty, shot.Size);
                 x.Key("Escape", false);
             });
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 100, 60\n20 PATTERN B#1, \"" + home + "/pic.bmp\"\n30 PATTERN S#2, \"" + home + "/spr.bmp\", &HFFFF00FF\n" +
                 "40 BITMAP 1, 1, 4, 4, 24, 24, 0, 0\n50 PRINT HEX$(PTEST(1, 1, 1)), \" \", HEX$(PTEST(1, 12, 12)), \" \", HEX$(PTEST(1, 30, 30))\n" +
                 "60 SPRITE 1, 2, 40, 10, 3\n70 SPRITE 1, 2, 60, 10, 4\n80 SPRITE 1, 2, 70, 30, 4\n90 SPRITE 1, -1, 0, 0, 3\n" +
                 "100 PRINT SHELL$(\"diag sprites\"), SHELL$(\"diag bitmaps\")\n110 ERROR 200\n120 BITMAP 1, 7, 0, 0, 1, 1, 0, 0\n" +
                 "130 ERROR 210\n140 SPRITE 1, 9, 0, 0, 1\n150 K$ = INKEY$(1)\n160 END\n" +
-                "200 PRINT \"bitmap error \", ERROR() : GOTO 130\n210 PRINT \"sprite error \", ERROR() : GOTO 150\n", home);
+                "200 PRINT \"bitmap error \", ERROR() : GOTO 130\n210 PRINT \"sprite error \", ERROR() : GOTO 150\n", "", home);
             driver.Wait();
             Assert.Contains("ff0000ff ffff0000 ffffffff\n", output);
             Assert.Contains("Id: [ 002 ], Size 16x16, Source: \"" + home + "/spr.bmp\", Type: Transparent Sprite (Color: 0xffff00ff)", output);
@@ -116,7 +111,7 @@ namespace CalsaLio.Tests
                 Thread.Sleep(1000);
                 x.Key("Escape", false);
             });
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 100, 60\n20 K$ = INKEY$(1)\n30 M = INMOUSE(1)\n40 IF KEYPRESSED(1, \"VK_B\", 0) = 0 THEN GOTO 40\n" +
                 "50 P = MOUSEPRESSED(1, 1, 0)\n60 IF P(0) < 0 THEN GOTO 50\n70 PRINT K$, \" \", M, \" \", P\n80 K$ = INKEY$(1)\n90 PRINT \"reached\"\n");
             driver.Wait();
@@ -135,9 +130,9 @@ namespace CalsaLio.Tests
                 w.Write(11025); w.Write(22050); w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(2000);
                 for (int i = 0; i < 1000; i++) w.Write((short)(8000 * Math.Sin(i * 0.25)));
             }
-            string output = Run(
+            string output = Basic.Run(
                 "10 SCREEN 1, 20, 20\n20 SOUND 1, 440, 200, 1\n30 SOUND 1, 660, 100, 0\n40 SOUND 1, 880, 100, 0\n" +
-                "50 SOUND \"" + home + "/beep.wav\", 1\n60 SOUND \"" + home + "/beep.wav\", 0\n70 PRINT \"played\"\n80 SCREEN 1, 0, 0\n", home);
+                "50 SOUND \"" + home + "/beep.wav\", 1\n60 SOUND \"" + home + "/beep.wav\", 0\n70 PRINT \"played\"\n80 SCREEN 1, 0, 0\n", "", home);
             Assert.Contains("played", output);
             Assert.DoesNotContain("Problem playing sound", output);
             Assert.DoesNotContain("Error", output);

@@ -7,15 +7,10 @@ namespace CalsaLio.Tests
      */
     public class LanguageTests
     {
-        static string Run(string program, string input = "")
-        {
-            return Basic.Run(program, input).Replace("\r", "");
-        }
-
         [Fact]
         public void ControlFlowJumpsLoopsStopsAndRuns()
         {
-            string output = Run(null,
+            string output = Basic.Run(null,
                 "10 GOSUB 100\n20 ON 1 GOTO [900, 30]\n30 T = [200] : ON 0 GOSUB T : GOTO SKIP\n40 PRINT \"no\"\n50 LABEL SKIP\n" +
                 "60 FOR I = 1 TO 7 STEP 3 : PRINT I, \" \"; : NEXT I : PRINT\n" +
                 "70 FOR X = 0.5 TO 2.5 : PRINT X, \" \"; : NEXT X : PRINT\n" +
@@ -31,7 +26,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void VariablesArraysFunctionsAndReferences()
         {
-            string output = Run(null,
+            string output = Basic.Run(null,
                 "10 LET A = 5 : B = A * 2 : DIM I, F#, S$, M(2, 3), N$(2)\n" +
                 "20 PRINT A, \" \", B, \" \", TYPEOF$(I), \" \", TYPEOF$(F), \" \", TYPEOF$(S$), \" \", ELEMENTTYPE$(M), \" \", ELEMENTTYPE$(N$)\n" +
                 "30 M(1, 2) = 7 : N$(1) = \"hi\" : L = [1, [2, 3]] : PRINT M(1, 2), N$(1), L(1)(0), \" \", L\n" +
@@ -46,7 +41,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void DataInputPrintAndTextConsole()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 READ A, B$ : PRINT A, B$\n20 INPUT \"Name? \", N$ : INPUT V : PRINT \"Hi \", N$, \" \", V * 2;\n" +
                 "30 PRINT ; : PRINT \"!\"\n40 CLS : CURSOR 0, 0 : PRINT TYPEOF$(DIMENSIONS(-1)), \" \", TYPEOF$(INKEY$(-1))\n" +
                 "50 DATA 3, \"x\"\n", "Bob\n21\n");
@@ -56,7 +51,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void StringAndMathsFunctions()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 PRINT STR$(42), CHR$(65), VAL(\"12\") + 1, MID$(\"abcdef\", 2, 3), LEFT$(\"abc\", 2), RIGHT$(\"abc\", 2), LEN(\"abcd\"), ASC(\"A\")\n" +
                 "20 PRINT UPPER$(\"aB\"), LOWER$(\"aB\"), CONTAINS(\"hello\", \"ell\"), MATCHES(\"abc\", \"a.c\"), \"[\", FORMAT$(42, 5, 2), \"]\"\n" +
                 "30 PRINT HEX$(255), OCT$(8), BIN$(5), \"[\", TRIM$(\"  x  \"), \"]\", SPLIT$(\",\", \"a,b\"), KEYTOCHAR$(\"VK_A\"), CHARTOKEY$(\"A\")\n" +
@@ -70,7 +65,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void RuntimeErrorShowsItsMessageLineAndCaretAndErrorTrapsIt()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 ERROR 100\n20 X = Y + 1\n30 END\n100 E = ERROR : PRINT \"trapped \", E, \" \", ERROR$(E), \" \", ERROR()\n" +
                 "110 ERROR 200 : ERROR 0\n120 Q = NOPE\n200 PRINT \"no\"\n");
             Assert.Contains("trapped 199 Reference to undefined identifier -1\n" +
@@ -81,7 +76,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void ErrorTrapReturnsFromGosubAndIsUsedOnce()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 ERROR 100 : GOSUB 50\n20 ERROR 110 : Z = [1, 2] : Z(5) = 1\n30 END\n50 A$ = 1\n60 PRINT \"no\"\n" +
                 "100 PRINT \"e1 \", ERROR : RETURN\n110 PRINT \"e2 \", ERROR : Z = \"x\"\n");
             Assert.Contains("e1 189\ne2 113\n[Runtime Error] Line:110, Statement:1 Only string variables", output);
@@ -91,7 +86,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void ScopesHideOuterNamesAndClearOnlyTheInnermost()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "10 X = 1 : Y = 5 : DEFFN F(X) = X + Y\n20 PRINT F(10), \" \", X\n" +
                 "30 SCOPE : Y = 7 : Z = 3 : PRINT Y, \" \", X, \" \", SCOPE()\n" +
                 "40 SCOPE : Y = 9 : CLEAR : PRINT Y, \" \", SCOPE() : DESCOPE\n" +
@@ -102,7 +97,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void DataIsReadInLineOrderAndRestoreMovesTheReadPosition()
         {
-            string output = Run(
+            string output = Basic.Run(
                 "5 DATA 1, \"two\"\n10 READ A, B$, C, D : PRINT A, B$, C(1), D\n20 RESTORE 95 : READ E : PRINT E\n" +
                 "30 RESTORE : READ F : PRINT F\n40 ERROR 60 : RESTORE 30\n50 END\n" +
                 "60 PRINT ERROR : RESTORE 95 : READ G : READ H\n90 DATA [5, 6]\n95 DATA 4\n");

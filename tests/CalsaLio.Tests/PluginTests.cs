@@ -13,7 +13,7 @@ namespace CalsaLio.Tests
         {
             string output = Basic.Run(null,
                 "10 R = PLUGIN(\"CalsaLio_DummyPlugin\", 1, \"two\", 3.5)\n20 PRINT \"R=\", R\nRUN\n" +
-                "`diag plugins\n`help CalsaLio_DummyPlugin\n`unloadplugin CalsaLio_DummyPlugin\n`loadplugin CalsaLio_DummyPlugin\n`quit\n").Replace("\r", "");
+                "`diag plugins\n`help CalsaLio_DummyPlugin\n`unloadplugin CalsaLio_DummyPlugin\n`loadplugin CalsaLio_DummyPlugin\n`quit\n");
             Assert.Contains("1\ntwo\n3.5\nR=1\n", output);
             Assert.Contains("CalsaLio_DummyPlugin - a demo plugin - takes a list of values and prints them out.", output);
             Assert.Contains("This just takes a list of values and prints them out.", output);
