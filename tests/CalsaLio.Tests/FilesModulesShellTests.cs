@@ -16,11 +16,13 @@ namespace CalsaLio.Tests
         [Fact]
         public void FilesAreWrittenReadStatedListedAndErased()
         {
-            string output = Basic.Run(
-                "10 H = OPEN(\"t.txt\", 14) : PUT H, \"one\", 2 : CLOSE H\n20 H = OPEN(\"t.txt\", 1)\n" +
+            string home = Basic.Home();
+            Directory.CreateDirectory(Path.Combine(home, "sub"));
+            string output = Basic.Run("5 R = SHELL$(\"cd sub\") : M = MODULE()\n" +
+                "10 H = OPEN(\"t.txt\", 14) : PUT H, \"one\" : MODULE M : PUT H, 2 : CLOSE H\n20 H = OPEN(\"t.txt\", 1)\n" +
                 "30 IF EOF(H) = 1 THEN GOTO 50\n40 PRINT GET(H) : GOTO 30\n" +
                 "50 CLOSE H : STATS \"t.txt\", S, N : PRINT S, N : STATS \".\", S, N : PRINT S\n" +
-                "60 PRINT FILES$(\"*.txt\") : ERASE \"t.txt\" : PRINT FILES$(\"*.txt\")\n70 H = OPEN(\"t.txt\", 1)\n");
+                "60 PRINT FILES$(\"*.txt\") : ERASE \"t.txt\" : PRINT FILES$(\"*.txt\")\n70 H = OPEN(\"t.txt\", 1)\n", "", home);
             Assert.Contains("one\n2\n[ 0, 1, 1, 0, 1, 0, 6 ]7\n[ 0, 1, 1, 1, 0, 0, 0 ]\n[ \"t.txt\" ]\n[  ]\n", output);
             Assert.Contains("Tried to access a non-existent file without specifying create mode", output);
         }
@@ -92,13 +94,13 @@ namespace CalsaLio.Tests
             string output = Basic.Run(null,
                 "10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\n30 PRINT \"thirty\"\n`list 10-20\n`dlist 20\n`renum 100 10\n`delete 120\n`list\n" +
                 "`save p.bas\n`new\n`list\n`load p.bas\n`merge m.bas\n`list\nRUN\n`run p.bas\n`freeload free.txt\n`list\n`freerun free.txt\n" +
-                "`module\nM = MODULE(\"m.bas\")\n`module 1\n`module\n`module 9\n`quit\n", home);
+                "`module\nM = MODULE(\"m.bas\")\n`module 1\n`module\n`module 9\nNEW\n10 PRINT 1\nRUN\n`quit\n", home);
             Assert.Contains("Ready > 10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\nReady > 20 DIM A(2) : LET A( 1 ) = 2\n", output);
             Assert.Contains("Line 20 ---> 110\n", output);
             Assert.Contains("Ready > 100 PRINT \"ten\"\n110 DIM A(2) : A(1) = 2\nReady > Ready > Ready > Ready > Ready > Ready > " +
                 "100 PRINT \"ten\"\n110 DIM A(2) : A(1) = 2\n200 PRINT \"merged\"\nReady > ten\nmerged\nReady > ten\nReady > Ready > 10 PRINT \"free\"\n" +
                 "Ready > free\nReady > Current module: 0\nDescription   : free.txt\n", output);
-            Assert.Contains("Current module: 1\nDescription   : m.bas\nReady >  => Module does not exist", output);
+            Assert.Contains("Current module: 1\nDescription   : m.bas\nReady >  => Module does not exist\nReady > Ready > Ready > 1\n", output);
         }
 
         [Fact]

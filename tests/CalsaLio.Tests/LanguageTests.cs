@@ -71,6 +71,7 @@ namespace CalsaLio.Tests
             Assert.Contains("trapped 199 Reference to undefined identifier -1\n" +
                 "[Runtime Error] Line:120, Statement:0 Reference to undefined identifier : NOPE\n120  Q = NOPE\n    ^^^^^^^^^\n", output);
             Assert.DoesNotContain("no\n", output);
+            Assert.Contains("[Runtime Error] Line:20, Statement:0 Unable to locate requested line number : Line = 15\n20  GOTO 15\n", Basic.Run("10 PRINT 1\n20 GOTO 15\n30 END\n"));
         }
 
         [Fact]

@@ -123,7 +123,8 @@ namespace CalsaLio.Tests {
             a.processCommand("delete full.size.buffer ");
             Assert.Null(a.processCommand("get full.size.buffer "));
             Assert.Null(a.processCommand("get "));
-            Assert.Throws<FormatException>(() => a.processCommand("set default.pragmas maybe "));
+            a.processCommand("set default.pragmas maybe ");
+            Assert.Equal("False", a.processCommand("get default.pragmas "));
         }
 
         [Fact]

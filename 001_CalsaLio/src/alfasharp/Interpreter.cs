@@ -429,8 +429,8 @@ namespace CalsaLio
 			runningModule.code.gotoEnd();
 			if( !runningModule.interactive )
 			{
-				initContext( false, false, false );
 				runtimeStack.pop();
+				if( runtimeStack.Size == 0 || runtimeStack.peekTop().interactive ) initContext( false, false, false );
 				return;
 			}
 			else
@@ -480,7 +480,7 @@ namespace CalsaLio
                   {
                     if (interactiveLine.getLineNumber() <= 0) break;
 
-                    ModuleInstance moduleInstance = moduleTable.get(currentModuleIndex);
+                    ModuleInstance moduleInstance = moduleTable.getOrAdd(currentModuleIndex);
 
                     if (interactiveLine.getNumUnits() == 0)
                     {
@@ -2078,7 +2078,7 @@ namespace CalsaLio
 
 			if( (!arg.isString()) || (!arg1.isInteger()) ) Env.error( 162 );
 
-			int			handle = fileTable.openFile( arg.getString(), arg1.getInteger() );
+			int			handle = fileTable.openFile( Path.Combine( defaultPath, arg.getString() ), arg1.getInteger() );
 			return new Value( handle );
 		}
 

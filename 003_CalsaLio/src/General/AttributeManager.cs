@@ -166,14 +166,18 @@ namespace RenroNor {
             }
             string verb = words[0].ToLower();
             string name = words[1];
-            lock (sync) {
-                if (verb.Equals("get")) {
-                    return valueOf(name);
-                } else if (verb.Equals("set")) {
-                    setValue(typeOf(name), name, string.Join(" ", words, 2, words.Length - 2));
-                } else if (verb.Equals("delete")) {
-                    remove(name);
+            try {
+                lock (sync) {
+                    if (verb.Equals("get")) {
+                        return valueOf(name);
+                    } else if (verb.Equals("set")) {
+                        setValue(typeOf(name), name, string.Join(" ", words, 2, words.Length - 2));
+                    } else if (verb.Equals("delete")) {
+                        remove(name);
+                    }
                 }
+            } catch (Exception e) {
+                Output.warning("Unable to set " + name + ": " + e.Message);
             }
             return null;
         }

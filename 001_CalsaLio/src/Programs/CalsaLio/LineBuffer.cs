@@ -61,7 +61,7 @@ namespace CalsaLio
 
         public void gotoEnd()
         {
-            if (lines != null)
+            if (lines != null && lines.Count > 0)
             {
                 currentLine = lines.Count - 1;
                 currentLineUnit = lines.List.ElementAt(currentLine).getNumUnits();
@@ -318,9 +318,9 @@ namespace CalsaLio
                 Env.error(196, "Line = " + num);
                 return;
             }
-            currentLine = jumpTable[num];
-            if (currentLine < 0 || currentLine >= jumpTable.Length)
+            if (jumpTable[num] < 0 || jumpTable[num] >= jumpTable.Length)
                 Env.error(196, "Line = " + num);
+            currentLine = jumpTable[num];
         }
 
         public void deleteLine(int num)
