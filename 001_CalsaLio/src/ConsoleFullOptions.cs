@@ -46,7 +46,6 @@ namespace CalsaLio
                 macros[i].Width = 300;
                 if (full) addRow(label("F" + (i + 5) + " macro"), macros[i]);
             }
-            if (full) addRow(label("A macro ending in \\n also submits the line"), new Label());
             Button ok = button("OK", DialogResult.OK), cancel = button("Cancel", DialogResult.Cancel);
             addRow(ok, cancel);
             table.AutoSize = true;
@@ -66,8 +65,8 @@ namespace CalsaLio
         {
             fonts = new Font[] { normalFont, errorFont, debugFont };
             colors = new Color[] { normalColor, errorColor, debugColor, backgroundColor };
-            history.Value = Math.Max(1, historySize);
-            buffer.Value = Math.Max(0, bufferSize);
+            history.Value = historySize;
+            buffer.Value = bufferSize;
             macros[0].Text = f5;
             macros[1].Text = f6;
             macros[2].Text = f7;

@@ -65,7 +65,7 @@ namespace CalsaLio.Tests
         {
             string home = Basic.Home();
             Basic.Run(null, "10 PRINT \"x\"\n20  A(1) = 2\n`save a.bas\n`load a.bas\n`save b.bas\nLOAD 2, \"b.bas\" : SAVE 2, \"c.bas\"\n`quit\n", home);
-            Assert.Equal("10 PRINT \"x\"\n20 A(1) = 2\n", Read(home, "a.bas"));
+            Assert.Equal("10 PRINT \"x\"\n20  A(1) = 2\n", Read(home, "a.bas"));
             Assert.Equal(Read(home, "a.bas"), Read(home, "b.bas"));
             Assert.Equal(Read(home, "a.bas"), Read(home, "c.bas"));
         }

@@ -341,8 +341,6 @@ namespace CalsaLio
          */
         public static void hashCharTableChar(int code, string pattern)
         {
-            if (code < 0 || code >= CHAR_COUNT)
-                return;
             bool changed;
             lock (hashLock)
             {
@@ -366,27 +364,21 @@ namespace CalsaLio
 
         /**
          * @return Bitmap - the glyph in use for code, (8 * xscale) x (8 * yscale),
-         * foreground where a bit is set, background elsewhere (blank for a code outside 0..255)
+         * foreground where a bit is set, background elsewhere
          */
         public static Bitmap createScaledBitmap(int code, int xscale, int yscale, Color foreground, Color background)
         {
-            if (xscale < 1) xscale = 1;
-            if (yscale < 1) yscale = 1;
-
             Bitmap bitmap = new Bitmap(8 * xscale, 8 * yscale);
             using (Graphics g = Graphics.FromImage(bitmap))
             using (SolidBrush brush = new SolidBrush(foreground))
             {
                 g.Clear(background);
-                if (code >= 0 && code < CHAR_COUNT)
+                lock (hashLock)
                 {
-                    lock (hashLock)
-                    {
-                        for (int row = 0; row < 8; row++)
-                            for (int column = 0; column < 8; column++)
-                                if (charTableHash[code, row * 8 + column])
-                                    g.FillRectangle(brush, column * xscale, row * yscale, xscale, yscale);
-                    }
+                    for (int row = 0; row < 8; row++)
+                        for (int column = 0; column < 8; column++)
+                            if (charTableHash[code, row * 8 + column])
+                                g.FillRectangle(brush, column * xscale, row * yscale, xscale, yscale);
                 }
             }
             return bitmap;
@@ -397,16 +389,13 @@ namespace CalsaLio
          */
         public static void addCharListener(TorlafenBasicIO listener)
         {
-            if (listener == null)
-                return;
             lock (listeners)
             {
-                if (!listeners.Contains(listener))
-                    listeners.Add(listener);
+                listeners.Add(listener);
             }
         }
 
-        // tell every listener; one that fails (e.g. a closed window) is dropped
+        // tell every listener
         private static void notifyListeners(int code)
         {
             TorlafenBasicIO[] current;
@@ -415,19 +404,7 @@ namespace CalsaLio
                 current = listeners.ToArray();
             }
             foreach (TorlafenBasicIO listener in current)
-            {
-                try
-                {
-                    listener.charChanged(code);
-                }
-                catch (Exception)
-                {
-                    lock (listeners)
-                    {
-                        listeners.Remove(listener);
-                    }
-                }
-            }
+                listener.charChanged(code);
         }
 
         // set the bits of one glyph; a pattern that is not 16 hex digits gives

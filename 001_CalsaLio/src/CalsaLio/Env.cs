@@ -1042,7 +1042,7 @@ namespace CalsaLio
                     if (!original)
                         resultLine = lines.ElementAt(i).toString();
                     else
-                        resultLine = lines.ElementAt(i).getLineNumber() + " " + lines.ElementAt(i).getOriginalText().TrimStart();
+                        resultLine = lines.ElementAt(i).getLineNumber() + lines.ElementAt(i).getOriginalText();
                     result += resultLine + "\r\n";
                 }
             }
@@ -1533,7 +1533,7 @@ namespace CalsaLio
                                 l.setLineNumber(lineNumber);
                                 lineNumber += 10;
                             }
-                            l.parse(readStr);
+                            l.parse(" " + readStr);
                             result.addLine(l);
                         }
                         catch (Exception e)

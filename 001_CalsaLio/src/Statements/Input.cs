@@ -32,8 +32,17 @@ namespace CalsaLio.Statements
         // toString
         public override string toString()
         {
-            if (parameters == null || parameters.Count == 0) return "INPUT";
-            return "INPUT " + String.Join(", ", parameters.Select(e => e.toString()));
+            String str = "INPUT";
+            if (parameters != null && parameters.Count > 0)
+            {
+                str += " ";
+                for (int i = 0; i < parameters.Count; i++)
+                {
+                    str += parameters.ElementAt(i).toString();
+                    if (i < parameters.Count - 1) str += ", ";
+                }
+            }
+            return str;
         }
     }
 }

@@ -39,8 +39,17 @@ namespace CalsaLio.Statements
         // toString
         public override string toString()
         {
-            if (moduleList == null || moduleList.Count == 0) return "NEW";
-            return "NEW " + String.Join(", ", moduleList.Select(e => e.toString()));
+            String str = "NEW";
+            if (moduleList != null && moduleList.Count > 0)
+            {
+                str += " ";
+                for (int i = 0; i < moduleList.Count; i++)
+                {
+                    str += moduleList.ElementAt(i).toString();
+                    if (i < moduleList.Count - 1) str += ", ";
+                }
+            }
+            return str;
         }
     }
 }

@@ -3415,7 +3415,7 @@ namespace CalsaLio
 						{
 							if( line.Trim().Length > 0 )
 							{
-								Line newLine = new Line( line );
+								Line newLine = new Line( " " + line );
                 
 								newLine.setLineNumber( lineNo );
 								newBuffer.addLine( newLine );
@@ -6761,7 +6761,7 @@ namespace CalsaLio
 				{
           var now = spriteTable.get( spriteId.getInteger() );
 
-          var bm = now?.bitmap;
+          var bm = now == null ? null : now.bitmap;
 
 					if( bm == null )
 					{
@@ -6770,8 +6770,9 @@ namespace CalsaLio
 					gs.setSprite( bm, image_x.getInteger(), image_y.getInteger(), image_z.getInteger() );
 				}
 			}
-			catch( Exception e ) when( !( e is TorlafenBasicException ) )
+			catch( Exception e )
 			{
+				if( e is TorlafenBasicException ) throw;
 				Env.error( 175 );
 			}
 		}
@@ -6803,7 +6804,7 @@ namespace CalsaLio
 
 			var now = bitmapTable.get(bitmapId.getInteger());
 
-			Bitmap mm = now?.bitmap;
+			Bitmap mm = now == null ? null : now.bitmap;
 
 			if( mm == null )
 			{

@@ -193,14 +193,10 @@ namespace RenroNor {
             return text;
         }
 
-        /** Saves the settings to Filename; a failure is reported as a warning, never thrown. */
+        /** Saves the settings to Filename. */
         public void writeAttributes() {
-            try {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
-                File.WriteAllText(filename, generateGenericString());
-            } catch (Exception e) {
-                Output.warning("Unable to save the settings to " + filename + ": " + e.Message);
-            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
+            File.WriteAllText(filename, generateGenericString());
         }
 
         private void copyFrom(AttributeManager other, bool replace) {

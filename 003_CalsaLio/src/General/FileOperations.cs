@@ -71,16 +71,9 @@ namespace RenroNor {
                 && (File.GetAttributes(path) & FileAttributes.ReadOnly) == 0;
         }
 
-        /** True if the file can be run: its execute permission on Unix, its extension (PATHEXT) on Windows. */
+        /** True if the file can be run: its execute permission. */
         public static bool isExecutable(string path) {
-            if (!File.Exists(path)) {
-                return false;
-            }
-            if (Environment.OSVersion.Platform == PlatformID.Unix) {
-                return access(path, 1) == 0;
-            }
-            string exts = Environment.GetEnvironmentVariable("PATHEXT") ?? ".COM;.EXE;.BAT;.CMD";
-            return exts.ToUpper().Split(';').Contains(Path.GetExtension(path).ToUpper());
+            return File.Exists(path) && access(path, 1) == 0;
         }
 
         /** True if the file or folder is hidden (a dot name on Unix). */

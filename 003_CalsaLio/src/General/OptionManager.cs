@@ -2,9 +2,8 @@ using System.Collections.Generic;
 
 namespace RenroNor {
     /**
-     * The command line: options written --name=value (or --name, -name=value)
+     * The command line: options written --name=value (or --name)
      * and the other words, the program files, in order.
-     * Option names are matched without regard to case.
      */
     public class OptionManager {
         private Dictionary<string, string> options = new Dictionary<string, string>();
@@ -12,13 +11,13 @@ namespace RenroNor {
 
         public OptionManager(string[] args) {
             foreach (string arg in args) {
-                if (arg.StartsWith("-")) {
-                    string option = arg.TrimStart('-');
+                if (arg.StartsWith("--")) {
+                    string option = arg.Substring(2);
                     int eq = option.IndexOf('=');
                     if (eq < 0) {
-                        options[option.ToLower()] = "";
+                        options[option] = "";
                     } else {
-                        options[option.Substring(0, eq).ToLower()] = option.Substring(eq + 1);
+                        options[option.Substring(0, eq)] = option.Substring(eq + 1);
                     }
                 } else {
                     nonOptions.Add(arg);
@@ -32,13 +31,13 @@ namespace RenroNor {
         }
 
         public bool containsKey(string key) {
-            return options.ContainsKey(key.ToLower());
+            return options.ContainsKey(key);
         }
 
         /** @return the value of the option, "" for an option given without one, def if it is not given. */
         public string getValue(string key, string def) {
             string value;
-            return options.TryGetValue(key.ToLower(), out value) ? value : def;
+            return options.TryGetValue(key, out value) ? value : def;
         }
     }
 }

@@ -41,7 +41,12 @@ namespace CalsaLio.Statements
         {
             String str = "PUT " + this.handle.toString();
             if (this.expressions != null)
-                str += String.Concat(this.expressions.Select(e => ", " + e.toString()));
+            {
+                for (int i = 0; i < this.expressions.Count; i++)
+                {
+                    str += ", " + this.expressions.ElementAt(i).toString();
+                }
+            }
             return str;
         }
     }

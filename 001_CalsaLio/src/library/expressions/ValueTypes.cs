@@ -3,7 +3,6 @@ namespace CalsaLio
     // The type codes of a Value (and of a DIM declaration); 0 is an undefined value (see initValues).
     public partial class Value
     {
-        public const int Undefined = 0;
         public const int Integer = 1;
         public const int Float = 2;
         public const int String = 3;

@@ -31,9 +31,9 @@ public class MyTorlafenSQL : TorlafenBasicPlugin{
 		}
 	}
 
-	private Value failure => new Value(new Value[]{ new Value(0) });
-	private Value failedQuery => new Value(new Value[]{ new Value("") }); 
-	private Value success => new Value(new Value[]{ new Value(1) });
+	private Value failure { get{ return new Value(new Value[]{ new Value(0) }); } }
+	private Value failedQuery { get{ return new Value(new Value[]{ new Value("") }); } }
+	private Value success { get{ return new Value(new Value[]{ new Value(1) }); } }
 
 	private void printError(string str){
 		if (ioObject == null){
