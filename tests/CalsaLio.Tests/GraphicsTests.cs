@@ -109,13 +109,15 @@ namespace CalsaLio.Tests
                 x.Key("b", false);
                 x.Button(1, 40, 30, false);
                 Thread.Sleep(1000);
+                x.Button(1, 50, 40, true);
+                Thread.Sleep(1000);
                 x.Key("Escape", false);
             });
             string output = Basic.Run(
                 "10 SCREEN 1, 100, 60\n20 K$ = INKEY$(1)\n30 M = INMOUSE(1)\n40 IF KEYPRESSED(1, \"VK_B\", 0) = 0 THEN GOTO 40\n" +
-                "50 P = MOUSEPRESSED(1, 1, 0)\n60 IF P(0) < 0 THEN GOTO 50\n70 PRINT K$, \" \", M, \" \", P\n80 K$ = INKEY$(1)\n90 PRINT \"reached\"\n");
+                "50 P = MOUSEPRESSED(1, 1, 0)\n60 IF P(0) < 0 THEN GOTO 50\n70 N = INMOUSE(1) : Q = MOUSEPRESSED(1, 1, 0) : PRINT K$, \" \", M, \" \", P, \" \", N\n80 K$ = INKEY$(1)\n90 PRINT \"reached\"\n");
             driver.Wait();
-            Assert.Contains("VK_A [ 30, 20, 3 ] [ 40, 30 ]\n ** User stopped execution **", output);
+            Assert.Contains("VK_A [ 30, 20, 3 ] [ 40, 30 ] [ 50, 40, 1 ]\n ** User stopped execution **", output);
             Assert.DoesNotContain("reached", output);
         }
 

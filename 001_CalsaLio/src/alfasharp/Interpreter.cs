@@ -2223,7 +2223,7 @@ namespace CalsaLio
 				mousepressed = new Value( new Value[] { mouseX, mouseY } );
 			}
 
-			return mousepressed;
+			return mousepressed.deepCopy();
 		}
 
 		private Value functionGET( LinkedList<Value> parameters )
@@ -2366,7 +2366,7 @@ namespace CalsaLio
 				inmouseX.setInteger( pos[0] );
 				inmouseY.setInteger( pos[1] );
 				inmousebutton.setInteger( pos[2] );
-				return inmouse;
+				return inmouse.deepCopy();
 			}
 			catch
 			{
@@ -2376,7 +2376,7 @@ namespace CalsaLio
 			inmouseX.setInteger( -1 );
 			inmouseY.setInteger( -1 );
 			inmousebutton.setInteger( 0 );
-			return inmouse;
+			return inmouse.deepCopy();
 		}
 
 		private Value functionTRIM( LinkedList<Value> parameters )
