@@ -133,10 +133,13 @@ namespace CalsaLio.Tests
                 for (int i = 0; i < 1000; i++) w.Write((short)(8000 * Math.Sin(i * 0.25)));
             }
             string output = Basic.Run(
-                "10 SCREEN 1, 20, 20\n20 SOUND 1, 440, 200, 1\n30 SOUND 1, 660, 100, 0\n40 SOUND 1, 880, 100, 0\n" +
+                "10 SCREEN 1, 20, 20\n20 A$ = TIME$ : SOUND 1, 440, 1000, 1 : B$ = TIME$ : SOUND 1, 660, 4000, 0 : FOR J = 1 TO 5000 : NEXT J\n" +
+                "30 C$ = TIME$ : SOUND 1, 880, 100, 0 : PRINT A$, \" \", B$, \" \", C$, \" \", TIME$\n" +
                 "50 SOUND \"" + home + "/beep.wav\", 1\n60 SOUND \"" + home + "/beep.wav\", 0\n70 PRINT \"played\"\n80 SCREEN 1, 0, 0\n", "", home);
             Assert.Contains("played", output);
-            Assert.DoesNotContain("Problem playing sound", output);
+            long[] t = Array.ConvertAll(System.Text.RegularExpressions.Regex.Match(output, @"\d+ \d+ \d+ \d+").Value.Split(' '), long.Parse);
+            Assert.True(t[1] - t[0] >= 9000000);   // ticks: the 1 s tone with sync 1 is played to its end
+            Assert.True(t[3] - t[2] < 20000000);   // a SOUND with sync 0 does not wait while the 4 s tone plays
             Assert.DoesNotContain("Error", output);
         }
 

@@ -1063,14 +1063,16 @@ namespace CalsaLio
         {
             Note n;
 
-            lock (asyncNotes)
+            while (true)
             {
-                while (asyncNotes.Count > 0)
+                lock (asyncNotes)
                 {
+                    if (asyncNotes.Count == 0)
+                        break;
                     n = asyncNotes.Last();
                     asyncNotes.RemoveLast();
-                    playSound(n.frequency, n.duration);
                 }
+                playSound(n.frequency, n.duration);
             }
             soundThread = null;
         }
