@@ -36,9 +36,9 @@ namespace CalsaLio.Tests
             p.StandardInput.Write(input);
             p.StandardInput.Close();
             var err = p.StandardError.ReadToEndAsync();
-            string output = p.StandardOutput.ReadToEnd();
+            var output = p.StandardOutput.ReadToEndAsync();
             if (!p.WaitForExit(60000)) p.Kill();
-            return (output + err.Result).Replace("\r", "");
+            return (output.Result + err.Result).Replace("\r", "");
         }
     }
 }

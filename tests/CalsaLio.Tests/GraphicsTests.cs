@@ -19,7 +19,7 @@ namespace CalsaLio.Tests
         public void OpensClearsListsAndClosesAScreen()
         {
             string output = Basic.Run(
-                "10 SCREEN 1, 60, 40\n20 LINE 1, 0, 0, 59, 39, 2, 0, &HFF0000\n30 PRINT HEX$(PTEST(1, 30, 20))\n" +
+                "10 SCREEN 1, 30, 30 : SCREEN 1, 60, 40\n20 LINE 1, 0, 0, 59, 39, 2, 0, &HFF0000\n30 PRINT HEX$(PTEST(1, 30, 20))\n" +
                 "40 CLS 1\n50 PRINT HEX$(PTEST(1, 30, 20))\n60 A = SHELL$(\"refresh 30\")\n70 PRINT SHELL$(\"refresh\"), SHELL$(\"diag screens\")\n" +
                 "80 SCREEN 1, 0, 0\n90 FOR J = 1 TO 20000 : NEXT J\n100 PRINT SHELL$(\"diag screens\")\n");
             Assert.Contains("ffff0000\nffffffff\n[ \"30\n", output);

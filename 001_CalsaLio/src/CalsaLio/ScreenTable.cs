@@ -37,13 +37,15 @@ namespace CalsaLio
         }
 
         /**
-         * remove the screen with this id (nothing happens if there is none)
+         * remove the screen with this id if it is this screen (nothing happens otherwise)
          */
-        public void removeScreen(int id)
+        public void removeScreen(int id, GraphicsScreen screen)
         {
             lock (this)
             {
-                screens.Remove(id);
+                GraphicsScreen current;
+                if (screens.TryGetValue(id, out current) && current == screen)
+                    screens.Remove(id);
             }
         }
 

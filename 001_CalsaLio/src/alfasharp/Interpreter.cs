@@ -5350,6 +5350,9 @@ namespace CalsaLio
 				r.width = width.getInteger();
 				r.layers = layers;
         
+        GraphicsScreen old = screenTable.getScreen(r.index);
+        if (old != null) old.shutdown();
+        screenTable.removeScreen(r.index, old);
         thread = new Thread(new ParameterizedThreadStart(createGraphicsScreen));
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start(r);
@@ -5399,7 +5402,7 @@ namespace CalsaLio
       }
       Application.Run( gs );
 
-      screenTable.removeScreen(r.index);
+      screenTable.removeScreen(r.index, gs);
     }
 
 		// DIMENSION (x) INTO s, d
