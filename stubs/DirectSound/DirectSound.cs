@@ -3,7 +3,7 @@
  *
  * No sound device is rebuilt here: this assembly has only the few members
  * that CalsaLio's GraphicsScreen calls, so that it builds and runs where
- * Managed DirectX cannot be had.  A SecondaryBuffer keeps the samples that
+ * Managed DirectX cannot be had.  A SecondaryBuffer drops the samples that
  * are written to it and Play returns at once without making a sound.
  */
 using System;
@@ -72,19 +72,16 @@ namespace Microsoft.DirectX.DirectSound
     }
 
     /**
-     * a buffer of samples; keeps what is written, plays silently
+     * a buffer of samples; drops what is written, plays silently
      */
     public class SecondaryBuffer : IDisposable
     {
-        private Array samples;
-
         public SecondaryBuffer(BufferDescription description, Device device)
         {
         }
 
         public void Write(int bufferStartingLocation, Array data, LockFlag flags)
         {
-            samples = data;
         }
 
         public void Play(int priority, BufferPlayFlags flags)
@@ -97,7 +94,6 @@ namespace Microsoft.DirectX.DirectSound
 
         public void Dispose()
         {
-            samples = null;
         }
     }
 }
