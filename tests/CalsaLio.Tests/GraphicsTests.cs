@@ -19,7 +19,7 @@ namespace CalsaLio.Tests
         public void OpensClearsListsAndClosesAScreen()
         {
             string output = Basic.Run(
-                "10 SCREEN 1, 60, 40\n20 LINE 1, 0, 0, 59, 39, 2, 0, &HFF0000\n30 PRINT HEX$(PTEST(1, 30, 20))\n" +
+                "10 SCREEN 1, 30, 30 : SCREEN 1, 60, 40\n20 LINE 1, 0, 0, 59, 39, 2, 0, &HFF0000\n30 PRINT HEX$(PTEST(1, 30, 20))\n" +
                 "40 CLS 1\n50 PRINT HEX$(PTEST(1, 30, 20))\n60 A = SHELL$(\"refresh 30\")\n70 PRINT SHELL$(\"refresh\"), SHELL$(\"diag screens\")\n" +
                 "80 SCREEN 1, 0, 0\n90 FOR J = 1 TO 20000 : NEXT J\n100 PRINT SHELL$(\"diag screens\")\n");
             Assert.Contains("ffff0000\nffffffff\n[ \"30\n", output);
@@ -109,13 +109,15 @@ namespace CalsaLio.Tests
                 x.Key("b", false);
                 x.Button(1, 40, 30, false);
                 Thread.Sleep(1000);
+                x.Button(1, 50, 40, true);
+                Thread.Sleep(1000);
                 x.Key("Escape", false);
             });
             string output = Basic.Run(
                 "10 SCREEN 1, 100, 60\n20 K$ = INKEY$(1)\n30 M = INMOUSE(1)\n40 IF KEYPRESSED(1, \"VK_B\", 0) = 0 THEN GOTO 40\n" +
-                "50 P = MOUSEPRESSED(1, 1, 0)\n60 IF P(0) < 0 THEN GOTO 50\n70 PRINT K$, \" \", M, \" \", P\n80 K$ = INKEY$(1)\n90 PRINT \"reached\"\n");
+                "50 P = MOUSEPRESSED(1, 1, 0)\n60 IF P(0) < 0 THEN GOTO 50\n70 N = INMOUSE(1) : Q = MOUSEPRESSED(1, 1, 0) : PRINT K$, \" \", M, \" \", P, \" \", N\n80 K$ = INKEY$(1)\n90 PRINT \"reached\"\n");
             driver.Wait();
-            Assert.Contains("VK_A [ 30, 20, 3 ] [ 40, 30 ]\n ** User stopped execution **", output);
+            Assert.Contains("VK_A [ 30, 20, 3 ] [ 40, 30 ] [ 50, 40, 1 ]\n ** User stopped execution **", output);
             Assert.DoesNotContain("reached", output);
         }
 
@@ -131,10 +133,13 @@ namespace CalsaLio.Tests
                 for (int i = 0; i < 1000; i++) w.Write((short)(8000 * Math.Sin(i * 0.25)));
             }
             string output = Basic.Run(
-                "10 SCREEN 1, 20, 20\n20 SOUND 1, 440, 200, 1\n30 SOUND 1, 660, 100, 0\n40 SOUND 1, 880, 100, 0\n" +
+                "10 SCREEN 1, 20, 20\n20 A$ = TIME$ : SOUND 1, 440, 1000, 1 : B$ = TIME$ : SOUND 1, 660, 4000, 0 : FOR J = 1 TO 5000 : NEXT J\n" +
+                "30 C$ = TIME$ : SOUND 1, 880, 100, 0 : PRINT A$, \" \", B$, \" \", C$, \" \", TIME$\n" +
                 "50 SOUND \"" + home + "/beep.wav\", 1\n60 SOUND \"" + home + "/beep.wav\", 0\n70 PRINT \"played\"\n80 SCREEN 1, 0, 0\n", "", home);
             Assert.Contains("played", output);
-            Assert.DoesNotContain("Problem playing sound", output);
+            long[] t = Array.ConvertAll(System.Text.RegularExpressions.Regex.Match(output, @"\d+ \d+ \d+ \d+").Value.Split(' '), long.Parse);
+            Assert.True(t[1] - t[0] >= 9000000);   // ticks: the 1 s tone with sync 1 is played to its end
+            Assert.True(t[3] - t[2] < 20000000);   // a SOUND with sync 0 does not wait while the 4 s tone plays
             Assert.DoesNotContain("Error", output);
         }
 
