@@ -476,6 +476,10 @@ namespace CalsaLio {
         public void printText(string str) {
             // If we're in shutdown, then return.
             if (shutdown) { return; }
+            if (InvokeRequired) {
+                Invoke(new StringDelegate(printText), new object[] { str });
+                return;
+            }
             if (str == null) { return; }
             if (str.Equals("")) { return; }
             str = str.Replace("\r\n", "\n");
@@ -491,6 +495,10 @@ namespace CalsaLio {
         public void printError(string str) {
             // If we're in shutdown, then return.
             if (shutdown) { return; }
+            if (InvokeRequired) {
+                Invoke(new StringDelegate(printError), new object[] { str });
+                return;
+            }
             if (str == null) { return; }
             if (str.Equals("")) { return; }
             str = str.Replace("\r\n", "\n");
@@ -506,6 +514,10 @@ namespace CalsaLio {
         public void printDebug(string str) {
             // If we're in shutdown, then return.
             if (shutdown) { return; }
+            if (InvokeRequired) {
+                Invoke(new StringDelegate(printDebug), new object[] { str });
+                return;
+            }
             if (str == null) { return; }
             if (str.Equals("")) { return; }
             str = str.Replace("\r\n", "\n");
@@ -627,12 +639,12 @@ namespace CalsaLio {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
                         return;
-                    // If we got a newline, release the lock, and do the newline magic.
+                    // If we got a newline, do the newline magic, and release the lock.
                     case Keys.Return:
                         e.SuppressKeyPress = true;
                         e.Handled = true;
-                        if (waitingForInput) { inputMutex.ReleaseMutex(); }
                         newLine();
+                        if (waitingForInput) { inputMutex.ReleaseMutex(); }
                         return;
                     // Ignore these keys.
                     case Keys.Up:
