@@ -208,6 +208,9 @@ namespace CalsaLio {
         }
 
         public String editLine(String str) {
+            if (this.InvokeRequired) {
+                return (String)this.Invoke(new EditLineDelegate(editLine), new object[] { str });
+            }
             String ret = singleEditor.getInput(this, "Edit Line", "Edit Line", str);
             return ret;
         }
@@ -658,6 +661,7 @@ namespace CalsaLio {
         }
 
         private delegate String ReadLineDelegate();
+        private delegate String EditLineDelegate(String str);
         private delegate void StringDelegate(String str);
         private delegate void VoidDelegate();
         bool RenroNor.OutputInterface.Visible {

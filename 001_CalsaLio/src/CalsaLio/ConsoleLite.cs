@@ -54,6 +54,7 @@ namespace CalsaLio
         private string pressedKey;
 
         private delegate string ReadLineDelegate();
+        private delegate string EditLineDelegate(string str);
         private delegate void StringDelegate(string str);
         private delegate void VoidDelegate();
 
@@ -403,6 +404,10 @@ namespace CalsaLio
 
         public string editLine(string str)
         {
+            if (InvokeRequired)
+            {
+                return (string)Invoke(new EditLineDelegate(editLine), new object[] { str });
+            }
             string temp = singleEditor.getInput(this, "Edit Line", "Edit Line", str);
             return temp;
         }
