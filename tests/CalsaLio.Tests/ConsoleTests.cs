@@ -83,7 +83,7 @@ namespace CalsaLio.Tests
             foreach (string[] run in new[] { new[] { "full", "", "full" }, new[] { "lite", "", "lite" }, new[] { "", "string default.gui = \"micro\"\n", "micro" } })
             {
                 string home = Basic.Home(run[1]);
-                string output = Basic.Run("10 A$ = SHELL$(\"options set test.ran yes\")\n20 A$ = SHELL$(\"quit\")\n", "", home, run[0]);
+                string output = Basic.Run("5 FOR I = 1 TO 400 : PRINT \"LINE \", I : NEXT I\n10 A$ = SHELL$(\"options set test.ran yes\")\n20 A$ = SHELL$(\"quit\")\n", "", home, run[0]);
                 string settings = File.ReadAllText(Path.Combine(home, ".config", "calsalio.cfg"));
                 Assert.Contains("string test.ran = \"yes\"", settings);
                 Assert.Contains("string " + run[2] + ".size = \"width=", settings);
@@ -213,6 +213,35 @@ namespace CalsaLio.Tests
             finally
             {
                 End(observer);
+            }
+        }
+
+        [Fact]
+        public void EditingALineInFullAndLiteUsesTheWindowsThreadAndChangesTheProgram()
+        {
+            foreach (string p in new[] { "full", "lite" })
+            {
+                AttributeManager a = Settings();
+                Form c = Show(() => p == "full" ? new ConsoleFull(a) : (Form)new ConsoleLite(a));
+                try
+                {
+                    string home = Basic.Home(), saved = Path.Combine(home, "out.bas");
+                    File.WriteAllText(Path.Combine(home, "p.bas"), "10 A$ = SHELL$(\"edit 30\")\n20 A$ = SHELL$(\"save " + saved + "\")\n30 PRINT \"BETA\"\n");
+                    Interpreter interp = new Interpreter((TorlafenBasicIO)c, a);
+                    Thread run = new Thread(() => { interp.loadProgram(Path.Combine(home, "p.bas")); interp.run(false); });
+                    run.IsBackground = true;
+                    run.Start();
+                    Func<SingleLineDialog> dialog = () => Application.OpenForms.OfType<SingleLineDialog>().FirstOrDefault(f => f.Visible);
+                    Wait(() => On(c, dialog) != null);
+                    bool otherThread = On(c, () => { SingleLineDialog d = dialog(); ((TextBox)Get(d, "inputText")).Text = "30 PRINT \"BETA2\""; d.AcceptButton.PerformClick(); return d.InvokeRequired; });
+                    Assert.True(run.Join(10000));
+                    Assert.False(otherThread);
+                    Assert.Contains("30 PRINT \"BETA2\"", File.ReadAllText(saved));
+                }
+                finally
+                {
+                    End(c);
+                }
             }
         }
 
