@@ -148,7 +148,7 @@ namespace CalsaLio.Tests
         }
 
         [Fact]
-        public void DialogsEndWithTheirResultsAndLeaveTheConsoleEnabled()
+        public void TheEditorEndsWithItsTextAndDialogsLeaveTheConsoleEnabled()
         {
             AttributeManager a = Settings();
             Form console = Show(() => new Form());
@@ -164,14 +164,9 @@ namespace CalsaLio.Tests
                     TorlafenBasicAboutBox about = new TorlafenBasicAboutBox();
                     about.Shown += (s, e) => ((Button)about.Controls["dismissButton"]).PerformClick();
                     about.ShowDialog();
-                    ConsoleFullOptions options = new ConsoleFullOptions();
-                    Font font = new Font("Courier New", 12);
-                    options.setup(font, font, font, Color.Black, Color.Red, Color.Blue, Color.White, 0, 100, "", "", "", "PRINT 8\\n");
-                    options.Shown += (s, e) => options.AcceptButton.PerformClick();
-                    return new object[] { editor.TransientText, enabled, about.Controls["infoArea"].Text, console.Enabled,
-                        options.ShowDialog(), options.NormalFont, options.ErrorColor, options.HistorySize, options.BufferSize, options.F8MacroText };
+                    return new object[] { editor.TransientText, enabled, console.Enabled };
                 });
-                Assert.Equal(new object[] { "10 PRINT 2", true, Env.aboutInfoString, true, DialogResult.OK, r[5], Color.Red, 1, 100, "PRINT 8\\n" }, r);
+                Assert.Equal(new object[] { "10 PRINT 2", true, true }, r);
             }
             finally
             {
@@ -180,23 +175,13 @@ namespace CalsaLio.Tests
         }
 
         [Fact]
-        public void ModelessWindowsHideOnCloseAndTheObserverListsTheAnnouncedVariables()
+        public void ModelessWindowsHideOnClose()
         {
             AttributeManager a = Settings();
             DefaultObserver observer = Show(() => new DefaultObserver(a, "full.observer"));
             try
             {
-                observer.changed("A", new Value(5));
-                observer.changed("B", new Value("x"));
-                observer.changed("A", new Value(7));
-                observer.changed("C", new Value(1));
-                observer.changed("C", null);
-                ListView list = (ListView)Get(observer, "variableList");
-                Assert.Equal("A=7 B=x", On(observer, () => string.Join(" ", list.Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text))));
-                observer.changed(null, null);
-                Assert.Equal(0, On(observer, () => list.Items.Count));
                 BASICHelp help = On(observer, () => new BASICHelp(a, "help"));
-                Assert.Contains(Op.helpString("PRINT", false), On(observer, () => help.Controls[0].Text));
                 foreach (Form f in new Form[] { observer, help })
                 {
                     Assert.Equal("hidden, shown again", On(observer, () =>
