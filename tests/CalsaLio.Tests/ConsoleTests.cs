@@ -202,7 +202,7 @@ namespace CalsaLio.Tests
         }
 
         [Fact]
-        public void EditingALineInFullAndLiteUsesTheWindowsThreadAndChangesTheProgram()
+        public void EditorsInFullAndLiteRunOnTheWindowsThreadAndChangeTheProgram()
         {
             foreach (string p in new[] { "full", "lite" })
             {
@@ -211,7 +211,7 @@ namespace CalsaLio.Tests
                 try
                 {
                     string home = Basic.Home(), saved = Path.Combine(home, "out.bas");
-                    File.WriteAllText(Path.Combine(home, "p.bas"), "10 A$ = SHELL$(\"edit 30\")\n20 A$ = SHELL$(\"save " + saved + "\")\n30 PRINT \"BETA\"\n");
+                    File.WriteAllText(Path.Combine(home, "p.bas"), "10 A$ = SHELL$(\"edit 30\") : A$ = SHELL$(\"freeedit\")\n20 A$ = SHELL$(\"save " + saved + "\")\n30 PRINT \"BETA\"\n");
                     Interpreter interp = new Interpreter((TorlafenBasicIO)c, a);
                     Thread run = new Thread(() => { interp.loadProgram(Path.Combine(home, "p.bas")); interp.run(false); });
                     run.IsBackground = true;
@@ -219,9 +219,16 @@ namespace CalsaLio.Tests
                     Func<SingleLineDialog> dialog = () => Application.OpenForms.OfType<SingleLineDialog>().FirstOrDefault(f => f.Visible);
                     Wait(() => On(c, dialog) != null);
                     bool otherThread = On(c, () => { SingleLineDialog d = dialog(); ((TextBox)Get(d, "inputText")).Text = "30 PRINT \"BETA2\""; d.AcceptButton.PerformClick(); return d.InvokeRequired; });
+                    Func<SimpleTextEditor> editor = () => Application.OpenForms.OfType<SimpleTextEditor>().FirstOrDefault(f => f.Visible);
+                    Wait(() => On(c, editor) != null);
+                    string free = On(c, () => { TextBox t = (TextBox)Get(editor(), "editorText"); string old = t.Text; t.Text = "PRINT 1\r\n  PRINT 2"; ((ToolStripMenuItem)Get(editor(), "closeToolStripMenuItem")).PerformClick(); return old; });
+                    Func<Form> question = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Question");
+                    Wait(() => On(c, question) != null);
+                    On(c, () => question().DialogResult = DialogResult.Yes);
                     Assert.True(run.Join(10000));
                     Assert.False(otherThread);
-                    Assert.Contains("30 PRINT \"BETA2\"", File.ReadAllText(saved));
+                    Assert.Contains(" PRINT \"BETA2\"", free);
+                    Assert.Equal("10 PRINT 1\n20 PRINT 2\n", File.ReadAllText(saved).Replace("\r", ""));
                 }
                 finally
                 {
