@@ -218,7 +218,7 @@ namespace CalsaLio.Tests
                     run.Start();
                     Func<SingleLineDialog> dialog = () => Application.OpenForms.OfType<SingleLineDialog>().FirstOrDefault(f => f.Visible);
                     Wait(() => On(c, dialog) != null);
-                    bool otherThread = On(c, () => { SingleLineDialog d = dialog(); ((TextBox)Get(d, "inputText")).Text = "30 PRINT \"BETA2\""; d.AcceptButton.PerformClick(); return d.InvokeRequired; });
+                    object[] line = On(c, () => { SingleLineDialog d = dialog(); TextBox t = (TextBox)Get(d, "inputText"); string old = t.Text; t.Text = "30 PRINT \"BETA2\""; d.AcceptButton.PerformClick(); return new object[] { old, d.InvokeRequired }; });
                     Func<SimpleTextEditor> editor = () => Application.OpenForms.OfType<SimpleTextEditor>().FirstOrDefault(f => f.Visible);
                     Wait(() => On(c, editor) != null);
                     string free = On(c, () => { TextBox t = (TextBox)Get(editor(), "editorText"); string old = t.Text; t.Text = "PRINT 1\r\n  PRINT 2"; ((ToolStripMenuItem)Get(editor(), "closeToolStripMenuItem")).PerformClick(); return old; });
@@ -226,7 +226,7 @@ namespace CalsaLio.Tests
                     Wait(() => On(c, question) != null);
                     On(c, () => question().DialogResult = DialogResult.Yes);
                     Assert.True(run.Join(10000));
-                    Assert.False(otherThread);
+                    Assert.Equal(new object[] { "30 PRINT \"BETA\"", false }, line);
                     Assert.Contains(" PRINT \"BETA2\"", free);
                     Assert.Equal("10 PRINT 1\n20 PRINT 2\n", File.ReadAllText(saved).Replace("\r", ""));
                 }

@@ -4491,7 +4491,7 @@ namespace CalsaLio
 
 						if( oldVersion != null )
 						{
-              String temp = lN + " " + oldVersion.getOriginalText();
+              String temp = lN + oldVersion.getOriginalText();
 
 							temp = ioObject.editLine( temp );
 
