@@ -100,10 +100,15 @@ public class MyTorlafenSQL : TorlafenBasicPlugin{
 			return failure;
 		}
 		connection=new MySqlConnection(connectionString);
-		connection.Open();
-		MySqlCommand command = new MySqlCommand(str, connection);
-        int retVal = command.ExecuteNonQuery();
-        connection.Close();
+		int retVal;
+		try{
+			connection.Open();
+			MySqlCommand command = new MySqlCommand(str, connection);
+			retVal = command.ExecuteNonQuery();
+		}
+		finally{
+			connection.Close();
+		}
         if (retVal == 0){
         	return failure;
         }
@@ -175,6 +180,9 @@ public class MyTorlafenSQL : TorlafenBasicPlugin{
 		catch(Exception e){
 			printError("Problem in query: "+e.Message+"\r\n"+e.StackTrace);
 			return failedQuery;
+		}
+		finally{
+			connection.Close();
 		}
 	}
 
