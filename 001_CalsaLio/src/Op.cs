@@ -274,6 +274,7 @@ namespace CalsaLio
             Stream stream = a.GetManifestResourceStream ("CalsaLio.OpsHelp.txt");
             StreamReader reader = new StreamReader (stream);
             string contents = reader.ReadToEnd();
+            reader.Close();
 
             /*
              * Normalize to UNIX convention.

@@ -92,10 +92,12 @@ namespace CalsaLio.Tests
             File.WriteAllText(Path.Combine(home, "m.bas"), "200 PRINT \"merged\"\n");
             File.WriteAllText(Path.Combine(home, "free.txt"), "PRINT \"free\"\n");
             string output = Basic.Run(null,
-                "10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\n30 PRINT \"thirty\"\n`list 10-20\n`dlist 20\n`renum 100 10\n`delete 120\n`list\n" +
+                "`renum\n`edit 10\n10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\n30 PRINT \"thirty\"\n`list 10-20\n`dlist 20\n`renum 100 10\n`delete 120\n`list\n" +
                 "`save p.bas\n`new\n`list\n`load p.bas\n`merge m.bas\n`list\nRUN\n`run p.bas\n`freeload free.txt\n`list\n`freerun free.txt\n" +
                 "`module\nM = MODULE(\"m.bas\")\n`module 1\n`module\n`module 9\nNEW\n10 PRINT 1\nRUN\n`quit\n", home);
             Assert.Contains("Ready > 10 PRINT \"ten\"\n20 DIM A(2) : A(1) = 2\nReady > 20 DIM A(2) : LET A( 1 ) = 2\n", output);
+            Assert.Contains("New line mapping\n----------------\n\nLines with GOTO\n", output);
+            Assert.Contains("Ready >  => No such line number?\nReady > ", output);
             Assert.Contains("Line 20 ---> 110\n", output);
             Assert.Contains("Ready > 100 PRINT \"ten\"\n110 DIM A(2) : A(1) = 2\nReady > Ready > Ready > Ready > Ready > Ready > " +
                 "100 PRINT \"ten\"\n110 DIM A(2) : A(1) = 2\n200 PRINT \"merged\"\nReady > ten\nmerged\nReady > ten\nReady > Ready > 10 PRINT \"free\"\n" +

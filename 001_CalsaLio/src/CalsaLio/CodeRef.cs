@@ -17,8 +17,8 @@ namespace CalsaLio
         // toString
         public string toString()
         {
-            string str = "[ Line: " + this.line + ", Unit: " + this.unit + "]";
-            if (this.control == null) return str;
+            string str = "[ Line: " + this.line + ", Unit: " + this.unit;
+            if (this.control == null) return str + "]";
 
             str = str + " FOR " + this.control + " = ";
             str = str + this.from.toString() + " TO " + this.to.toString();

@@ -340,6 +340,7 @@ namespace CalsaLio
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.StreamReader resourceReader = new System.IO.StreamReader(assembly.GetManifestResourceStream("CalsaLio.KeyMaps.txt"));
             string textFile = resourceReader.ReadToEnd();
+            resourceReader.Close();
             Tokeniser tok = new Tokeniser(textFile, false);
             tok.CommentStyle = 1;
             string symbol = "";

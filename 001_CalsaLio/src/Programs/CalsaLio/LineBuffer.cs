@@ -181,6 +181,7 @@ namespace CalsaLio
         public void setLines(LinkedList<Line> lines)
         {
             this.lines.List = lines;
+            jumpTable = null;
             firstLine();
         }
 
@@ -189,6 +190,7 @@ namespace CalsaLio
             LinkedList<Line> temp = new LinkedList<Line>();
             temp.AddFirst(line);
             lines.List = temp;
+            jumpTable = null;
             firstLine();
         }
 
@@ -223,6 +225,9 @@ namespace CalsaLio
         {
             if (jumpTable == null)
                 rehashLines();
+
+            if (jumpTable == null)
+                return new int[0];
 
             int[] oldNumbers = (int[])jumpTable.Clone();
 
@@ -297,7 +302,7 @@ namespace CalsaLio
             if (jumpTable == null)
                 rehashLines();
 
-            if (num >= jumpTable.Length)
+            if (jumpTable == null || num >= jumpTable.Length)
                 return null;
 
             if (jumpTable[num] < 0)

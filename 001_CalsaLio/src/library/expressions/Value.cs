@@ -260,6 +260,7 @@ namespace CalsaLio
 			else if(value.isFloat()) floatValue = value.floatValue;
 			else if(value.isInteger()) intValue = value.intValue;
 			else if(value.isLambda()) lambda = value.lambda;
+			else if(value.isBoolean()) boolValue = value.boolValue;
 			else if(value.isArray())
 			{
 				// The dimensions of the arrays must match.
@@ -298,6 +299,7 @@ namespace CalsaLio
 				case Value.Integer: left.setInteger(right.getInteger()); break;
 				case Value.String: left.setString(right.getString()); break;
 				case Value.Reference: left.setReference(right.getReference()); break;
+				case Value.Boolean: left.setBoolean(right.getBoolean()); break;
 				default: Env.error(210, "assignValue()"); break;
 			}
 			// No error was found, so assume a successful copy
@@ -373,7 +375,7 @@ namespace CalsaLio
 			for(int y = 0; y < depth - 1; y++)
 			{left = left.getArray()[0]; right = right.getArray()[0];} // Move to the bottom level
 			// ... and do the bottom level check manually
-			if(left.getArray()[0].getType() != right.getArray()[0].getType()) 
+			if(depth > 0 && left.getArray()[0].getType() != right.getArray()[0].getType()) 
 				return false;
 			return true;
 		}
@@ -464,7 +466,7 @@ namespace CalsaLio
 		// Check the type of the bottom-most element
 		public static int getElementType(Value theArray)
 		{
-			while(theArray.isArray()) theArray = theArray.getArray()[0];
+			while(theArray.isArray() && theArray.getArray().Length > 0) theArray = theArray.getArray()[0];
 			return theArray.getType();
 		}
 		// Copy yourself
