@@ -343,7 +343,7 @@ namespace CalsaLio {
             }
             lock (history) {
                 history.AddFirst(input);
-                while (history.Count >= maxHistory) {
+                while (history.Count > maxHistory) {
                     history.RemoveLast();
                 }
             }
@@ -388,6 +388,7 @@ namespace CalsaLio {
             consoleArea.AppendText(txt);
             if (lreturn) {
                 if (waitingForInput) {
+                    waitingForInput = false;
                     inputReady.ReleaseMutex();
                 }
             }
@@ -417,6 +418,7 @@ namespace CalsaLio {
                     keyPressMonitor.Set();
                 }
                 if (waitingForInput) {
+                    waitingForInput = false;
                     inputReady.ReleaseMutex();
                 }
                 return;
@@ -443,6 +445,7 @@ namespace CalsaLio {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
                         if (waitingForInput) {
+                            waitingForInput = false;
                             inputReady.ReleaseMutex();
                         }
                         break;
@@ -639,8 +642,9 @@ namespace CalsaLio {
         }
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e) {
-            TorlafenBasicAboutBox ab = new TorlafenBasicAboutBox();
-            ab.ShowDialog();
+            using (TorlafenBasicAboutBox ab = new TorlafenBasicAboutBox()) {
+                ab.ShowDialog();
+            }
         }
 
         private void logWindow_VisibleChanged(object sender, EventArgs e) {

@@ -300,17 +300,17 @@ namespace CalsaLio {
         /// <returns>A string of the user's input.</returns>
         public string readLine() {
             inputString = "";
-            waitingForInput = true;
             escapePressed = false;
             enableCursor();
             // Ensure that we are in the thread context of a GUI thread.
             if (InvokeRequired) {
                 Invoke(new VoidDelegate(internalReadLine));
             }
+            waitingForInput = true;
             inputMutex.WaitOne();
             inputMutex.ReleaseMutex();
             waitingForInput = false;
-            disableCursor();
+            Invoke(new VoidDelegate(disableCursor));
             return inputString;
         }
 
@@ -348,6 +348,10 @@ namespace CalsaLio {
         public void clearScreen() {
             // If we're in shutdown, then return.
             if (shutdown) { return; }
+            if (InvokeRequired) {
+                Invoke(new VoidDelegate(clearScreen));
+                return;
+            }
             disableCursor();
             x = 0;
             y = 0;
@@ -398,6 +402,10 @@ namespace CalsaLio {
         /// <param name="x">The new X coordinate.</param>
         /// <param name="y">The new Y coordinate.</param>
         public void setCursor(int x, int y) {
+            if (InvokeRequired) {
+                Invoke(new UpdateDelegate(setCursor), new object[] { x, y });
+                return;
+            }
             disableCursor();
             this.x = x;
             this.y = y;
@@ -409,6 +417,10 @@ namespace CalsaLio {
         /// </summary>
         /// <param name="n">The number of lines to scroll by. If it is positive, then it will scroll down. If it is negative, then it will scroll up. If it is zero, then nothing happens.</param>
         public void scroll(int n) {
+            if (InvokeRequired) {
+                Invoke(new Action<int>(scroll), new object[] { n });
+                return;
+            }
             if (n < 0) { while (n++ < 0) { scrollDown(); } }
             else { while (n-- > 0) { scrollUp(); } }
         }
@@ -600,7 +612,7 @@ namespace CalsaLio {
                 e.Handled = true;
                 e.SuppressKeyPress = true;
                 if (waitingForKeyPress) { keyPressMonitor.Set(); }
-                if (waitingForInput) { inputMutex.ReleaseMutex(); }
+                if (waitingForInput) { waitingForInput = false; inputMutex.ReleaseMutex(); }
                 return;
             }
             #endregion
@@ -644,7 +656,7 @@ namespace CalsaLio {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
                         newLine();
-                        if (waitingForInput) { inputMutex.ReleaseMutex(); }
+                        if (waitingForInput) { waitingForInput = false; inputMutex.ReleaseMutex(); }
                         return;
                     // Ignore these keys.
                     case Keys.Up:
@@ -715,7 +727,7 @@ namespace CalsaLio {
         private void hideCursor() {
             if (!isCursorOn) { return; }
             isCursorOn = false;
-            modified(x, y);
+            modified(cursorX, cursorY);
             // Stop the refresh timer so that we can make an atomic update to the on-screen buffer.
             refreshTimer.Stop();
             // Immediately force the form to paint, to prevent flicker when overlapping paints are created.

@@ -59,15 +59,15 @@ namespace CalsaLio.Tests
         }
 
         // reads a line on another thread, as the interpreter does, while the text and keys are typed after the prompt
-        static string Read(ConsoleFull c, string text, params Keys[] keys)
+        static string Read(Form c, string text, params Keys[] keys)
         {
             string line = null;
-            Thread reader = new Thread(() => line = c.readLine());
+            Thread reader = new Thread(() => line = ((TorlafenBasicIO)c).readLine());
             reader.IsBackground = true;
             reader.Start();
             Wait(() => (bool)Get(c, "waitingForInput"));
-            RichTextBox area = (RichTextBox)Get(c, "consoleArea");
-            MethodInfo keyDown = typeof(ConsoleFull).GetMethod("consoleArea_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            TextBoxBase area = (TextBoxBase)Get(c, "consoleArea");
+            MethodInfo keyDown = c.GetType().GetMethod("consoleArea_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
             c.Invoke(new MethodInvoker(() =>
             {
                 area.AppendText(text);
@@ -96,7 +96,7 @@ namespace CalsaLio.Tests
         [Fact]
         public void FullConsoleReadsTypedLinesWithHistoryMacrosAndInterruptsAndPrintsInItsColours()
         {
-            ConsoleFull c = Show(() => new ConsoleFull(Settings("string full.macro.f5 = \"PRINT \"MAC\"\\n\"\n")));
+            ConsoleFull c = Show(() => new ConsoleFull(Settings("string full.macro.f5 = \"PRINT \"MAC\"\\n\"\nlong full.size.history = \"1\"\n")));
             try
             {
                 c.printText("Ready > ");
@@ -123,11 +123,27 @@ namespace CalsaLio.Tests
         }
 
         [Fact]
+        public void LiteConsoleReadsATypedLineOnceWhenReturnIsPressedTwice()
+        {
+            ConsoleLite c = Show(() => new ConsoleLite(Settings()));
+            try
+            {
+                Assert.Equal("PRINT 1", Read(c, "PRINT 1", Keys.Return, Keys.Return));
+            }
+            finally
+            {
+                End(c);
+            }
+        }
+
+        [Fact]
         public void MicroConsoleKeepsACharacterGridWithCursorScrollAndChangedPatternsAndCannotEdit()
         {
             ConsoleMicro m = Show(() => new ConsoleMicro(Settings()));
+            Control.CheckForIllegalCrossThreadCalls = true; // as under a debugger: this thread, like the interpreter's, must not touch the window
             try
             {
+                m.clearScreen();
                 m.printText("AB\r\nCD");
                 m.setCursor(5, 3);
                 m.printText("X");
@@ -135,6 +151,24 @@ namespace CalsaLio.Tests
                 char[,] screen = (char[,])Get(m, "screen");
                 Assert.Equal("CDX", "" + screen[0, 0] + screen[1, 0] + screen[5, 2]);
                 Assert.Equal(new[] { 60, 30 }, new[] { m.columns(), m.rows() });
+                // a line is read once though Return is pressed twice, and the cursor leaves no mark at (6, 3) where it blinked
+                Point at = On(m, () => ((Control)Get(m, "consolePanel")).PointToScreen(new Point(6 * 16 + 8, 3 * 16 + 8)));
+                Func<bool> dark = () => { using (Bitmap b = new Bitmap(1, 1)) using (Graphics g = Graphics.FromImage(b)) { g.CopyFromScreen(at, Point.Empty, new Size(1, 1)); return b.GetPixel(0, 0).G < 128; } };
+                string line = null;
+                Thread reader = new Thread(() => { try { line = m.readLine(); } catch (InvalidOperationException) { } });
+                reader.IsBackground = true;
+                reader.Start();
+                MethodInfo keyDown = typeof(ConsoleMicro).GetMethod("ConsoleMicro_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                Wait(() => dark() && On(m, () =>
+                {
+                    if (!(bool)Get(m, "isCursorOn") || !(bool)Get(m, "waitingForInput")) return false;
+                    foreach (Keys k in new[] { Keys.Return, Keys.Return }) keyDown.Invoke(m, new object[] { m, new KeyEventArgs(k) });
+                    return true;
+                }));
+                Assert.True(reader.Join(10000));
+                Assert.Equal("", line);
+                Wait(() => !dark());
+                Control.CheckForIllegalCrossThreadCalls = false;
                 CharManager.hashCharTableChar(65, "ff00000000000000");
                 Color[] pixels = On(m, () => { Bitmap a = ((Bitmap[])Get(m, "characters"))[65]; return new[] { a.GetPixel(0, 0), a.GetPixel(0, 2) }; });
                 Assert.Equal(new[] { Color.Black.ToArgb(), Color.LightGreen.ToArgb() }, pixels.Select(p => p.ToArgb()));
@@ -142,6 +176,7 @@ namespace CalsaLio.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 CharManager.hashCharTableChar(65, CharManager.defaultCharTable[65]);
                 End(m);
             }

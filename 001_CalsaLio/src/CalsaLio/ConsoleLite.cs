@@ -538,7 +538,7 @@ namespace CalsaLio
             lock (history)
             {
                 history.AddFirst(returnValue);
-                while (history.Count >= maxHistory) history.RemoveLast();
+                while (history.Count > maxHistory) history.RemoveLast();
             }
 
             historyPointer = -1;
@@ -580,7 +580,7 @@ namespace CalsaLio
                 e.Handled = true;
                 e.SuppressKeyPress = true;
                 if (waitingForKeyPress) keyPressMonitor.Set();
-                if (waitingForInput) inputReady.ReleaseMutex();
+                if (waitingForInput) { waitingForInput = false; inputReady.ReleaseMutex(); }
                 return;
             }
 
@@ -604,7 +604,7 @@ namespace CalsaLio
                 case Keys.Return:
                     e.SuppressKeyPress = true;
                     e.Handled = true;
-                    if (waitingForInput) inputReady.ReleaseMutex();
+                    if (waitingForInput) { waitingForInput = false; inputReady.ReleaseMutex(); }
                     break;
 
                 case Keys.Left:
@@ -785,8 +785,10 @@ namespace CalsaLio
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            TorlafenBasicAboutBox abb = new TorlafenBasicAboutBox();
-            abb.ShowDialog();
+            using (TorlafenBasicAboutBox abb = new TorlafenBasicAboutBox())
+            {
+                abb.ShowDialog();
+            }
         }
 
         #region interface
