@@ -83,7 +83,9 @@ namespace CalsaLio.Tests
                 "10 SCREEN 1, 100, 60\n20 PATTERN B#1, \"" + home + "/pic.bmp\"\n30 PATTERN S#2, \"" + home + "/spr.bmp\", &HFFFF00FF\n" +
                 "40 BITMAP 1, 1, 4, 4, 24, 24, 0, 0\n50 PRINT HEX$(PTEST(1, 1, 1)), \" \", HEX$(PTEST(1, 12, 12)), \" \", HEX$(PTEST(1, 30, 30))\n" +
                 "60 SPRITE 1, 2, 40, 10, 3\n70 SPRITE 1, 2, 60, 10, 4\n80 SPRITE 1, 2, 70, 30, 4\n90 SPRITE 1, -1, 0, 0, 3\n" +
-                "100 PRINT SHELL$(\"diag sprites\"), SHELL$(\"diag bitmaps\")\n110 ERROR 200\n120 BITMAP 1, 7, 0, 0, 1, 1, 0, 0\n" +
+                "100 PRINT SHELL$(\"diag sprites\"), SHELL$(\"diag bitmaps\")\n" +
+                "105 FOR I = 1 TO 100 : BITMAP 1, 1, 0, 0, 1000, 1000, 100, 60 : NEXT I : H = OPEN(\"/proc/self/status\", 1)\n" +
+                "106 L$ = GET(H) : IF CONTAINS(L$, \"VmHWM\") < 0 THEN GOTO 106\n107 PRINT L$ : CLOSE H\n110 ERROR 200\n120 BITMAP 1, 7, 0, 0, 1, 1, 0, 0\n" +
                 "130 ERROR 210\n140 SPRITE 1, 9, 0, 0, 1\n150 K$ = INKEY$(1)\n160 END\n" +
                 "200 PRINT \"bitmap error \", ERROR() : GOTO 130\n210 PRINT \"sprite error \", ERROR() : GOTO 150\n", "", home);
             driver.Wait();
@@ -91,6 +93,7 @@ namespace CalsaLio.Tests
             Assert.Contains("Id: [ 002 ], Size 16x16, Source: \"" + home + "/spr.bmp\", Type: Transparent Sprite (Color: 0xffff00ff)", output);
             Assert.Contains("Id: [ 001 ], Size 32x32, Source: \"" + home + "/pic.bmp\", Type: Opaque Bitmap", output);
             Assert.Contains("bitmap error 181\nsprite error 60\n", output);
+            Assert.True(int.Parse(System.Text.RegularExpressions.Regex.Match(output, @"VmHWM:\s+(\d+)").Groups[1].Value) < 300000);   // kB: each BITMAP frees its copy
             Assert.Equal(Color.Lime.ToArgb(), shot.GetPixel(78, 38).ToArgb());   // layer 4, moved
             Assert.Equal(Color.White.ToArgb(), shot.GetPixel(70, 30).ToArgb());  // its transparent corner
             Assert.Equal(Color.White.ToArgb(), shot.GetPixel(68, 18).ToArgb());  // where layer 4 was
@@ -134,12 +137,12 @@ namespace CalsaLio.Tests
             }
             string output = Basic.Run(
                 "10 SCREEN 1, 20, 20\n20 A$ = TIME$ : SOUND 1, 440, 1000, 1 : B$ = TIME$ : SOUND 1, 660, 4000, 0 : FOR J = 1 TO 5000 : NEXT J\n" +
-                "30 C$ = TIME$ : SOUND 1, 880, 100, 0 : PRINT A$, \" \", B$, \" \", C$, \" \", TIME$\n" +
+                "30 C$ = TIME$ : SOUND 1, 880, 100, 0 : P = PTEST(1, 0, 0) : PRINT A$, \" \", B$, \" \", C$, \" \", TIME$\n" +
                 "50 SOUND \"" + home + "/beep.wav\", 1\n60 SOUND \"" + home + "/beep.wav\", 0\n70 PRINT \"played\"\n80 SCREEN 1, 0, 0\n", "", home);
             Assert.Contains("played", output);
             long[] t = Array.ConvertAll(System.Text.RegularExpressions.Regex.Match(output, @"\d+ \d+ \d+ \d+").Value.Split(' '), long.Parse);
             Assert.True(t[1] - t[0] >= 9000000);   // ticks: the 1 s tone with sync 1 is played to its end
-            Assert.True(t[3] - t[2] < 20000000);   // a SOUND with sync 0 does not wait while the 4 s tone plays
+            Assert.True(t[3] - t[2] < 20000000);   // neither a SOUND with sync 0 nor the window (PTEST) waits while the 4 s tone plays
             Assert.DoesNotContain("Error", output);
         }
 

@@ -221,6 +221,20 @@ namespace CalsaLio
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                lock (backgroundGraphics)   // clearScreen draws on the caller's thread
+                {
+                    backgroundGraphics.Dispose();
+                }
+                cacheGraphics.Dispose();
+                tmpGraphics.Dispose();
+                transformGraphics.Dispose();
+                cacheImage.Dispose();
+                backgroundImage.Dispose();
+                tmpImage.Dispose();
+                transformImage.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -459,6 +473,8 @@ namespace CalsaLio
             g.DrawImage(bmp, 0, 0, rec, System.Drawing.GraphicsUnit.Pixel);
 
             backgroundGraphics.DrawImageUnscaled(tmp, dx, dy);
+            g.Dispose();
+            tmp.Dispose();
 
             refreshRequestCount++;
         }
@@ -526,6 +542,7 @@ namespace CalsaLio
                                 brush,
                                 (float)x,
                                 (float)y);
+            brush.Dispose();
             rotateAndRender(tmpImage, x, y, stringArea, rotate, angle, color, mode);
 
             refreshRequestCount++;
@@ -801,13 +818,10 @@ namespace CalsaLio
 
         public void playSound(int freq, int duration)
         {
-            if (this.InvokeRequired)
+            lock (soundDevice)
             {
-                PlaySoundDelegate d = new PlaySoundDelegate(playSound);
-                this.Invoke(d, new object[] { freq, duration });
-                return;
+                playDirectSoundNote(freq, duration);
             }
-            playDirectSoundNote(freq, duration);
         }
 
         public void enqueueNote(int freq, int dur)
@@ -819,12 +833,12 @@ namespace CalsaLio
                 n.duration = dur;
                 n.frequency = freq;
                 asyncNotes.AddFirst(n);
-            }
-            if (soundThread == null)
-            {
-                soundThread = new Thread(new ThreadStart(soundThreadHandler));
-                soundThread.SetApartmentState(ApartmentState.STA);
-                soundThread.Start();
+                if (soundThread == null)
+                {
+                    soundThread = new Thread(new ThreadStart(soundThreadHandler));
+                    soundThread.SetApartmentState(ApartmentState.STA);
+                    soundThread.Start();
+                }
             }
         }
 
@@ -1005,8 +1019,6 @@ namespace CalsaLio
         }
 
 
-        private delegate void PlaySoundDelegate(int freq, int duration);
-
         private void playDirectSoundNote(int freq, int duration)
         {
             try
@@ -1050,13 +1062,21 @@ namespace CalsaLio
                 applicationBuffer.Play(0, BufferPlayFlags.Default);
                 Thread.Sleep(duration);
                 applicationBuffer.Stop();
-                applicationBuffer.Dispose();
-                applicationBuffer = null;
 
+            }
+            catch (ThreadAbortException)
+            {
+                // the window closed while the sound thread played the note
             }
             catch
             {
                 Output.warning("Problem playing sound - may be too short or out of frequence range?");
+            }
+            finally
+            {
+                if (applicationBuffer != null)
+                    applicationBuffer.Dispose();
+                applicationBuffer = null;
             }
         }
         private void soundThreadHandler()
@@ -1068,13 +1088,15 @@ namespace CalsaLio
                 lock (asyncNotes)
                 {
                     if (asyncNotes.Count == 0)
+                    {
+                        soundThread = null;
                         break;
+                    }
                     n = asyncNotes.Last();
                     asyncNotes.RemoveLast();
                 }
                 playSound(n.frequency, n.duration);
             }
-            soundThread = null;
         }
 
         private void GraphicsScreen_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
