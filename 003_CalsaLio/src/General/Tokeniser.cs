@@ -39,7 +39,7 @@ namespace RenroNor {
 		/// <returns></returns>
 		public bool End {
 			get {
-				return src.End;
+				return src.End && (!hasPeekSymbol || (peekSymbol == null));
 			}
 		}
 
@@ -284,6 +284,9 @@ namespace RenroNor {
 				if (this.src.peekch() == '"') {
 					string toReturn;
 
+					if (sy != null) {
+						return sy;
+					}
 					src.getch();
 					toReturn = "";
 					while (true) {
@@ -309,7 +312,7 @@ namespace RenroNor {
 							comments = "" + src.getch();
 							while (true) {
 								if (this.src.End) {
-									return comments;
+									return (commentingStyle == Tokeniser.RETURN_COMMENTS) ? comments : null;
 								}
 								if ((this.src.peekch() == '\r')
 									|| (this.src.peekch() == '\n')) {
