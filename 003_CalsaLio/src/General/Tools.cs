@@ -482,7 +482,7 @@ namespace RenroNor {
 		/// <returns></returns>
 		public static UInt64 getInt32(byte[] buffer, int index) {
 			UInt64 retVal;
-			retVal = (UInt64)(buffer[index] + (buffer[index + 1] << 8)
+			retVal = (UInt64)(uint)(buffer[index] + (buffer[index + 1] << 8)
 				+ (buffer[index + 2] << 16) + (buffer[index + 3] << 24));
 			return retVal;
 		}
@@ -656,9 +656,14 @@ namespace RenroNor {
 			string toParse = "";
 
 			int numDash = 0;
+			bool inLabel = false;
 			for (int i = 0; i < str.Length; ++i) {
 				char c = str[i];
-				if ((c == '-') || ((c >= '0') && (c <= '9'))) {
+				// digits that follow a letter belong to a label (eg. "Ward1")
+				if (!((c >= '0') && (c <= '9'))) {
+					inLabel = char.IsLetter(c);
+				}
+				if ((c == '-') || (!inLabel && (c >= '0') && (c <= '9'))) {
 					toParse += c;
 					if (c == '-') {
 						++numDash;
@@ -666,7 +671,7 @@ namespace RenroNor {
 				}
 			}
 
-			if (numDash > 1) {
+			if ((numDash > 1) || (toParse.Length == numDash)) {
 				// can't understand this representation
 				return null;
 			}
@@ -769,10 +774,10 @@ namespace RenroNor {
 				bottom = sy1;
 			}
 
-			if ((right - left) > (w1 + w2)) {
+			if ((right - left) >= ((left == sx1) ? w1 : w2)) {
 				return false;
 			}
-			if ((bottom - top) > (h1 + h2)) {
+			if ((bottom - top) >= ((top == sy1) ? h1 : h2)) {
 				return false;
 			}
 
