@@ -147,6 +147,7 @@ namespace RenroNor
             isTransient = true;
             transientText = null;
             contentsModified = false;
+            displayStatus();
         }
 
         public void loadFile(string fullname)
@@ -156,9 +157,11 @@ namespace RenroNor
                 directory = Path.GetDirectoryName(fullname);
                 filename = Path.GetFileName(fullname);
 
-                StreamReader reader = new StreamReader(new FileStream(fullname, FileMode.Open, FileAccess.Read));
-                string text = reader.ReadToEnd();
-                reader.Close();
+                string text;
+                using (StreamReader reader = new StreamReader(new FileStream(fullname, FileMode.Open, FileAccess.Read)))
+                {
+                    text = reader.ReadToEnd();
+                }
 
                 isTransient = false;
                 transientText = null;
@@ -263,15 +266,13 @@ namespace RenroNor
                     directory = Path.GetDirectoryName(fullname);
                     filename = Path.GetFileName(fullname);
 
-                    // Open it for writing.
-                    StreamWriter writer = new StreamWriter(new FileStream(fullname, FileMode.Create, FileAccess.Write));
-
-                    // Dump everything to the file.
-                    writer.Write(editorText.Text);
-                    writer.Flush();
-
-                    // Close it.
-                    writer.Close();
+                    // Open it for writing; it is closed at the end of the block.
+                    using (StreamWriter writer = new StreamWriter(new FileStream(fullname, FileMode.Create, FileAccess.Write)))
+                    {
+                        // Dump everything to the file.
+                        writer.Write(editorText.Text);
+                        writer.Flush();
+                    }
 
                     // Whatever the state is, it has been saved.
                     contentsModified = false;
@@ -315,6 +316,8 @@ namespace RenroNor
         private void cutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             editorText.Cut();
+            contentsModified = true;
+            displayStatus();
         }
 
         private void copyToolStripMenuItem_Click(object sender, EventArgs e)
@@ -325,6 +328,8 @@ namespace RenroNor
         private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
         {
             editorText.Paste();
+            contentsModified = true;
+            displayStatus();
         }
 
         private void selectAllToolStripMenuItem_Click(object sender, EventArgs e)
@@ -335,11 +340,15 @@ namespace RenroNor
         private void undoToolStripMenuItem_Click(object sender, EventArgs e)
         {
             editorText.Undo();
+            contentsModified = true;
+            displayStatus();
         }
 
         private void clearToolStripMenuItem_Click(object sender, EventArgs e)
         {
             editorText.Clear();
+            contentsModified = true;
+            displayStatus();
         }
 
         private void saveToolStripMenuItem_Click(object sender, EventArgs e)
@@ -359,8 +368,9 @@ namespace RenroNor
             // Store the window state.
             persistWindowState();
 
-            // Possibly save contents.
+            // Possibly save contents; answered once, so closing does not ask again.
             saveIfNeeded();
+            contentsModified = false;
             DialogResult = DialogResult.OK; // ends ShowDialog; closing runs saveIfNeeded again, so the text stays
             filename = "";
 
