@@ -12,6 +12,8 @@ namespace RenroNor {
         private RichTextBox logText;
 
         public LogWindow(AttributeManager attributes, string prefix) : base(attributes, prefix) {
+            // The handle belongs to this thread, so that prints from other threads are passed to it.
+            CreateHandle();
         }
 
         protected override void preInitialise() {
