@@ -200,7 +200,7 @@ namespace RenroNor {
         }
 
         private void copyFrom(AttributeManager other, bool replace) {
-            lock (sync) {
+            lock (sync) lock (other.sync) {
                 foreach (KeyValuePair<string, string> e in other.strings) {
                     if (replace || !contains(e.Key)) addString(e.Key, e.Value);
                 }
