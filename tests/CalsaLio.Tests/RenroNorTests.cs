@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using RenroNor;
 using Xunit;
@@ -96,9 +97,58 @@ namespace CalsaLio.Tests {
             Assert.Equal("Enter", t.nextSy());
             Assert.Null(t.nextSy());
             t.close();
+            File.WriteAllText(file, "Return Enter # keys");
+            t = new Tokeniser(file, true);
+            t.CommentStyle = Tokeniser.IGNORE_COMMENTS;
+            Assert.Equal("Return Enter", Tools.readSymbolSequence(t, null, true, false, false));
+            t.close();
+            t = new Tokeniser("Return, Enter", false);
+            Assert.Equal("Return ,", Tools.readSymbolSequence(t, new[] { "Enter" }, true, false, false));
+            Assert.Equal("Enter", Tools.readSymbolSequence(t, null, true, false, false));
+        }
+
+        // ---- Tools ----
+
+        [Fact]
+        public void ToolsReadBytesRangesAndOverlaps() {
+            Assert.Equal(0xFF000001UL, Tools.getInt32(new byte[] { 1, 0, 0, 0xFF }, 0));
+            Assert.Equal(new[] { 2 }, Tools.parseNumericRange("Ward1 = 2"));
+            Assert.Null(Tools.parseNumericRange("x"));
+            Assert.False(Tools.overlap(0, 0, 10, 10, 20, 0, 100, 10));
+            Assert.False(Tools.overlap(0, 0, 10, 10, 0, 20, 10, 100));
+            Assert.True(Tools.overlap(0, 0, 30, 10, 20, 5, 100, 10));
         }
 
         // ---- Forms (need a display: run under xvfb-run) ----
+
+        [Fact]
+        public void EditorAsksToSaveAfterAMenuEdit() {
+            string file = Path.Combine(dir, "a.txt");
+            File.WriteAllText(file, "text");
+            SimpleTextEditor e = new SimpleTextEditor(new AttributeManager(), "editor");
+            e.loadFile(file);
+            bool asked = false;
+            Timer answer = new Timer { Interval = 50 };
+            answer.Tick += (s, ev) => { Form q = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Question"); if (q != null) { asked = true; q.DialogResult = DialogResult.No; } };
+            ToolStripItemCollection menu = e.Controls.Find("editorText", true)[0].ContextMenuStrip.Items;
+            e.Shown += (s, ev) => { answer.Start(); menu["clearToolStripMenuItem1"].PerformClick(); menu["closeToolStripMenuItem1"].PerformClick(); };
+            e.ShowDialog();
+            answer.Stop();
+            Assert.True(asked);
+        }
+
+        [Fact]
+        public void LogWindowPrintsOnItsOwnThreadBeforeItIsShown() {
+            LogWindow w = null;
+            System.Threading.Thread ui = new System.Threading.Thread(() => { w = new LogWindow(new AttributeManager(), "log"); Application.Run(); }), printer = null;
+            ui.IsBackground = true;
+            ui.Start();
+            while (w == null) System.Threading.Thread.Sleep(20);
+            w.Controls[0].TextChanged += (s, e) => printer = System.Threading.Thread.CurrentThread;
+            w.printText("early\n");
+            Assert.Same(ui, printer);
+            w.Invoke(new MethodInvoker(Application.ExitThread));
+        }
 
         [Fact]
         public void AttributeEditorSaveKeepsTheLastSettingOfEachType() {
