@@ -774,10 +774,10 @@ namespace RenroNor {
 				bottom = sy1;
 			}
 
-			if ((right - left) >= ((left == sx1) ? w1 : w2)) {
+			if ((right - left) > ((left == sx1) ? w1 : w2)) {
 				return false;
 			}
-			if ((bottom - top) >= ((top == sy1) ? h1 : h2)) {
+			if ((bottom - top) > ((top == sy1) ? h1 : h2)) {
 				return false;
 			}
 
