@@ -18,7 +18,7 @@ namespace CalsaLio.Tests
             return home;
         }
 
-        public static string Run(string program, string input = "", string home = null, string gui = "console")
+        public static string Run(string program, string input = "", string home = null, string gui = "console", string culture = null)
         {
             home = home ?? Home();
             string args = "--gui=" + gui;
@@ -32,6 +32,7 @@ namespace CalsaLio.Tests
             info.RedirectStandardInput = info.RedirectStandardOutput = info.RedirectStandardError = true;
             info.WorkingDirectory = home;
             info.EnvironmentVariables["HOME"] = home;
+            if (culture != null) info.EnvironmentVariables["LC_ALL"] = culture;
             Process p = Process.Start(info);
             p.StandardInput.Write(input);
             p.StandardInput.Close();

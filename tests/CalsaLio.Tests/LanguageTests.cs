@@ -36,6 +36,7 @@ namespace CalsaLio.Tests
             Assert.Contains("5 10 INT FLOAT STRING INT STRING\n7hi2 [ 1, [ 2, 3 ] ]\n7\n[ 2, 3 ] 2\n42s\nINT\n" +
                 "[Runtime Error] Line:80, Statement:2 Reference to undefined identifier : A\n", output);
             Assert.Contains("30 LET M( 1, 2 ) = 7 : LET N$( 1 ) = \"hi\"", output);
+            Assert.Contains("3\n", Basic.Run("10 PRINT [[1, 2], [3, 4]](1, 0)\n"));
         }
 
         [Fact]
@@ -46,6 +47,8 @@ namespace CalsaLio.Tests
                 "30 PRINT ; : PRINT \"!\"\n40 CLS : CURSOR 0, 0 : PRINT TYPEOF$(DIMENSIONS(-1)), \" \", TYPEOF$(INKEY$(-1))\n" +
                 "50 DATA 3, \"x\"\n", "Bob\n21\n");
             Assert.Contains("3x\nName? ? Hi Bob 42!\nARRAY STRING\n", output);
+            Assert.Contains("Bob, Jr 2.5 5 2.5 3\n", Basic.Run("10 INPUT N$, V : PRINT N$, \" \", V, \" \", VAL(\"2.5\") * 2, \" \", STR$(V), \" \", 1.5 * 2\n",
+                "\"Bob, Jr\", 2.5\n", culture: "de_DE.UTF-8"));
         }
 
         [Fact]

@@ -1858,7 +1858,7 @@ namespace CalsaLio
 			}
 			else
 			{
-				return new Value( "" + arg.getFloat() );
+				return new Value( arg.getFloat().ToString( System.Globalization.CultureInfo.InvariantCulture ) );
 			}
 		}
 
@@ -1975,7 +1975,7 @@ namespace CalsaLio
 			}
 			else if( input.Contains( "." ) )
 			{
-				return new Value( float.Parse( input ) );
+				return new Value( float.Parse( input, System.Globalization.CultureInfo.InvariantCulture ) );
 			}
 			else
 			{
@@ -2315,6 +2315,7 @@ namespace CalsaLio
 				}
 				catch
 				{
+					Env.error( 261 );
         }
 			}
 			else
@@ -2735,7 +2736,7 @@ namespace CalsaLio
 
             var       dims = new LinkedList<Value>();
 
-						for( int j = 0; j < iIndex; j++ ) dims.AddLast( outputStack.pop() );
+						for( int j = 0; j < iIndex; j++ ) dims.AddFirst( outputStack.pop() );
 						returnValue = outputStack.pop();
 						if( !returnValue.isArray() ) Env.error( 252 );
 						while( dims.Count > 0 )
@@ -3433,7 +3434,7 @@ namespace CalsaLio
 									Env.error( 123, line );
 								}
 								// Don't add empty line
-								newBuffer.addLine( newLine );
+								if( newLine.getNumUnits() > 0 ) newBuffer.addLine( newLine );
 							}
 						}
 					}
@@ -3801,7 +3802,7 @@ namespace CalsaLio
 				if( args.Length > 1 )
 				{
 					// Parse carefully
-					if( args[1].Equals( ".." ) )
+					if( args[1].Equals( ".." ) && ( new DirectoryInfo(defaultPath).Parent != null ) )
 					{
             defaultPath = new DirectoryInfo(defaultPath).Parent.FullName;
 					}
@@ -4652,12 +4653,13 @@ namespace CalsaLio
         {
           string input = null;
 
-          // Loop until we get something
+          // Loop until we get something; the end of the input quits
 
           while (input == null)
           {
             outputText("Ready > ");
             input = getInput();
+            if (input == null) shutdownSystem();
             resetBreakPressed();
           }
 
@@ -4701,6 +4703,7 @@ namespace CalsaLio
         catch (Exception e)
         {
           handleException(e);
+          if (captureFile != null) closeCaptureFile();
         }
       }
     }
@@ -5650,6 +5653,7 @@ namespace CalsaLio
         // Must reload the line
         outputText(prompt);
         thisInput = getInput();
+        if (thisInput == null) shutdownSystem();			// End of input: quit
 
         if ( (thisInput == null) || ( userInterruptCheck()))
 				{
@@ -6262,7 +6266,7 @@ namespace CalsaLio
 					switch( val.getType() )
 					{
 						case Value.Float:
-							outputText( "" + val.getFloat() );
+							outputText( val.getFloat().ToString( System.Globalization.CultureInfo.InvariantCulture ) );
 							break;
 						case Value.Integer:
 							outputText( "" + val.getInteger() );

@@ -43,7 +43,7 @@ namespace CalsaLio
             if(str.StartsWith("&H")) return new Value(Convert.ToInt32(str.Substring(2), 16));
             else if(str.StartsWith("&O")) return new Value(Convert.ToInt32(str.Substring(2), 8));
             else if(str.StartsWith("&B")) return new Value(Convert.ToInt32(str.Substring(2), 2));
-            else if(str.Contains(".")) return new Value(float.Parse(str));
+            else if(str.Contains(".")) return new Value(float.Parse(str, System.Globalization.CultureInfo.InvariantCulture));
             else return new Value(int.Parse(str));
         }
 
@@ -73,7 +73,7 @@ namespace CalsaLio
             if(eob()) return null;
             while(!eob())
             {
-                if(buffer[current] == ',') break; // Statement terminator
+                if(!inString && buffer[current] == ',') break; // Statement terminator
                 else if(inString)
                 {
                     if(buffer[current] == '"')

@@ -90,6 +90,7 @@ namespace CalsaLio
 			
 			    currentStart = current;
 			    doStatement();
+			    if (units.Count == 0) break;	// only spaces after the line number
 
 			    units.Last().updateRange(currentStart, current);
 			
@@ -564,7 +565,7 @@ namespace CalsaLio
 				    getch();
 				    String t = getNumericLiteral();
 				    s = s + "." + t;
-				    val.setFloat(float.Parse(s));
+				    val.setFloat(float.Parse(s, System.Globalization.CultureInfo.InvariantCulture));
 				    return val;
 			    }
 
@@ -1125,6 +1126,9 @@ namespace CalsaLio
 		    Expression[] args = new Expression[1];
 		    args = getArgs(null).ToArray();
 		
+		    if (args.Length < 2)
+			    syntax(233);
+
 		    units.AddLast(new Cursor(args[0], args[1]));
 	    }
 
@@ -1591,6 +1595,7 @@ namespace CalsaLio
 
 		    Expression mode = doExpression();
 
+		    checkEOL();
 		    if (peekch() != Char.Parse(","))
 			    syntax(234);
 
@@ -1617,6 +1622,7 @@ namespace CalsaLio
 
 		    Expression mode = doExpression();
 
+		    checkEOL();
 		    if (peekch() != Char.Parse(","))
 			    syntax(234);
 
