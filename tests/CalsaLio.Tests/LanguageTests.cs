@@ -47,7 +47,7 @@ namespace CalsaLio.Tests
                 "30 PRINT ; : PRINT \"!\"\n40 CLS : CURSOR 0, 0 : PRINT TYPEOF$(DIMENSIONS(-1)), \" \", TYPEOF$(INKEY$(-1))\n" +
                 "50 DATA 3, \"x\"\n", "Bob\n21\n");
             Assert.Contains("3x\nName? ? Hi Bob 42!\nARRAY STRING\n", output);
-            Assert.Contains("Bob, Jr 2.5 5 2.5 3\n", Basic.Run("10 INPUT N$, V : PRINT N$, \" \", V, \" \", VAL(\"2.5\") * 2, \" \", STR$(V), \" \", 1.5 * 2\n",
+            Assert.Contains("Bob, Jr 2.5 5 2.5 3 [ 1.5 ]\n", Basic.Run("10 INPUT N$, V : PRINT N$, \" \", V, \" \", VAL(\"2.5\") * 2, \" \", STR$(V), \" \", 1.5 * 2, \" \", [1.5]\n",
                 "\"Bob, Jr\", 2.5\n", culture: "de_DE.UTF-8"));
         }
 

@@ -151,7 +151,7 @@ namespace CalsaLio
             else if(isReference()) return stringValue;
             else if(isArray()) return arrayToString(arrayValue);
             else if(isInteger()) return ""+intValue;
-            else if(isFloat()) return ""+floatValue;
+            else if(isFloat()) return floatValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
             else if(isBoolean()) return ""+boolValue;
             else if(isLambda()) return ""+lambda.toString();
             else Env.error(19);
@@ -528,7 +528,7 @@ namespace CalsaLio
 			switch(type)
 			{
 				case Value.Integer: str = str + intValue; break;
-				case Value.Float: str = str + floatValue; break;
+				case Value.Float: str = str + floatValue.ToString(System.Globalization.CultureInfo.InvariantCulture); break;
 				case Value.Boolean: str = str + boolValue; break;
 				case Value.String: str = str + "\"" + stringValue + "\""; break;
 				case Value.Reference: str = str + "@" + stringValue; break;
@@ -545,7 +545,7 @@ namespace CalsaLio
 			switch(type)
 			{
 				case Value.Integer: str = str + intValue; break;
-				case Value.Float: str = str + floatValue; break;
+				case Value.Float: str = str + floatValue.ToString(System.Globalization.CultureInfo.InvariantCulture); break;
 				case Value.Boolean: str = str + boolValue; break;
 				case Value.String: str = str + "\"" + stringValue + "\""; break;
 				case Value.Reference: str = str + "@" + stringValue; break;
