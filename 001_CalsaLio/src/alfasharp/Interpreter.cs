@@ -4504,7 +4504,7 @@ namespace CalsaLio
 
                   if (newLine.getLineNumber() > 0)
                   {
-                    moduleInstance.code.addLine(newLine);
+                    if (newLine.getNumUnits() > 0) moduleInstance.code.addLine(newLine);
                     moduleInstance.code.firstLine();
                   }
                   else
