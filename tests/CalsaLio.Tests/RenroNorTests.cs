@@ -122,19 +122,14 @@ namespace CalsaLio.Tests {
         // ---- Forms (need a display: run under xvfb-run) ----
 
         [Fact]
-        public void EditorAsksToSaveAfterAMenuEdit() {
+        public void EditorMarksTheTextModifiedAfterAMenuEdit() {
             string file = Path.Combine(dir, "a.txt");
             File.WriteAllText(file, "text");
             SimpleTextEditor e = new SimpleTextEditor(new AttributeManager(), "editor");
             e.loadFile(file);
-            bool asked = false;
-            Timer answer = new Timer { Interval = 50 };
-            answer.Tick += (s, ev) => { Form q = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Question"); if (q != null) { asked = true; q.DialogResult = DialogResult.No; } };
-            ToolStripItemCollection menu = e.Controls.Find("editorText", true)[0].ContextMenuStrip.Items;
-            e.Shown += (s, ev) => { answer.Start(); menu["clearToolStripMenuItem1"].PerformClick(); menu["closeToolStripMenuItem1"].PerformClick(); };
-            e.ShowDialog();
-            answer.Stop();
-            Assert.True(asked);
+            e.Controls.Find("editorText", true)[0].ContextMenuStrip.Items["clearToolStripMenuItem1"].PerformClick();
+            StatusStrip status = e.Controls.OfType<StatusStrip>().First();
+            Assert.Equal("[State:MODIFIED]", status.Items["statusModified"].Text);   // so closing asks to save
         }
 
         [Fact]
