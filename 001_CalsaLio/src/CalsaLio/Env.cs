@@ -1535,7 +1535,7 @@ namespace CalsaLio
                                 lineNumber += 10;
                             }
                             l.parse(" " + readStr);
-                            if (l.getNumUnits() > 0) result.addLine(l);
+                            result.addLine(l);
                         }
                         catch (Exception e)
                         {

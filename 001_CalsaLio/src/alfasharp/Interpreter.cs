@@ -993,6 +993,7 @@ namespace CalsaLio
       string           str;
 
 			str = ioObject.readLine();
+			if( str == null ) shutdownSystem();		// End of input: quit
 
 			return str;
 		}
@@ -3434,7 +3435,7 @@ namespace CalsaLio
 									Env.error( 123, line );
 								}
 								// Don't add empty line
-								if( newLine.getNumUnits() > 0 ) newBuffer.addLine( newLine );
+								newBuffer.addLine( newLine );
 							}
 						}
 					}
@@ -4504,7 +4505,7 @@ namespace CalsaLio
 
                   if (newLine.getLineNumber() > 0)
                   {
-                    if (newLine.getNumUnits() > 0) moduleInstance.code.addLine(newLine);
+                    moduleInstance.code.addLine(newLine);
                     moduleInstance.code.firstLine();
                   }
                   else
@@ -4653,13 +4654,12 @@ namespace CalsaLio
         {
           string input = null;
 
-          // Loop until we get something; the end of the input quits
+          // Loop until we get something
 
           while (input == null)
           {
             outputText("Ready > ");
             input = getInput();
-            if (input == null) shutdownSystem();
             resetBreakPressed();
           }
 
@@ -5653,7 +5653,6 @@ namespace CalsaLio
         // Must reload the line
         outputText(prompt);
         thisInput = getInput();
-        if (thisInput == null) shutdownSystem();			// End of input: quit
 
         if ( (thisInput == null) || ( userInterruptCheck()))
 				{

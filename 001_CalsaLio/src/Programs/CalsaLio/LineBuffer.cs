@@ -88,7 +88,7 @@ namespace CalsaLio
 
         public void addLine(Line line)
         {
-            if (line == null)
+            if (line == null || line.getNumUnits() == 0)
                 return;
 
             int num = line.getLineNumber();
