@@ -115,12 +115,12 @@ public class MyTorlafenSQL : TorlafenBasicPlugin{
         return success;
 	}
 
-	private bool doConnect(string host, string table, string username, string password){
+	private bool doConnect(string host, string database, string username, string password){
 		MySqlConnectionStringBuilder builder = new MySqlConnectionStringBuilder();
 		builder.Server = host;
 		builder.UserID = username;
 		builder.Password = password;
-		builder.Database = table;
+		builder.Database = database;
 		connectionString = builder.ConnectionString;
 		try{
 			connection=new MySqlConnection(connectionString);
@@ -142,36 +142,35 @@ public class MyTorlafenSQL : TorlafenBasicPlugin{
 		try{
 			connection=new MySqlConnection(connectionString);
 			connection.Open();
-			int retVal = 0;
+			int rowCount = 0;
 			LinkedList<LinkedList<string>> results = new LinkedList<LinkedList<string>>();
 			MySqlCommand command = new MySqlCommand(query, connection);
         	MySqlDataReader reader = command.ExecuteReader();
-        	LinkedList<string> temp;
+        	LinkedList<string> row;
         	int i;
 	        while ((reader.Read())){
-	        	temp = new LinkedList<string>();
+	        	row = new LinkedList<string>();
 	            for(i = 0; i<reader.FieldCount; ++i){
-	                temp.AddLast(""+reader[i]);
+	                row.AddLast(""+reader[i]);
 	            }
-	            results.AddLast(temp);
+	            results.AddLast(row);
 	        }
-			retVal = results.Count;
+			rowCount = results.Count;
 	        reader.Close();
 	        connection.Close();
-	        if (retVal == 0){
+	        if (rowCount == 0){
 				return failedQuery;
 	        }
-	        Value[] vals = new Value[retVal];
-	        int rows = results.ElementAt(0).Count;
-	        for (i = 0; i < retVal; ++i){
-	        	Value[] temps = new Value[rows];
-	        	for (int j = 0; j < rows; ++j){
-	        		temps[j] = new Value(results.ElementAt(i).ElementAt(j));
+	        Value[] vals = new Value[rowCount];
+	        int columnCount = results.ElementAt(0).Count;
+	        for (i = 0; i < rowCount; ++i){
+	        	Value[] rowValues = new Value[columnCount];
+	        	for (int j = 0; j < columnCount; ++j){
+	        		rowValues[j] = new Value(results.ElementAt(i).ElementAt(j));
 	        	}
-	        	vals[i] = new Value(temps);
+	        	vals[i] = new Value(rowValues);
 	        }
-	        Value retVal2 = new Value(vals);
-	        return retVal2;
+	        return new Value(vals);
 		}
 		catch(MySqlException e){
 			printError("SQL Error: "+e.Message);
