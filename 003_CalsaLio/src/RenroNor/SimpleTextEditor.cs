@@ -403,7 +403,7 @@ namespace RenroNor
             displayStatus();
         }
 
-        private void FensterEditor_FormClosing(object sender, FormClosingEventArgs e)
+        private void SimpleTextEditor_FormClosing(object sender, FormClosingEventArgs e)
         {
             saveIfNeeded();
         }
@@ -758,7 +758,7 @@ namespace RenroNor
             this.Name = "SimpleTextEditor";
             this.StartPosition = FormStartPosition.Manual;
             this.Text = "Simple Text Editor";
-            this.FormClosing += new FormClosingEventHandler(this.FensterEditor_FormClosing);
+            this.FormClosing += new FormClosingEventHandler(this.SimpleTextEditor_FormClosing);
             this.editorMenu.ResumeLayout(false);
             this.editorMenu.PerformLayout();
             this.editorStatus.ResumeLayout(false);
