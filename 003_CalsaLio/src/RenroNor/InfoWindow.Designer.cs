@@ -42,7 +42,7 @@ namespace RenroNor
             this.dismissButton.TabIndex = 0;
             this.dismissButton.Text = "Dismiss";
             this.dismissButton.UseVisualStyleBackColor = true;
-            this.dismissButton.Click += new System.EventHandler(this.button1_Click);
+            this.dismissButton.Click += new System.EventHandler(this.dismissButton_Click);
             // 
             // infoArea
             // 

@@ -12,7 +12,7 @@ namespace RenroNor {
       ShowDialog(owner);
     }
 
-    private void button1_Click(object sender, EventArgs e) {
+    private void dismissButton_Click(object sender, EventArgs e) {
       Hide();
     }
   }
