@@ -28,8 +28,8 @@ namespace CalsaLio {
       this.components = new System.ComponentModel.Container();
       this.panel1 = new System.Windows.Forms.Panel();
       this.cancelButton = new System.Windows.Forms.Button();
-      this.button3 = new System.Windows.Forms.Button();
-      this.button2 = new System.Windows.Forms.Button();
+      this.addButton = new System.Windows.Forms.Button();
+      this.deleteButton = new System.Windows.Forms.Button();
       this.saveButton = new System.Windows.Forms.Button();
       this.tabControl1 = new System.Windows.Forms.TabControl();
       this.tabPage1 = new System.Windows.Forms.TabPage();
@@ -65,8 +65,8 @@ namespace CalsaLio {
       // panel1
       // 
       this.panel1.Controls.Add(this.cancelButton);
-      this.panel1.Controls.Add(this.button3);
-      this.panel1.Controls.Add(this.button2);
+      this.panel1.Controls.Add(this.addButton);
+      this.panel1.Controls.Add(this.deleteButton);
       this.panel1.Controls.Add(this.saveButton);
       this.panel1.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.panel1.Location = new System.Drawing.Point(0, 358);
@@ -84,25 +84,25 @@ namespace CalsaLio {
       this.cancelButton.UseVisualStyleBackColor = true;
       this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
       // 
-      // button3
+      // addButton
       // 
-      this.button3.Location = new System.Drawing.Point(12, 6);
-      this.button3.Name = "button3";
-      this.button3.Size = new System.Drawing.Size(77, 24);
-      this.button3.TabIndex = 2;
-      this.button3.Text = "Add";
-      this.button3.UseVisualStyleBackColor = true;
-      this.button3.Click += new System.EventHandler(this.addButton_Click);
+      this.addButton.Location = new System.Drawing.Point(12, 6);
+      this.addButton.Name = "addButton";
+      this.addButton.Size = new System.Drawing.Size(77, 24);
+      this.addButton.TabIndex = 2;
+      this.addButton.Text = "Add";
+      this.addButton.UseVisualStyleBackColor = true;
+      this.addButton.Click += new System.EventHandler(this.addButton_Click);
       // 
-      // button2
+      // deleteButton
       // 
-      this.button2.Location = new System.Drawing.Point(95, 6);
-      this.button2.Name = "button2";
-      this.button2.Size = new System.Drawing.Size(77, 24);
-      this.button2.TabIndex = 1;
-      this.button2.Text = "Delete";
-      this.button2.UseVisualStyleBackColor = true;
-      this.button2.Click += new System.EventHandler(this.deleteButton_Click);
+      this.deleteButton.Location = new System.Drawing.Point(95, 6);
+      this.deleteButton.Name = "deleteButton";
+      this.deleteButton.Size = new System.Drawing.Size(77, 24);
+      this.deleteButton.TabIndex = 1;
+      this.deleteButton.Text = "Delete";
+      this.deleteButton.UseVisualStyleBackColor = true;
+      this.deleteButton.Click += new System.EventHandler(this.deleteButton_Click);
       // 
       // saveButton
       // 
@@ -305,14 +305,14 @@ namespace CalsaLio {
     #endregion
 
     private System.Windows.Forms.Panel panel1;
-    private System.Windows.Forms.Button button2;
+    private System.Windows.Forms.Button deleteButton;
     private System.Windows.Forms.Button saveButton;
     private System.Windows.Forms.TabControl tabControl1;
     private System.Windows.Forms.TabPage tabPage1;
     private System.Windows.Forms.TabPage tabPage2;
     private System.Windows.Forms.TabPage tabPage3;
     private System.Windows.Forms.TabPage tabPage4;
-    private System.Windows.Forms.Button button3;
+    private System.Windows.Forms.Button addButton;
     private System.Windows.Forms.BindingSource attributeManagerBindingSource;
     private System.Windows.Forms.DataGridView boolGrid;
     private System.Windows.Forms.DataGridView longGrid;
