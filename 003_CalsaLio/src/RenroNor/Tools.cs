@@ -677,23 +677,23 @@ namespace RenroNor {
 			}
 
 			if (numDash == 0) {
-				int[] str1 = new int[1];
-				str1[0] = int.Parse(toParse);
-				return str1;
+				int[] range = new int[1];
+				range[0] = int.Parse(toParse);
+				return range;
 			}
 
 			if (toParse.StartsWith("-")) {
-				int[] str1 = new int[2];
-				str1[0] = -1;
-				str1[1] = int.Parse(toParse.Substring(1));
-				return str1;
+				int[] range = new int[2];
+				range[0] = -1;
+				range[1] = int.Parse(toParse.Substring(1));
+				return range;
 			}
 
 			if (toParse.EndsWith("-")) {
-				int[] str1 = new int[2];
-				str1[1] = -1;
-				str1[0] = int.Parse(toParse.Substring(0, toParse.Length - 1));
-				return str1;
+				int[] range = new int[2];
+				range[1] = -1;
+				range[0] = int.Parse(toParse.Substring(0, toParse.Length - 1));
+				return range;
 			}
 
 			string[] strs = toParse.Split(new char[] { '-' });
