@@ -21,13 +21,7 @@ namespace RenroNor {
 		/// <param name="col">The Color to convert to a long Int</param>
 		/// <returns>A UInt32 with the RGBA information stored in it</returns>
 		public static long colorAsLong(Color col) {
-			Int32 i32;
-			UInt32 ui32;
-
-			i32 = col.ToArgb();
-			ui32 = (UInt32)i32;
-
-			return ui32;
+			return (UInt32)col.ToArgb();
 		}
 
 		/// <summary>
@@ -280,15 +274,11 @@ namespace RenroNor {
 		}
 
 		public static Font decodeFont(string str, GraphicsUnit units) {
-			Font retVal = null;
-
-			string fontRep = str;
-			string[] components = fontRep.Split(new char[] { '-' });
+			string[] components = str.Split(new char[] { '-' });
 			if (components.Length == 0) {
 				// must be a single family
-				retVal = new Font(FontFamily.GenericMonospace,
+				return new Font(FontFamily.GenericMonospace,
 					12, FontStyle.Regular, units);
-				return retVal;
 			}
 			string faceName = components[0].ToLower();
 			if (components.Length == 1) {
@@ -408,20 +398,16 @@ namespace RenroNor {
 		/// <param name="buffer"></param>
 		/// <returns></returns>
 		public static int convertToInt(byte[] buffer) {
-			int i;
-
 			if (buffer.Length == 1) {
 				return buffer[0];
 			}
 
 			if (buffer.Length == 2) {
-				i = buffer[0] + (buffer[1] << 8);
-				return i;
+				return buffer[0] + (buffer[1] << 8);
 			}
 
 			if (buffer.Length == 4) {
-				i = buffer[0] + (buffer[1] << 8) + (buffer[2] << 16) + (buffer[3] << 24);
-				return i;
+				return buffer[0] + (buffer[1] << 8) + (buffer[2] << 16) + (buffer[3] << 24);
 			}
 
 			return -1;
@@ -468,10 +454,7 @@ namespace RenroNor {
 		/// <param name="index"></param>
 		/// <returns></returns>
 		public static UInt16 getInt16(byte[] buffer, int index) {
-			UInt16 retVal;
-
-			retVal = (UInt16)(buffer[index] + (buffer[index + 1] << 8));
-			return retVal;
+			return (UInt16)(buffer[index] + (buffer[index + 1] << 8));
 		}
 
 		/// <summary>
@@ -481,10 +464,8 @@ namespace RenroNor {
 		/// <param name="index"></param>
 		/// <returns></returns>
 		public static UInt64 getInt32(byte[] buffer, int index) {
-			UInt64 retVal;
-			retVal = (UInt64)(uint)(buffer[index] + (buffer[index + 1] << 8)
+			return (uint)(buffer[index] + (buffer[index + 1] << 8)
 				+ (buffer[index + 2] << 16) + (buffer[index + 3] << 24));
-			return retVal;
 		}
 
 		/// <summary>
@@ -719,11 +700,7 @@ namespace RenroNor {
 		}
 
         public static string convertToRegex(string input) {
-            string value = input;
-
-            value = value.Replace("*", @"(.*)");
-
-            return value;
+            return input.Replace("*", @"(.*)");
         }
 
         public static bool stringMatches(string str, string wildcard) {
