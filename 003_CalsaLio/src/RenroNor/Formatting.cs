@@ -64,33 +64,27 @@ namespace RenroNor {
 
 
 		public static string shortToHex(short s) {
-			string output="0x"+((ushort)s).ToString("X4");
-			return output;
+			return "0x"+((ushort)s).ToString("X4");
 		}
 
 		public static string intToHex(int i) {
-			string output="0x"+((uint)i).ToString("X8");
-			return output;
+			return "0x"+((uint)i).ToString("X8");
 		}
 
 		public static string longToHex(long l) {
-			string output="0x"+((ulong)l).ToString("X8");
-			return output;
+			return "0x"+((ulong)l).ToString("X8");
 		}
 
 		public static string shortToHex(ushort s) {
-			string output="0x"+s.ToString("X4");
-			return output;
+			return "0x"+s.ToString("X4");
 		}
 
 		public static string intToHex(uint i) {
-			string output="0x"+i.ToString("X8");
-			return output;
+			return "0x"+i.ToString("X8");
 		}
 
 		public static string longToHex(ulong l) {
-			string output="0x"+l.ToString("X8");
-			return output;
+			return "0x"+l.ToString("X8");
 		}
 
 		public static string commentify(string str) {
