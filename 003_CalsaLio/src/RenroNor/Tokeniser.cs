@@ -246,14 +246,11 @@ namespace RenroNor {
 		/// <returns>The next char in the stream 
 		/// or null if no more chars are present (EOF)</returns>
 		public string nextChar() {
-			char c;
-
 			if (this.src.End) {
 				return null;
 			}
 
-			c = src.getch();
-			return "" + c;
+			return "" + src.getch();
 		}
 
 		//-------------------------------------------------------------------
