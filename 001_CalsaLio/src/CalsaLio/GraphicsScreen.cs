@@ -691,7 +691,7 @@ namespace CalsaLio
 
             color &= 0x00FFFFFF;
 
-            ScanLine appendA = null;
+            ScanLine scanLine = null;
 
             Color c;
             lock (backgroundImage)
@@ -703,10 +703,10 @@ namespace CalsaLio
                 }
             }
 
-            appendA = new ScanLine();
-            appendA.leftx = x;
-            appendA.rightx = x;
-            appendA.y = y;
+            scanLine = new ScanLine();
+            scanLine.leftx = x;
+            scanLine.rightx = x;
+            scanLine.y = y;
 
             // find right
             x2 = x;
@@ -715,7 +715,7 @@ namespace CalsaLio
                 c = backgroundImage.GetPixel(x2, y2);
                 if ((c.ToArgb() & 0x00FFFFFF) != color)
                     break;
-                appendA.rightx = x2;
+                scanLine.rightx = x2;
             }
             // find left
             x2 = x;
@@ -727,9 +727,9 @@ namespace CalsaLio
                     if ((c.ToArgb() & 0x00FFFFFF) != color)
                         break;
                 }
-                appendA.leftx = x2;
+                scanLine.leftx = x2;
             }
-            return appendA;
+            return scanLine;
         }
 
         private void invokedPaint(int x, int y, int color)
@@ -1218,20 +1218,20 @@ namespace CalsaLio
             {
                 ystep = -1;
             }
-            int yp, xp;
+            int px, py;
             for (int x = sx; x <= dx; x++)
             {
                 if (steep)
                 {
-                    yp = ytmp;
-                    xp = x;
+                    px = ytmp;
+                    py = x;
                 }
                 else
                 {
-                    yp = x;
-                    xp = ytmp;
+                    px = x;
+                    py = ytmp;
                 }
-                internalSetPixel(yp, xp, oldColor, mode);
+                internalSetPixel(px, py, oldColor, mode);
                 error = error - delta_y;
                 if (error < 0)
                 {
@@ -1240,15 +1240,15 @@ namespace CalsaLio
                     {
                         if (steep)
                         {
-                            yp = ytmp;
-                            xp = x;
+                            px = ytmp;
+                            py = x;
                         }
                         else
                         {
-                            yp = x;
-                            xp = ytmp;
+                            px = x;
+                            py = ytmp;
                         }
-                        internalSetPixel(yp, xp, oldColor, mode);
+                        internalSetPixel(px, py, oldColor, mode);
                     }
                     error = error + delta_x;
                 }
