@@ -304,7 +304,7 @@ namespace CalsaLio {
             enableCursor();
             // Ensure that we are in the thread context of a GUI thread.
             if (InvokeRequired) {
-                Invoke(new VoidDelegate(internalReadLine));
+                Invoke(new VoidDelegate(internalAcquireMutex));
             }
             waitingForInput = true;
             inputMutex.WaitOne();
@@ -705,7 +705,7 @@ namespace CalsaLio {
         /// <summary>
         /// Synchronizes access to the read-line function.
         /// </summary>
-        private void internalReadLine() {
+        private void internalAcquireMutex() {
             inputMutex.WaitOne();
         }
 
