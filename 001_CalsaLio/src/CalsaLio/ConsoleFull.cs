@@ -160,7 +160,6 @@ namespace CalsaLio {
             if (shutdown) {
                 return "";
             }
-            ReadLineDelegate dl;
             if (this.InvokeRequired) {
                 VoidDelegate ad = new VoidDelegate(internalAcquireMutex);
                 Invoke(ad);
@@ -176,7 +175,7 @@ namespace CalsaLio {
             waitingForInput = false;
             inputReady.ReleaseMutex();
             if (this.InvokeRequired) {
-                retStr = (String)this.Invoke(dl = new ReadLineDelegate(internalReadLine));
+                retStr = (String)this.Invoke(new ReadLineDelegate(internalReadLine));
             } else {
                 Output.error("readLine() should never be called on the GUI thread");
             }
@@ -211,8 +210,7 @@ namespace CalsaLio {
             if (this.InvokeRequired) {
                 return (String)this.Invoke(new EditLineDelegate(editLine), new object[] { str });
             }
-            String ret = singleEditor.getInput(this, "Edit Line", "Edit Line", str);
-            return ret;
+            return singleEditor.getInput(this, "Edit Line", "Edit Line", str);
         }
 
         public String editProgram(String str) {
@@ -292,9 +290,8 @@ namespace CalsaLio {
             if (shutdown) {
                 return;
             }
-            VoidDelegate cs;
             if (this.InvokeRequired) {
-                this.Invoke(cs = new VoidDelegate(clearScreen));
+                this.Invoke(new VoidDelegate(clearScreen));
                 return;
             }
             consoleArea.Clear();
