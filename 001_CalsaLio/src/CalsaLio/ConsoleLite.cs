@@ -301,9 +301,9 @@ namespace CalsaLio
         public void setupWindowState()
         {
             if (options == null) return;
-            string fs = options.getString("lite.size", "width=800 height=600 x=0 y=0");
-            FormState temp = new FormState(fs);
-            temp.applyTo(this);
+            string savedState = options.getString("lite.size", "width=800 height=600 x=0 y=0");
+            FormState state = new FormState(savedState);
+            state.applyTo(this);
         }
 
         #region TorlafenBasicIO
@@ -408,8 +408,7 @@ namespace CalsaLio
             {
                 return (string)Invoke(new EditLineDelegate(editLine), new object[] { str });
             }
-            string temp = singleEditor.getInput(this, "Edit Line", "Edit Line", str);
-            return temp;
+            return singleEditor.getInput(this, "Edit Line", "Edit Line", str);
         }
 
         public string editProgram(string str)
@@ -528,11 +527,11 @@ namespace CalsaLio
         private string internalReadLine()
         {
             string returnValue = "";
-            string temp = consoleArea.Text;
+            string consoleText = consoleArea.Text;
             consoleArea.AppendText("\r\n");
-            if (temp.Length <= mark) return "";
+            if (consoleText.Length <= mark) return "";
 
-            returnValue = temp.Substring(mark);
+            returnValue = consoleText.Substring(mark);
             mark = -1;
             if (returnValue.Equals("")) return returnValue;
             lock (history)
@@ -598,7 +597,7 @@ namespace CalsaLio
 
             if (!waitingForInput) return;
 
-            int searchSpot = consoleArea.SelectionStart;
+            int selectStart = consoleArea.SelectionStart;
             switch (e.KeyCode)
             {
                 case Keys.Return:
@@ -608,7 +607,7 @@ namespace CalsaLio
                     break;
 
                 case Keys.Left:
-                    if (searchSpot <= mark)
+                    if (selectStart <= mark)
                     {
                         consoleArea.SelectionStart = mark;
                         e.SuppressKeyPress = true;
@@ -617,7 +616,7 @@ namespace CalsaLio
                     break;
 
                 case Keys.Right:
-                    if (searchSpot < mark)
+                    if (selectStart < mark)
                     {
                         consoleArea.SelectionStart = consoleArea.Text.Length;
                         e.SuppressKeyPress = true;
@@ -675,7 +674,7 @@ namespace CalsaLio
                     break;
 
                 case Keys.Back:
-                    if (searchSpot <= mark)
+                    if (selectStart <= mark)
                     {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
@@ -695,7 +694,7 @@ namespace CalsaLio
                     break;
 
                 default:
-                    if (searchSpot < mark)
+                    if (selectStart < mark)
                     {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
@@ -741,8 +740,8 @@ namespace CalsaLio
 
         private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            int searchSpot = consoleArea.SelectionStart;
-            if (searchSpot < mark) consoleArea.SelectionStart = consoleArea.Text.Length;
+            int selectStart = consoleArea.SelectionStart;
+            if (selectStart < mark) consoleArea.SelectionStart = consoleArea.Text.Length;
             consoleArea.Paste();
         }
 
