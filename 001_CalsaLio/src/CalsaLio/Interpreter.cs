@@ -1727,11 +1727,11 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (float) ( ( 180.0 / 3.141592653589793 ) * arg.getInteger() ) );
+				return new Value( (float) ( ( 180.0 / System.Math.PI ) * arg.getInteger() ) );
 			}
 			else if( arg.isFloat() )
 			{
-				return new Value( (float) ( ( 180.0 / 3.141592653589793 ) * arg.getFloat() ) );
+				return new Value( (float) ( ( 180.0 / System.Math.PI ) * arg.getFloat() ) );
 			}
 			else
 			{
@@ -1748,11 +1748,11 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (float) ( arg.getInteger() / 180.0 * 3.141592653589793 ) );
+				return new Value( (float) ( arg.getInteger() / 180.0 * System.Math.PI ) );
 			}
 			else if( arg.isFloat() )
 			{
-				return new Value( (float) ( arg.getFloat() / 180.0 * 3.141592653589793 ) );
+				return new Value( (float) ( arg.getFloat() / 180.0 * System.Math.PI ) );
 			}
 			else
 			{
@@ -4848,7 +4848,7 @@ namespace CalsaLio
       Value ev1 = evaluateExpression(theStatement.ModuleId);
       Value ev2 = evaluateExpression(theStatement.Filename);
 
-      if (!ev1.isInteger() || !ev2.isString()) Env.error( 238 );
+      if (!ev1.isInteger() || !ev2.isString()) Env.error( Messages.MISSING_FILENAME );
       int moduleId = ev1.getInteger();
       String filename = ev2.getString();
 
@@ -4869,7 +4869,7 @@ namespace CalsaLio
       Value ev1 = evaluateExpression(theStatement.ModuleId);
       Value ev2 = evaluateExpression(theStatement.Filename);
 
-      if (!ev1.isInteger() || !ev2.isString()) Env.error( 238 );
+      if (!ev1.isInteger() || !ev2.isString()) Env.error( Messages.MISSING_FILENAME );
       int moduleId = ev1.getInteger();
       String filename = ev2.getString();
 
@@ -5288,9 +5288,9 @@ namespace CalsaLio
       if (gs == null) Env.error( 175 );
 			int startmetric, endmetric;
 			
-      startmetric = (int) (( 180.0 / 3.141592653589793 ) * beginangle);
+      startmetric = (int) (( 180.0 / System.Math.PI ) * beginangle);
 			
-      endmetric = (int) (( 180.0 / 3.141592653589793 ) * finishangle);
+      endmetric = (int) (( 180.0 / System.Math.PI ) * finishangle);
 			
       int cx = imx - rad;
       int cy = (int) (imy - rad * aspectratio);
@@ -6121,7 +6121,7 @@ namespace CalsaLio
 
     LinkedList<Value> createArray(Expression[] dim, int type)
     {
-      if( dim.Length < 1 ) Env.error( 100 );
+      if( dim.Length < 1 ) Env.error( Messages.UNEXPECTED_EMPTY_ARRAY );
       if( dim.Length == 1 )
 			{
 				var list1 = new LinkedList<Value>();
@@ -6468,7 +6468,7 @@ namespace CalsaLio
         }
         catch (Exception uofd)
         {
-          Env.error( 16, "WRITE failed for Sega font\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed for Sega font\r\n" + uofd.Message);
         }
       }
       else
@@ -6480,7 +6480,7 @@ namespace CalsaLio
         }
         catch (Exception uofd)
         {
-          Env.error( 16, "WRITE failed\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed\r\n" + uofd.Message);
         }
       }
     }
@@ -6735,7 +6735,7 @@ namespace CalsaLio
 			}
 			catch
 			{
-				Env.error( 16, "Either screen " + scrID + " has closed or DirectSound failed to play the sound");
+				Env.error( Env.GENERAL_ERROR, "Either screen " + scrID + " has closed or DirectSound failed to play the sound");
 			}
 		}
 
