@@ -1330,7 +1330,7 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (int) System.Math.Abs( arg.getInteger() ) );
+				return new Value( System.Math.Abs( arg.getInteger() ) );
 			}
 			else if( arg.isFloat() )
 			{
