@@ -1067,16 +1067,16 @@ namespace CalsaLio
 
       Assembly      loader = null;
       String        filePath = pluginName + ".dll";
-      Boolean       pluginPathDefinedButNoFile = false;
+      Boolean       foundInPluginPath = false;
 
 			if( !pluginPath.Equals( "" ) && File.Exists( pluginPath + Path.DirectorySeparatorChar + filePath ) )
 			{
         // Option specified and file exists, so use standard code
 				filePath = pluginPath + Path.DirectorySeparatorChar + filePath;
-        pluginPathDefinedButNoFile = true;
+        foundInPluginPath = true;
 			}
 
-			if( !pluginPathDefinedButNoFile )
+			if( !foundInPluginPath )
 			{
 				// Option not spacified and/or not file, so search in standard locations
         if (File.Exists(defaultPath + Path.DirectorySeparatorChar + filePath))
@@ -1229,17 +1229,17 @@ namespace CalsaLio
 				return new Value( 0 );
 			}
 
-			Value			hr = currentNamespace.getIfDefinedLocal( receiver );
+			Value			receiverValue = currentNamespace.getIfDefinedLocal( receiver );
 
-			if( hr == null )
+			if( receiverValue == null )
 			{
 				currentNamespace.defineLocal( receiver, mValue );
 				announceChange( receiver, mValue );
 			}
 			else
 			{
-				hr.setValue( mValue );
-				announceChange( receiver, hr );
+				receiverValue.setValue( mValue );
+				announceChange( receiver, receiverValue );
 			}
 
 			if( receiver.Equals( destination ) ) return new Value( 2 );
@@ -2305,9 +2305,9 @@ namespace CalsaLio
 
 			if( !sh.isInteger() ) Env.error( 80 );
 
-      Int32           badge = sh.getInteger();
+      Int32           screenId = sh.getInteger();
 
-			if( badge == -1 )
+			if( screenId == -1 )
 			{
 				// Request terminal I/O
 				try
@@ -2323,7 +2323,7 @@ namespace CalsaLio
 			{
 				// Request graphics screen
 
-        GraphicsScreen gs = screenTable.getScreen(badge);
+        GraphicsScreen gs = screenTable.getScreen(screenId);
 
 				if( gs == null ) Env.error( 175 );
 				try
@@ -2424,11 +2424,11 @@ namespace CalsaLio
 		{
 			assertParams( "DIMENSIONS", 1, parameters );
 
-      Value             op = parameters.ElementAt( 0 );
+      Value             arg = parameters.ElementAt( 0 );
 
-      if( !op.isInteger() ) Env.error( 263 );
+      if( !arg.isInteger() ) Env.error( 263 );
 
-      int naP = op.getInteger();
+      int screenId = arg.getInteger();
 
       int[]             dimensions;
 
@@ -2436,14 +2436,14 @@ namespace CalsaLio
 
 			// Let console be a special case
 			
-      if( naP == -1 )
+      if( screenId == -1 )
 			{ 
 				dimensions[0] = ioObject.columns();
 				dimensions[1] = ioObject.rows();
 			}
 			else
 			{
-        GraphicsScreen gs = screenTable.getScreen(naP);
+        GraphicsScreen gs = screenTable.getScreen(screenId);
 
 				if( gs == null ) Env.error();
         Size z = gs.ScreenSize;
@@ -3700,7 +3700,7 @@ namespace CalsaLio
 				else
 				{
 					LineBuffer			lb = new LineBuffer();
-					bool				thr = head.Equals( "freerun" );
+					bool				runAfterLoad = head.Equals( "freerun" );
           string              fn = args[1];
 
 					if( loadFile( fn, lb, true ) )
@@ -3710,7 +3710,7 @@ namespace CalsaLio
 						moduleInstance.code = lb;
 						moduleInstance.description = fn;
 
-						if( thr )
+						if( runAfterLoad )
 						{
 							// Create a new run environment for said buffer and remember how we got here
 
@@ -4186,22 +4186,22 @@ namespace CalsaLio
 				}
 				else
 				{
-          String fu = "";
+          String optionCommand = "";
 
 					for( int j = 1; j < args.Length; j++ )
 					{
-						fu = fu + args[j] + " ";
+						optionCommand = optionCommand + args[j] + " ";
 					}
-          String hu = options.processCommand(fu);
+          String optionValue = options.processCommand(optionCommand);
 					if( args[1].ToLower().Equals( "get" ) )
 					{
-						if( hu == null )
+						if( optionValue == null )
 						{
 							outputDiag("No such option\r\n");
 						}
 						else
 						{
-							shellOutput(hu + "\r\n");
+							shellOutput(optionValue + "\r\n");
 						}
 					}
 				}
@@ -5135,14 +5135,14 @@ namespace CalsaLio
       Value y1 = evaluateExpression( theStatement.SourceY );
       Value x2 = evaluateExpression( theStatement.DestinationX );
       Value y2 = evaluateExpression( theStatement.DestinationY );
-      Value mode_v = evaluateExpression( theStatement.LineType );
+      Value lineTypeValue = evaluateExpression( theStatement.LineType );
 			
       Value modeValue = evaluateExpression( theStatement.Mode );
       Value color = evaluateExpression( theStatement.Color );
 
 			if( ( !screenId.isInteger() ) || ( !x1.isInteger() ) 
 				|| ( !y1.isInteger() ) || ( !x2.isInteger() ) 
-				|| ( !y2.isInteger() ) || ( !mode_v.isInteger() ) 
+				|| ( !y2.isInteger() ) || ( !lineTypeValue.isInteger() ) 
 				|| ( !modeValue.isInteger() ) || ( !color.isInteger() ) )
 			{
 				Env.error( 131 );
@@ -5152,9 +5152,9 @@ namespace CalsaLio
 
       if (theScreen == null) Env.error( 175 );
 
-      var mode = mode_v.getInteger();
+      var lineType = lineTypeValue.getInteger();
 			
-      int i = color.getInteger() | unchecked( (int) 0xff000000 );			// Remove transparency
+      int argb = color.getInteger() | unchecked( (int) 0xff000000 );			// Remove transparency
 			
       int sx = x1.getInteger();
 			
@@ -5164,7 +5164,7 @@ namespace CalsaLio
 			
       int ey = y2.getInteger();
 			
-      if( mode > 0 && mode < 4 )
+      if( lineType > 0 && lineType < 4 )
 			{
         int temp;
 				
@@ -5183,7 +5183,7 @@ namespace CalsaLio
 			}
 			try
 			{
-				theScreen.renderLine( mode, modeValue.getInteger(), sx, sy, ex, ey, i );
+				theScreen.renderLine( lineType, modeValue.getInteger(), sx, sy, ex, ey, argb );
 			}
 			catch
 			{
@@ -5392,9 +5392,9 @@ namespace CalsaLio
 		}
 		// SCREEN id TITLE expr (WIDTH n HEIGHT m) | (CLOSE)
 
-    private void createGraphicsScreen(Object index)
+    private void createGraphicsScreen(Object screenInfo)
     {
-      var r = (ScreenInfo)index;
+      var r = (ScreenInfo)screenInfo;
       var gs = new GraphicsScreen(r.width, r.height, r.layers);
 			gs.RefreshRate = globalRefreshRate;
 			gs.Title = "Screen " + r.index;
@@ -6144,9 +6144,9 @@ namespace CalsaLio
 				return list1;
 			}
 
-			var bbb = new Expression[dim.Length-1];
+			var innerDims = new Expression[dim.Length-1];
 
-			for( int i = 1; i< dim.Length; i++ ) bbb[i-1] = dim[i];
+			for( int i = 1; i< dim.Length; i++ ) innerDims[i-1] = dim[i];
 
 			var list = new LinkedList<Value>();
 
@@ -6155,7 +6155,7 @@ namespace CalsaLio
 
 			for( int i = 0, limit = va.getInteger() ; i < limit ; i++ )
 			{
-				Value v = new Value( createArray( bbb, type ) );
+				Value v = new Value( createArray( innerDims, type ) );
 				list.AddLast( v );
 			}
 
@@ -6449,8 +6449,8 @@ namespace CalsaLio
 
       if (fontX.ToLower().StartsWith("sega-"))
       {
-        var fun = fontX.Substring(5);
-        var part = fun.Split('x');
+        var scaleSpec = fontX.Substring(5);
+        var part = scaleSpec.Split('x');
         if (part.Length != 2)
         {
           Env.error( 158, "Sega font must have an x and y scale");
@@ -6466,9 +6466,9 @@ namespace CalsaLio
         {
           gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, a);
         }
-        catch (Exception uofd)
+        catch (Exception e)
         {
-          Env.error( Env.GENERAL_ERROR, "WRITE failed for Sega font\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed for Sega font\r\n" + e.Message);
         }
       }
       else
@@ -6478,9 +6478,9 @@ namespace CalsaLio
         {
           gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, a);
         }
-        catch (Exception uofd)
+        catch (Exception e)
         {
-          Env.error( Env.GENERAL_ERROR, "WRITE failed\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed\r\n" + e.Message);
         }
       }
     }
@@ -6716,7 +6716,7 @@ namespace CalsaLio
 
       Value freq = evaluateExpression(theStatement.Frequency);
 
-      Value dure = evaluateExpression(theStatement.Duration);
+      Value duration = evaluateExpression(theStatement.Duration);
 
       GraphicsScreen gs = screenTable.getScreen(scrID);
 
@@ -6726,11 +6726,11 @@ namespace CalsaLio
 			{
 				if( bSync )
 				{
-					gs.playSound( freq.getInteger(), dure.getInteger() );
+					gs.playSound( freq.getInteger(), duration.getInteger() );
 				}
 				else
 				{
-					gs.enqueueNote( freq.getInteger(), dure.getInteger() );
+					gs.enqueueNote( freq.getInteger(), duration.getInteger() );
 				}
 			}
 			catch
@@ -6765,9 +6765,9 @@ namespace CalsaLio
 				}
 				else
 				{
-          var now = spriteTable.get( spriteId.getInteger() );
+          var spriteRecord = spriteTable.get( spriteId.getInteger() );
 
-          var bm = now == null ? null : now.bitmap;
+          var bm = spriteRecord == null ? null : spriteRecord.bitmap;
 
 					if( bm == null )
 					{
@@ -6808,11 +6808,11 @@ namespace CalsaLio
 
 			if( gs == null ) Env.error( 181, "No such screen" );
 
-			var now = bitmapTable.get(bitmapId.getInteger());
+			var bitmapRecord = bitmapTable.get(bitmapId.getInteger());
 
-			Bitmap mm = now == null ? null : now.bitmap;
+			Bitmap bitmap = bitmapRecord == null ? null : bitmapRecord.bitmap;
 
-			if( mm == null )
+			if( bitmap == null )
 			{
 				Env.error( 181, "No such BITMAP" );
 			}
@@ -6826,7 +6826,7 @@ namespace CalsaLio
 
 			try
 			{
-				gs.renderBitmap( mm, bitmap_xi, bitmap_yi, bitmap_wi, bitmap_hi, image_xi, image_yi);
+				gs.renderBitmap( bitmap, bitmap_xi, bitmap_yi, bitmap_wi, bitmap_hi, image_xi, image_yi);
 			}
 			catch
 			{
