@@ -240,9 +240,7 @@ namespace CalsaLio
 
 			sld.Font = new System.Drawing.Font( "Courier New", 10.0f, FontStyle.Regular, GraphicsUnit.Point );
 
-			str = sld.getInput( null, "Edit Line", "Edit Line", str );
-
-			return str;
+			return sld.getInput( null, "Edit Line", "Edit Line", str );
 		}
 
 		public string editProgram( string str )
@@ -259,8 +257,7 @@ namespace CalsaLio
 
 			ste.loadTransientText( str );
 			ste.ShowDialog();
-			str = ste.TransientText;
-			return str;
+			return ste.TransientText;
 		}
 
 		public void clearScreen()
@@ -1141,7 +1138,6 @@ namespace CalsaLio
 
 	private Value functionSHELL( LinkedList<Value> parms )
 		{
-			Value		returnValue = null;
 			Value		stdoutstr = new Value( "" );
 			Value		stderrstr = new Value( "" ); 
 
@@ -1172,9 +1168,7 @@ namespace CalsaLio
 			stdoutstr.setString( shellOutputString );
 			stderrstr.setString( shellErrorString );
 
-			returnValue = new Value( new Value[] { stdoutstr, stderrstr } );
-
-			return returnValue;
+			return new Value( new Value[] { stdoutstr, stderrstr } );
 		}
 
 		private Value functionPROJECT( LinkedList<Value> parms )
@@ -3023,8 +3017,7 @@ namespace CalsaLio
 						break;
 				}
 			}
-			returnValue = outputStack.pop();
-			return returnValue;
+			return outputStack.pop();
 		}
 
 
@@ -3763,7 +3756,6 @@ namespace CalsaLio
 						{
               if( pluginTable.ContainsKey( args[j] ))
 							{
-								TorlafenBasicPlugin thePlugin = (TorlafenBasicPlugin) pluginTable[args[j]];
 								pluginTable.Remove( args[j]);
 								shellOutput( "Plugin: " + args[j] + " unloaded\r\n" );
 							}
@@ -5436,9 +5428,7 @@ namespace CalsaLio
       Value numArrayVal = new Value();
       Value numDimsVal = new Value( 0 );
 			
-      Value array_v = array;
-			
-      Value[] dims = Value.getArrayDimensions( array_v );
+      Value[] dims = Value.getArrayDimensions( array );
 			
       numArrayVal.setArray( dims );
 			
