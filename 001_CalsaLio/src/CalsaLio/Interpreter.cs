@@ -240,9 +240,7 @@ namespace CalsaLio
 
 			sld.Font = new System.Drawing.Font( "Courier New", 10.0f, FontStyle.Regular, GraphicsUnit.Point );
 
-			str = sld.getInput( null, "Edit Line", "Edit Line", str );
-
-			return str;
+			return sld.getInput( null, "Edit Line", "Edit Line", str );
 		}
 
 		public string editProgram( string str )
@@ -259,8 +257,7 @@ namespace CalsaLio
 
 			ste.loadTransientText( str );
 			ste.ShowDialog();
-			str = ste.TransientText;
-			return str;
+			return ste.TransientText;
 		}
 
 		public void clearScreen()
@@ -1067,16 +1064,16 @@ namespace CalsaLio
 
       Assembly      loader = null;
       String        filePath = pluginName + ".dll";
-      Boolean       pluginPathDefinedButNoFile = false;
+      Boolean       foundInPluginPath = false;
 
 			if( !pluginPath.Equals( "" ) && File.Exists( pluginPath + Path.DirectorySeparatorChar + filePath ) )
 			{
         // Option specified and file exists, so use standard code
 				filePath = pluginPath + Path.DirectorySeparatorChar + filePath;
-        pluginPathDefinedButNoFile = true;
+        foundInPluginPath = true;
 			}
 
-			if( !pluginPathDefinedButNoFile )
+			if( !foundInPluginPath )
 			{
 				// Option not spacified and/or not file, so search in standard locations
         if (File.Exists(defaultPath + Path.DirectorySeparatorChar + filePath))
@@ -1141,7 +1138,6 @@ namespace CalsaLio
 
 	private Value functionSHELL( LinkedList<Value> parms )
 		{
-			Value		returnValue = null;
 			Value		stdoutstr = new Value( "" );
 			Value		stderrstr = new Value( "" ); 
 
@@ -1172,9 +1168,7 @@ namespace CalsaLio
 			stdoutstr.setString( shellOutputString );
 			stderrstr.setString( shellErrorString );
 
-			returnValue = new Value( new Value[] { stdoutstr, stderrstr } );
-
-			return returnValue;
+			return new Value( new Value[] { stdoutstr, stderrstr } );
 		}
 
 		private Value functionPROJECT( LinkedList<Value> parms )
@@ -1229,17 +1223,17 @@ namespace CalsaLio
 				return new Value( 0 );
 			}
 
-			Value			hr = currentNamespace.getIfDefinedLocal( receiver );
+			Value			receiverValue = currentNamespace.getIfDefinedLocal( receiver );
 
-			if( hr == null )
+			if( receiverValue == null )
 			{
 				currentNamespace.defineLocal( receiver, mValue );
 				announceChange( receiver, mValue );
 			}
 			else
 			{
-				hr.setValue( mValue );
-				announceChange( receiver, hr );
+				receiverValue.setValue( mValue );
+				announceChange( receiver, receiverValue );
 			}
 
 			if( receiver.Equals( destination ) ) return new Value( 2 );
@@ -1330,7 +1324,7 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (int) System.Math.Abs( arg.getInteger() ) );
+				return new Value( System.Math.Abs( arg.getInteger() ) );
 			}
 			else if( arg.isFloat() )
 			{
@@ -1727,11 +1721,11 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (float) ( ( 180.0 / 3.141592653589793 ) * arg.getInteger() ) );
+				return new Value( (float) ( ( 180.0 / System.Math.PI ) * arg.getInteger() ) );
 			}
 			else if( arg.isFloat() )
 			{
-				return new Value( (float) ( ( 180.0 / 3.141592653589793 ) * arg.getFloat() ) );
+				return new Value( (float) ( ( 180.0 / System.Math.PI ) * arg.getFloat() ) );
 			}
 			else
 			{
@@ -1748,11 +1742,11 @@ namespace CalsaLio
 
 			if( arg.isInteger() )
 			{
-				return new Value( (float) ( arg.getInteger() / 180.0 * 3.141592653589793 ) );
+				return new Value( (float) ( arg.getInteger() / 180.0 * System.Math.PI ) );
 			}
 			else if( arg.isFloat() )
 			{
-				return new Value( (float) ( arg.getFloat() / 180.0 * 3.141592653589793 ) );
+				return new Value( (float) ( arg.getFloat() / 180.0 * System.Math.PI ) );
 			}
 			else
 			{
@@ -2305,9 +2299,9 @@ namespace CalsaLio
 
 			if( !sh.isInteger() ) Env.error( 80 );
 
-      Int32           badge = sh.getInteger();
+      Int32           screenId = sh.getInteger();
 
-			if( badge == -1 )
+			if( screenId == -1 )
 			{
 				// Request terminal I/O
 				try
@@ -2323,7 +2317,7 @@ namespace CalsaLio
 			{
 				// Request graphics screen
 
-        GraphicsScreen gs = screenTable.getScreen(badge);
+        GraphicsScreen gs = screenTable.getScreen(screenId);
 
 				if( gs == null ) Env.error( 175 );
 				try
@@ -2424,11 +2418,11 @@ namespace CalsaLio
 		{
 			assertParams( "DIMENSIONS", 1, parameters );
 
-      Value             op = parameters.ElementAt( 0 );
+      Value             arg = parameters.ElementAt( 0 );
 
-      if( !op.isInteger() ) Env.error( 263 );
+      if( !arg.isInteger() ) Env.error( 263 );
 
-      int naP = op.getInteger();
+      int screenId = arg.getInteger();
 
       int[]             dimensions;
 
@@ -2436,14 +2430,14 @@ namespace CalsaLio
 
 			// Let console be a special case
 			
-      if( naP == -1 )
+      if( screenId == -1 )
 			{ 
 				dimensions[0] = ioObject.columns();
 				dimensions[1] = ioObject.rows();
 			}
 			else
 			{
-        GraphicsScreen gs = screenTable.getScreen(naP);
+        GraphicsScreen gs = screenTable.getScreen(screenId);
 
 				if( gs == null ) Env.error();
         Size z = gs.ScreenSize;
@@ -3023,8 +3017,7 @@ namespace CalsaLio
 						break;
 				}
 			}
-			returnValue = outputStack.pop();
-			return returnValue;
+			return outputStack.pop();
 		}
 
 
@@ -3700,7 +3693,7 @@ namespace CalsaLio
 				else
 				{
 					LineBuffer			lb = new LineBuffer();
-					bool				thr = head.Equals( "freerun" );
+					bool				runAfterLoad = head.Equals( "freerun" );
           string              fn = args[1];
 
 					if( loadFile( fn, lb, true ) )
@@ -3710,7 +3703,7 @@ namespace CalsaLio
 						moduleInstance.code = lb;
 						moduleInstance.description = fn;
 
-						if( thr )
+						if( runAfterLoad )
 						{
 							// Create a new run environment for said buffer and remember how we got here
 
@@ -3763,7 +3756,6 @@ namespace CalsaLio
 						{
               if( pluginTable.ContainsKey( args[j] ))
 							{
-								TorlafenBasicPlugin thePlugin = (TorlafenBasicPlugin) pluginTable[args[j]];
 								pluginTable.Remove( args[j]);
 								shellOutput( "Plugin: " + args[j] + " unloaded\r\n" );
 							}
@@ -4186,22 +4178,22 @@ namespace CalsaLio
 				}
 				else
 				{
-          String fu = "";
+          String optionCommand = "";
 
 					for( int j = 1; j < args.Length; j++ )
 					{
-						fu = fu + args[j] + " ";
+						optionCommand = optionCommand + args[j] + " ";
 					}
-          String hu = options.processCommand(fu);
+          String optionValue = options.processCommand(optionCommand);
 					if( args[1].ToLower().Equals( "get" ) )
 					{
-						if( hu == null )
+						if( optionValue == null )
 						{
 							outputDiag("No such option\r\n");
 						}
 						else
 						{
-							shellOutput(hu + "\r\n");
+							shellOutput(optionValue + "\r\n");
 						}
 					}
 				}
@@ -4848,7 +4840,7 @@ namespace CalsaLio
       Value ev1 = evaluateExpression(theStatement.ModuleId);
       Value ev2 = evaluateExpression(theStatement.Filename);
 
-      if (!ev1.isInteger() || !ev2.isString()) Env.error( 238 );
+      if (!ev1.isInteger() || !ev2.isString()) Env.error( Messages.MISSING_FILENAME );
       int moduleId = ev1.getInteger();
       String filename = ev2.getString();
 
@@ -4869,7 +4861,7 @@ namespace CalsaLio
       Value ev1 = evaluateExpression(theStatement.ModuleId);
       Value ev2 = evaluateExpression(theStatement.Filename);
 
-      if (!ev1.isInteger() || !ev2.isString()) Env.error( 238 );
+      if (!ev1.isInteger() || !ev2.isString()) Env.error( Messages.MISSING_FILENAME );
       int moduleId = ev1.getInteger();
       String filename = ev2.getString();
 
@@ -5135,14 +5127,14 @@ namespace CalsaLio
       Value y1 = evaluateExpression( theStatement.SourceY );
       Value x2 = evaluateExpression( theStatement.DestinationX );
       Value y2 = evaluateExpression( theStatement.DestinationY );
-      Value mode_v = evaluateExpression( theStatement.LineType );
+      Value lineTypeValue = evaluateExpression( theStatement.LineType );
 			
       Value modeValue = evaluateExpression( theStatement.Mode );
       Value color = evaluateExpression( theStatement.Color );
 
 			if( ( !screenId.isInteger() ) || ( !x1.isInteger() ) 
 				|| ( !y1.isInteger() ) || ( !x2.isInteger() ) 
-				|| ( !y2.isInteger() ) || ( !mode_v.isInteger() ) 
+				|| ( !y2.isInteger() ) || ( !lineTypeValue.isInteger() ) 
 				|| ( !modeValue.isInteger() ) || ( !color.isInteger() ) )
 			{
 				Env.error( 131 );
@@ -5152,9 +5144,9 @@ namespace CalsaLio
 
       if (theScreen == null) Env.error( 175 );
 
-      var mode = mode_v.getInteger();
+      var lineType = lineTypeValue.getInteger();
 			
-      int i = color.getInteger() | unchecked( (int) 0xff000000 );			// Remove transparency
+      int argb = color.getInteger() | unchecked( (int) 0xff000000 );			// Remove transparency
 			
       int sx = x1.getInteger();
 			
@@ -5164,7 +5156,7 @@ namespace CalsaLio
 			
       int ey = y2.getInteger();
 			
-      if( mode > 0 && mode < 4 )
+      if( lineType > 0 && lineType < 4 )
 			{
         int temp;
 				
@@ -5183,7 +5175,7 @@ namespace CalsaLio
 			}
 			try
 			{
-				theScreen.renderLine( mode, modeValue.getInteger(), sx, sy, ex, ey, i );
+				theScreen.renderLine( lineType, modeValue.getInteger(), sx, sy, ex, ey, argb );
 			}
 			catch
 			{
@@ -5288,9 +5280,9 @@ namespace CalsaLio
       if (gs == null) Env.error( 175 );
 			int startmetric, endmetric;
 			
-      startmetric = (int) (( 180.0 / 3.141592653589793 ) * beginangle);
+      startmetric = (int) (( 180.0 / System.Math.PI ) * beginangle);
 			
-      endmetric = (int) (( 180.0 / 3.141592653589793 ) * finishangle);
+      endmetric = (int) (( 180.0 / System.Math.PI ) * finishangle);
 			
       int cx = imx - rad;
       int cy = (int) (imy - rad * aspectratio);
@@ -5392,9 +5384,9 @@ namespace CalsaLio
 		}
 		// SCREEN id TITLE expr (WIDTH n HEIGHT m) | (CLOSE)
 
-    private void createGraphicsScreen(Object index)
+    private void createGraphicsScreen(Object screenInfo)
     {
-      var r = (ScreenInfo)index;
+      var r = (ScreenInfo)screenInfo;
       var gs = new GraphicsScreen(r.width, r.height, r.layers);
 			gs.RefreshRate = globalRefreshRate;
 			gs.Title = "Screen " + r.index;
@@ -5436,9 +5428,7 @@ namespace CalsaLio
       Value numArrayVal = new Value();
       Value numDimsVal = new Value( 0 );
 			
-      Value array_v = array;
-			
-      Value[] dims = Value.getArrayDimensions( array_v );
+      Value[] dims = Value.getArrayDimensions( array );
 			
       numArrayVal.setArray( dims );
 			
@@ -6121,7 +6111,7 @@ namespace CalsaLio
 
     LinkedList<Value> createArray(Expression[] dim, int type)
     {
-      if( dim.Length < 1 ) Env.error( 100 );
+      if( dim.Length < 1 ) Env.error( Messages.UNEXPECTED_EMPTY_ARRAY );
       if( dim.Length == 1 )
 			{
 				var list1 = new LinkedList<Value>();
@@ -6144,9 +6134,9 @@ namespace CalsaLio
 				return list1;
 			}
 
-			var bbb = new Expression[dim.Length-1];
+			var innerDims = new Expression[dim.Length-1];
 
-			for( int i = 1; i< dim.Length; i++ ) bbb[i-1] = dim[i];
+			for( int i = 1; i< dim.Length; i++ ) innerDims[i-1] = dim[i];
 
 			var list = new LinkedList<Value>();
 
@@ -6155,7 +6145,7 @@ namespace CalsaLio
 
 			for( int i = 0, limit = va.getInteger() ; i < limit ; i++ )
 			{
-				Value v = new Value( createArray( bbb, type ) );
+				Value v = new Value( createArray( innerDims, type ) );
 				list.AddLast( v );
 			}
 
@@ -6449,8 +6439,8 @@ namespace CalsaLio
 
       if (fontX.ToLower().StartsWith("sega-"))
       {
-        var fun = fontX.Substring(5);
-        var part = fun.Split('x');
+        var scaleSpec = fontX.Substring(5);
+        var part = scaleSpec.Split('x');
         if (part.Length != 2)
         {
           Env.error( 158, "Sega font must have an x and y scale");
@@ -6466,9 +6456,9 @@ namespace CalsaLio
         {
           gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, a);
         }
-        catch (Exception uofd)
+        catch (Exception e)
         {
-          Env.error( 16, "WRITE failed for Sega font\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed for Sega font\r\n" + e.Message);
         }
       }
       else
@@ -6478,9 +6468,9 @@ namespace CalsaLio
         {
           gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, a);
         }
-        catch (Exception uofd)
+        catch (Exception e)
         {
-          Env.error( 16, "WRITE failed\r\n" + uofd.Message);
+          Env.error( Env.GENERAL_ERROR, "WRITE failed\r\n" + e.Message);
         }
       }
     }
@@ -6716,7 +6706,7 @@ namespace CalsaLio
 
       Value freq = evaluateExpression(theStatement.Frequency);
 
-      Value dure = evaluateExpression(theStatement.Duration);
+      Value duration = evaluateExpression(theStatement.Duration);
 
       GraphicsScreen gs = screenTable.getScreen(scrID);
 
@@ -6726,16 +6716,16 @@ namespace CalsaLio
 			{
 				if( bSync )
 				{
-					gs.playSound( freq.getInteger(), dure.getInteger() );
+					gs.playSound( freq.getInteger(), duration.getInteger() );
 				}
 				else
 				{
-					gs.enqueueNote( freq.getInteger(), dure.getInteger() );
+					gs.enqueueNote( freq.getInteger(), duration.getInteger() );
 				}
 			}
 			catch
 			{
-				Env.error( 16, "Either screen " + scrID + " has closed or DirectSound failed to play the sound");
+				Env.error( Env.GENERAL_ERROR, "Either screen " + scrID + " has closed or DirectSound failed to play the sound");
 			}
 		}
 
@@ -6765,9 +6755,9 @@ namespace CalsaLio
 				}
 				else
 				{
-          var now = spriteTable.get( spriteId.getInteger() );
+          var spriteRecord = spriteTable.get( spriteId.getInteger() );
 
-          var bm = now == null ? null : now.bitmap;
+          var bm = spriteRecord == null ? null : spriteRecord.bitmap;
 
 					if( bm == null )
 					{
@@ -6808,11 +6798,11 @@ namespace CalsaLio
 
 			if( gs == null ) Env.error( 181, "No such screen" );
 
-			var now = bitmapTable.get(bitmapId.getInteger());
+			var bitmapRecord = bitmapTable.get(bitmapId.getInteger());
 
-			Bitmap mm = now == null ? null : now.bitmap;
+			Bitmap bitmap = bitmapRecord == null ? null : bitmapRecord.bitmap;
 
-			if( mm == null )
+			if( bitmap == null )
 			{
 				Env.error( 181, "No such BITMAP" );
 			}
@@ -6826,7 +6816,7 @@ namespace CalsaLio
 
 			try
 			{
-				gs.renderBitmap( mm, bitmap_xi, bitmap_yi, bitmap_wi, bitmap_hi, image_xi, image_yi);
+				gs.renderBitmap( bitmap, bitmap_xi, bitmap_yi, bitmap_wi, bitmap_hi, image_xi, image_yi);
 			}
 			catch
 			{
