@@ -25,7 +25,7 @@ namespace CalsaLio.Expressions
 
         public bool isIdentifier()
         {
-            return expression[last].operation == 13;
+            return expression[last].operation == Shunt.S_IDENTIFIER;
         }
 
         public string getIdentifier()
@@ -35,22 +35,22 @@ namespace CalsaLio.Expressions
 
         public bool isFunction()
         {
-            return expression[last].operation == 11;
+            return expression[last].operation == Shunt.S_FUNCTION;
         }
 
         public bool isParameterised()
         {
-            return expression[last].operation == 18;
+            return expression[last].operation == Shunt.S_PARAMETERISED;
         }
 
         public bool isArray()
         {
-            return expression[last].operation == 16;
+            return expression[last].operation == Shunt.S_MKARRAY;
         }
 
         public bool isLiteral()
         {
-            return expression[last].operation == 12;
+            return expression[last].operation == Shunt.S_VALUE;
         }
 
         public int numParameters()
@@ -62,7 +62,7 @@ namespace CalsaLio.Expressions
                 return -1;
 
             Shunt lastShunt = expression[last - 1];
-            if (lastShunt.operation != 12)
+            if (lastShunt.operation != Shunt.S_VALUE)
                 return -1;
 
             if (lastShunt.value == null)
@@ -85,13 +85,13 @@ namespace CalsaLio.Expressions
 
         private static string getShuntText(Shunt shunt)
         {
-            if (shunt.operation == 13 || shunt.operation == 11
-                || shunt.operation == 18)
+            if (shunt.operation == Shunt.S_IDENTIFIER || shunt.operation == Shunt.S_FUNCTION
+                || shunt.operation == Shunt.S_PARAMETERISED)
             {
                 return shunt.name;
             }
 
-            if( shunt.operation == 12 )
+            if( shunt.operation == Shunt.S_VALUE )
             {
                 try
                 {
@@ -133,15 +133,15 @@ namespace CalsaLio.Expressions
 
                 switch (shuntItem.operation)
                 {
-                    case 13:
+                    case Shunt.S_IDENTIFIER:
                         stack.AddLast(getShuntText(shuntItem));
                         break;
 
-                    case 12:
+                    case Shunt.S_VALUE:
                         stack.AddLast(getShuntText(shuntItem));
                         break;
 
-                    case 19:
+                    case Shunt.S_DEREF:
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -149,7 +149,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( ( " + left + " )( " + right + " ) )");
                         break;
 
-                    case 1: // &
+                    case Shunt.S_BITWISE_AND: // &
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -157,7 +157,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " & " + right + " )");
                         break;
 
-                    case 3: // | 
+                    case Shunt.S_BITWISE_OR: // | 
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -165,7 +165,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " | " + right + " )");
                         break;
 
-                    case 4: // ^  
+                    case Shunt.S_BITWISE_XOR: // ^  
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -173,7 +173,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " ^ " + right + " )");
                         break;
 
-                    case 6: // - 
+                    case Shunt.S_MINUS: // - 
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -181,7 +181,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " - " + right + " )");
                         break;
 
-                    case 5: // +  
+                    case Shunt.S_PLUS: // +  
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -189,7 +189,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " + " + right + " )");
                         break;
 
-                    case 7: // * 
+                    case Shunt.S_TIMES: // * 
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -197,7 +197,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " * " + right + " )");
                         break;
 
-                    case 8: // / 
+                    case Shunt.S_DIVIDE: // / 
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -205,7 +205,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " / " + right + " )");
                         break;
 
-                    case 9: // %  
+                    case Shunt.S_MOD: // %  
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -213,7 +213,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " % " + right + " )");
                         break;
 
-                    case 10: // **
+                    case Shunt.S_POWER: // **
                         right = stack.Last();
                         stack.RemoveLast();
                         left = stack.Last();
@@ -221,13 +221,13 @@ namespace CalsaLio.Expressions
                         stack.AddLast("( " + left + " ** " + right + " )");
                         break;
 
-                    case 17:
+                    case Shunt.S_UNARY_MINUS:
                         right = stack.Last();
                         stack.RemoveLast();
                         stack.AddLast("( - " + right + " )");
                         break;
 
-                    case 16:
+                    case Shunt.S_MKARRAY:
                         numArguments = int.Parse(stack.Last());
                         stack.RemoveLast();
                         argumentList = stack.Last() + " ] ";
@@ -240,7 +240,7 @@ namespace CalsaLio.Expressions
                         stack.AddLast(" [ " + argumentList);
                         break;
 
-                    case 18:
+                    case Shunt.S_PARAMETERISED:
 
                         numArguments = int.Parse(stack.Last());
                         stack.RemoveLast();
@@ -261,7 +261,7 @@ namespace CalsaLio.Expressions
                         }
                         break;
 
-                    case 11:  
+                    case Shunt.S_FUNCTION:  
 
                         string functionName = shuntItem.name.ToUpper();
                         numArguments = int.Parse(stack.Last());
