@@ -54,11 +54,11 @@ namespace CalsaLio.Expressions
                 case S_TIMES: return 5;
                 case S_DIVIDE: return 5;
                 case S_MOD: return 5;
-                case S_POWER: return S_POWER;
-                case S_UNARY_MINUS: return S_FUNCTION;
-                case S_BITWISE_AND: return S_CLOSEPAREN;
-                case S_BITWISE_OR: return S_CLOSEPAREN;
-                case S_BITWISE_XOR: return S_CLOSEPAREN;
+                case S_POWER: return 10;
+                case S_UNARY_MINUS: return 11;
+                case S_BITWISE_AND: return 15;
+                case S_BITWISE_OR: return 15;
+                case S_BITWISE_XOR: return 15;
                 case S_OPENPAREN: return 0;
                 case S_CLOSEPAREN: return 0;
                 default: return 0;
