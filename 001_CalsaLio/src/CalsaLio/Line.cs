@@ -272,7 +272,7 @@ namespace CalsaLio
 		    } 
 		    else 
 		    {
-			    while(isIdentChar() && Op.getToken(token) == -1 && !endOfSrc()) 
+			    while(isIdentChar() && Op.getToken(token) == Op.UNDEFINED_TOKEN && !endOfSrc()) 
 			    {
 				    token += getch();
 				    commentMark = current;
@@ -735,7 +735,7 @@ namespace CalsaLio
 		    getNextKeyword();
 		    opcode = Op.getToken(token);
 
-		    if (opcode == -1)
+		    if (opcode == Op.UNDEFINED_TOKEN)
 		    {
 			    opcode = Op.LET_TOKEN;
 			    current = markIndex;
