@@ -1412,7 +1412,7 @@ namespace CalsaLio
 			    syntax(15);
 		    }
 
-		    Expression rrange = doExpression();
+		    Expression dimensionVector = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1425,9 +1425,9 @@ namespace CalsaLio
 			    syntax(15);
 		    }
 
-		    Expression crange = doExpression();
+		    Expression numDimensions = doExpression();
 
-		    units.AddLast(new ArrayInfo(source, rrange, crange));
+		    units.AddLast(new ArrayInfo(source, dimensionVector, numDimensions));
 	    }
 
 	    void doDefFn()
@@ -1523,8 +1523,8 @@ namespace CalsaLio
 
 	    if (!endOfSrc() && !isSeparator()) {
 		    while(true) {
-			    String fve = getIdentifier();
-			    units.AddLast(new Next(fve));
+			    String control = getIdentifier();
+			    units.AddLast(new Next(control));
 			
 			    skipWhiteSpace();
 			    if (endOfSrc()) return;
@@ -1593,7 +1593,7 @@ namespace CalsaLio
 		    if (isSeparator())
 			    syntax(Messages.MISSING_FILENAME);
 
-		    Expression mode = doExpression();
+		    Expression moduleId = doExpression();
 
 		    checkEOL();
 		    if (peekch() != Char.Parse(","))
@@ -1609,7 +1609,7 @@ namespace CalsaLio
 
 		    Expression filename = doExpression();
 		
-		    units.AddLast(new Load(mode, filename));
+		    units.AddLast(new Load(moduleId, filename));
 	    }
 
 	    void doSave()
@@ -1620,7 +1620,7 @@ namespace CalsaLio
 		    if (isSeparator())
 			    syntax(Messages.MISSING_FILENAME);
 
-		    Expression mode = doExpression();
+		    Expression moduleId = doExpression();
 
 		    checkEOL();
 		    if (peekch() != Char.Parse(","))
@@ -1636,7 +1636,7 @@ namespace CalsaLio
 
 		    Expression filename = doExpression();
 		
-		    units.AddLast(new Save(mode, filename));
+		    units.AddLast(new Save(moduleId, filename));
 	    }
 
 	    void doRun()
@@ -1661,7 +1661,7 @@ namespace CalsaLio
 		    if (isSeparator()) syntax(Messages.MISSING_FILENAME);
 		    Expression module = doExpression();
 
-		    Expression method = null;
+		    Expression targetLine = null;
 
 		    if (!endOfSrc() && peekch() == Char.Parse(","))
 		    {
@@ -1670,9 +1670,9 @@ namespace CalsaLio
 			    checkEOL();
 
 			    if (isSeparator()) syntax(Messages.MISSING_FILENAME);
-			    method = doExpression();
+			    targetLine = doExpression();
 		    }
-		    units.AddLast(new Module(module, method));
+		    units.AddLast(new Module(module, targetLine));
 	    }
 
 	    void doPut()
@@ -1724,7 +1724,7 @@ namespace CalsaLio
 			    syntax(186);
 		    }
 
-		    Expression variance = doExpression();
+		    Expression statsVector = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1737,12 +1737,12 @@ namespace CalsaLio
 			    syntax(186);
 		    }
 
-		    Expression average = doExpression();
+		    Expression numStats = doExpression();
 
-		    if (!variance.isIdentifier() || !average.isIdentifier())
+		    if (!statsVector.isIdentifier() || !numStats.isIdentifier())
 			    syntax(Messages.INVALID_STATS_PARM);
 
-		    units.AddLast(new Stats(name, variance, average));
+		    units.AddLast(new Stats(name, statsVector, numStats));
 
 
 	    }
@@ -1808,7 +1808,7 @@ namespace CalsaLio
 	    {
 		    skipWhiteSpace();
 		    checkEOL();
-		    Expression mode = doExpression();
+		    Expression screenId = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1832,14 +1832,14 @@ namespace CalsaLio
 
             skipWhiteSpace();
 
-		    Expression colordepth = null;
+		    Expression numLayers = null;
 		    if (!endOfSrc() && peekch() == Char.Parse(",")) 
             {
                 getch();
-			    colordepth = doExpression();
+			    numLayers = doExpression();
 		    }
 
-		    units.AddLast(new Screen(mode, width, height, colordepth));
+		    units.AddLast(new Screen(screenId, width, height, numLayers));
 	    }
 
 	    void doSound()
