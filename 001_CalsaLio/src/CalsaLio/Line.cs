@@ -241,7 +241,7 @@ namespace CalsaLio
 	    private char[] getMarked() {
 		    int size = current - markIndex +1;
 		    if (size < 0) {
-			    syntax (Messages.INTERNAL_ERROR);
+			    syntax (Messages.INVALID_MARKED_REGION);
 		    }
 		    char[] s = new char[size];
 		    int j = 0;
@@ -439,7 +439,7 @@ namespace CalsaLio
 		    checkEOL();
 
 		    if (peekch() != Char.Parse("\"")) 
-			    syntax(Messages.EXPECTING_CLOSE_QUOTE);
+			    syntax(Messages.EXPECTING_OPEN_QUOTE);
 
 		    getch();
 		    checkEOL();
@@ -2002,7 +2002,7 @@ namespace CalsaLio
 			    skipWhiteSpace();
 			    checkEOL();
 			    if (peekch() != Char.Parse(")")) 
-				    syntax(Messages.MISSINGCLOSEPAREN);
+				    syntax(Messages.MISSING_CLOSE_PAREN_BOOLEAN);
 			    getch();
 			    skipWhiteSpace();
 		    } else {
@@ -2193,7 +2193,7 @@ namespace CalsaLio
 				reference.setReference(id);
 				valqueue.AddLast(new Shunt(reference));
 
-				if (valcount != 0 || opcount != 0) syntax (Messages.BAD_OBJECT_RASSING_NOT_ALLOWED);
+				if (valcount != 0 || opcount != 0) syntax (Messages.BAD_OBJECT_PASSING_NOT_ALLOWED);
 
 				return;
 			}

@@ -20,15 +20,15 @@ namespace CalsaLio
         public const int UNEXPECTED_EMPTY_ARRAY = 100;          // Cannot create zero sized array
         public const int INCOMPLETE_EXPR = 102;                 // Unexpected end of line found during parsing
         public const int MISSING_ASSIGNMENT = 103;              // Expected '=' symbol
-        public const int INTERNAL_ERROR = 105;                  // Invalid marked region during line parse (not Env.INTERNAL_ERROR)
+        public const int INVALID_MARKED_REGION = 105;           // Invalid marked region during line parse
         public const int EXPECTING_TO = 107;                    // Expected TO in FOR loop
         public const int ARRAY_DIM_EXPECTED = 109;              // Array literal expected
         public const int EXPECTING_OPEN_SQUARE = 109;           // Array literal expected
-        public const int EXPECTING_CLOSE_QUOTE = 110;           // String literal expected (raised when the opening quote is missing)
+        public const int EXPECTING_OPEN_QUOTE = 110;            // String literal expected (raised when the opening quote is missing)
         public const int INVALID_BOOLEAN_OPERATOR = 121;        // Invalid boolean comparison operator
         public const int INVALID_OP = 125;                      // Invalid keyword or symbol during parse
         public const int MISSING_CLOSE_PAREN = 134;             // Missing closing parenthesis around parenthetic expression
-        public const int MISSINGCLOSEPAREN = 135;               // Missing closing parenthesis from parenthetic boolean expression
+        public const int MISSING_CLOSE_PAREN_BOOLEAN = 135;     // Missing closing parenthesis from parenthetic boolean expression
         public const int INVALID_STATS_PARM = 157;              // Only identifiers are allowed after the filename in STATS
         public const int INVALID_READ = 159;                    // Only identifiers are allowed in a READ statement
         public const int INVALID_PUT = 172;                     // PUT requires at least 2 parameters
@@ -45,7 +45,7 @@ namespace CalsaLio
         public const int INVALID_ON_SYNTAX = 223;               // ON requires a numerical expression, a GOSUB or GOTO, and an expression evaluating to an array
         public const int MISSING_FILENAME = 238;                // An integer module id and string filename are required
         public const int INVALID_OBJECT_EXPRESSION = 247;       // Reference expression must consist only of '@' followed by an identifier
-        public const int BAD_OBJECT_RASSING_NOT_ALLOWED = 250;  // Reference variables cannot appear in expressions
+        public const int BAD_OBJECT_PASSING_NOT_ALLOWED = 250;  // Reference variables cannot appear in expressions
         public const int TOO_MANY_OPERATORS = 255;              // Expecting an operator or '(', not a literal
 
         // runtime (DataQueue.cs, FileEntry.cs)
