@@ -1236,7 +1236,7 @@ namespace CalsaLio
                 result += "<null>" + "\r\n";
             else
             {
-                object[] maps = table.TableArray;
+                ModuleInstance[] maps = table.TableArray;
                 string indent = "";
                 if (currentIndex > -1)
                     indent = " ";
@@ -1250,12 +1250,12 @@ namespace CalsaLio
                         else
                             result += indent;
                         result += "Id [ " + i + " ] ";
-                        int[] lrange = ((ModuleInstance)maps[i]).code.getLineNumberRange();
+                        int[] lrange = maps[i].code.getLineNumberRange();
                         if (lrange != null)
                             result += "Line range: " + lrange[0] + " to " + lrange[1];
                         else
                             result += "(empty)";
-                        result += " \"" + ((ModuleInstance)maps[i]).description + "\"\r\n";
+                        result += " \"" + maps[i].description + "\"\r\n";
                     }
                 }
             }
@@ -1284,7 +1284,7 @@ namespace CalsaLio
                         if (maps[i].interactive)
                         {
                             result += "Interactive Line ";
-                            LinkedList<Line> lines = ((ModuleInstance)maps[i]).code.getLines();
+                            LinkedList<Line> lines = maps[i].code.getLines();
                             string lstr = "";
                             if (lines.Count > 0)
                             {
@@ -1294,12 +1294,12 @@ namespace CalsaLio
                         }
                         else
                         {
-                            int[] lrange = ((ModuleInstance)maps[i]).code.getLineNumberRange();
+                            int[] lrange = maps[i].code.getLineNumberRange();
                             if (lrange != null)
                                 result += "Line range: " + lrange[0] + " to " + lrange[1];
                             else
                                 result += "No program";
-                            result += " \"" + ((ModuleInstance)maps[i]).description + "\"\r\n";
+                            result += " \"" + maps[i].description + "\"\r\n";
                         }
                     }
                 }
