@@ -393,7 +393,7 @@ namespace CalsaLio
 				dims.AddLast(new Value(array.getArray().Length));
 				array = array.getArray()[0];
 			}
-			return (Value[])dims.ToArray();
+			return dims.ToArray();
 		}
 
         public static bool isValidValue(Value value)
@@ -421,7 +421,7 @@ namespace CalsaLio
 
                 for(int x = 0; x < N; x++)
                 {
-                    T[x] = ((int)measure[x].getInteger()) - 1;
+                    T[x] = measure[x].getInteger() - 1;
                     I[x] = 0;
                 }
                 RenroNor.Output.debug("Determining element type "+value.convertToString()+" : "+RenroNor.Formatting.formatIntList(I, true), 3);
