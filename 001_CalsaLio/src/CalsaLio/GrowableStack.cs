@@ -51,8 +51,7 @@ namespace CalsaLio
         {
             if (stackPointer == 0)
                 Env.error(Env.INTERNAL_ERROR, "Attempting to peek at empty stack");
-            Type value = stack[stackPointer-1];
-            return value;
+            return stack[stackPointer-1];
         }
 
         public void reset()

@@ -308,8 +308,7 @@ namespace CalsaLio
             if (jumpTable[num] < 0)
                 return null;
 
-            Line line = lines.List.ElementAt(jumpTable[num]);
-            return line;
+            return lines.List.ElementAt(jumpTable[num]);
         }
 
         public void gotoLine(int num)
