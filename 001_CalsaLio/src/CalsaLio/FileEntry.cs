@@ -5,7 +5,7 @@ using System.IO;
 namespace CalsaLio
 {
     /**
-     * used for storing file entries in an TorlafenBasicGlobalObject
+     * used for storing file entries in a FileTable
      */
     public class FileEntry
     {

@@ -18,7 +18,7 @@ namespace CalsaLio
 
         /**
          * Constructor - specifies error code and the syntax error string
-         * @seealso CalsaLio.Err
+         * @seealso CalsaLio.Env
          * @param errorCode - the error code 
          * @param syntaxErrorString - the syntax error string
          */

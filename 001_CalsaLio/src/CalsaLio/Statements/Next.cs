@@ -6,7 +6,7 @@ namespace CalsaLio.Statements
 {
     /**
      * the NEXT statement class - used to terminate a For loop
-     * and to update info in the TorlafenBasicUserRuntime context - child
+     * and to update info in the Interpreter context - child
      * class of LineUnit
      */
     public class Next : LineUnit
