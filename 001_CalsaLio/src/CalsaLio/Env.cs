@@ -342,7 +342,7 @@ namespace CalsaLio
             string textFile = resourceReader.ReadToEnd();
             resourceReader.Close();
             Tokeniser tok = new Tokeniser(textFile, false);
-            tok.CommentStyle = 1;
+            tok.CommentStyle = Tokeniser.IGNORE_COMMENTS;
             string symbol = "";
             KeyMap mapEntry;
 
