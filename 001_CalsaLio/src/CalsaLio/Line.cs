@@ -65,7 +65,7 @@ namespace CalsaLio
 		    markIndex = 0;
 		    token = "";
 		    done = false;
-		    opcode = -1;
+		    opcode = Op.UNDEFINED_TOKEN;
 
 		    units = new LinkedList<LineUnit>();
 		    skipWhiteSpace();
