@@ -65,7 +65,7 @@ namespace CalsaLio
 		    markIndex = 0;
 		    token = "";
 		    done = false;
-		    opcode = -1;
+		    opcode = Op.UNDEFINED_TOKEN;
 
 		    units = new LinkedList<LineUnit>();
 		    skipWhiteSpace();
@@ -241,7 +241,7 @@ namespace CalsaLio
 	    private char[] getMarked() {
 		    int size = current - markIndex +1;
 		    if (size < 0) {
-			    syntax (Messages.INTERNAL_ERROR);
+			    syntax (Messages.INVALID_MARKED_REGION);
 		    }
 		    char[] s = new char[size];
 		    int j = 0;
@@ -272,7 +272,7 @@ namespace CalsaLio
 		    } 
 		    else 
 		    {
-			    while(isIdentChar() && Op.getToken(token) == -1 && !endOfSrc()) 
+			    while(isIdentChar() && Op.getToken(token) == Op.UNDEFINED_TOKEN && !endOfSrc()) 
 			    {
 				    token += getch();
 				    commentMark = current;
@@ -439,7 +439,7 @@ namespace CalsaLio
 		    checkEOL();
 
 		    if (peekch() != Char.Parse("\"")) 
-			    syntax(Messages.EXPECTING_CLOSE_QUOTE);
+			    syntax(Messages.EXPECTING_OPEN_QUOTE);
 
 		    getch();
 		    checkEOL();
@@ -735,7 +735,7 @@ namespace CalsaLio
 		    getNextKeyword();
 		    opcode = Op.getToken(token);
 
-		    if (opcode == -1)
+		    if (opcode == Op.UNDEFINED_TOKEN)
 		    {
 			    opcode = Op.LET_TOKEN;
 			    current = markIndex;
@@ -1412,7 +1412,7 @@ namespace CalsaLio
 			    syntax(15);
 		    }
 
-		    Expression rrange = doExpression();
+		    Expression dimensionVector = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1425,9 +1425,9 @@ namespace CalsaLio
 			    syntax(15);
 		    }
 
-		    Expression crange = doExpression();
+		    Expression numDimensions = doExpression();
 
-		    units.AddLast(new ArrayInfo(source, rrange, crange));
+		    units.AddLast(new ArrayInfo(source, dimensionVector, numDimensions));
 	    }
 
 	    void doDefFn()
@@ -1523,8 +1523,8 @@ namespace CalsaLio
 
 	    if (!endOfSrc() && !isSeparator()) {
 		    while(true) {
-			    String fve = getIdentifier();
-			    units.AddLast(new Next(fve));
+			    String control = getIdentifier();
+			    units.AddLast(new Next(control));
 			
 			    skipWhiteSpace();
 			    if (endOfSrc()) return;
@@ -1593,7 +1593,7 @@ namespace CalsaLio
 		    if (isSeparator())
 			    syntax(Messages.MISSING_FILENAME);
 
-		    Expression mode = doExpression();
+		    Expression moduleId = doExpression();
 
 		    checkEOL();
 		    if (peekch() != Char.Parse(","))
@@ -1609,7 +1609,7 @@ namespace CalsaLio
 
 		    Expression filename = doExpression();
 		
-		    units.AddLast(new Load(mode, filename));
+		    units.AddLast(new Load(moduleId, filename));
 	    }
 
 	    void doSave()
@@ -1620,7 +1620,7 @@ namespace CalsaLio
 		    if (isSeparator())
 			    syntax(Messages.MISSING_FILENAME);
 
-		    Expression mode = doExpression();
+		    Expression moduleId = doExpression();
 
 		    checkEOL();
 		    if (peekch() != Char.Parse(","))
@@ -1636,7 +1636,7 @@ namespace CalsaLio
 
 		    Expression filename = doExpression();
 		
-		    units.AddLast(new Save(mode, filename));
+		    units.AddLast(new Save(moduleId, filename));
 	    }
 
 	    void doRun()
@@ -1661,7 +1661,7 @@ namespace CalsaLio
 		    if (isSeparator()) syntax(Messages.MISSING_FILENAME);
 		    Expression module = doExpression();
 
-		    Expression method = null;
+		    Expression targetLine = null;
 
 		    if (!endOfSrc() && peekch() == Char.Parse(","))
 		    {
@@ -1670,9 +1670,9 @@ namespace CalsaLio
 			    checkEOL();
 
 			    if (isSeparator()) syntax(Messages.MISSING_FILENAME);
-			    method = doExpression();
+			    targetLine = doExpression();
 		    }
-		    units.AddLast(new Module(module, method));
+		    units.AddLast(new Module(module, targetLine));
 	    }
 
 	    void doPut()
@@ -1724,7 +1724,7 @@ namespace CalsaLio
 			    syntax(186);
 		    }
 
-		    Expression variance = doExpression();
+		    Expression statsVector = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1737,12 +1737,12 @@ namespace CalsaLio
 			    syntax(186);
 		    }
 
-		    Expression average = doExpression();
+		    Expression numStats = doExpression();
 
-		    if (!variance.isIdentifier() || !average.isIdentifier())
+		    if (!statsVector.isIdentifier() || !numStats.isIdentifier())
 			    syntax(Messages.INVALID_STATS_PARM);
 
-		    units.AddLast(new Stats(name, variance, average));
+		    units.AddLast(new Stats(name, statsVector, numStats));
 
 
 	    }
@@ -1808,7 +1808,7 @@ namespace CalsaLio
 	    {
 		    skipWhiteSpace();
 		    checkEOL();
-		    Expression mode = doExpression();
+		    Expression screenId = doExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1832,14 +1832,14 @@ namespace CalsaLio
 
             skipWhiteSpace();
 
-		    Expression colordepth = null;
+		    Expression numLayers = null;
 		    if (!endOfSrc() && peekch() == Char.Parse(",")) 
             {
                 getch();
-			    colordepth = doExpression();
+			    numLayers = doExpression();
 		    }
 
-		    units.AddLast(new Screen(mode, width, height, colordepth));
+		    units.AddLast(new Screen(screenId, width, height, numLayers));
 	    }
 
 	    void doSound()
@@ -2002,7 +2002,7 @@ namespace CalsaLio
 			    skipWhiteSpace();
 			    checkEOL();
 			    if (peekch() != Char.Parse(")")) 
-				    syntax(Messages.MISSINGCLOSEPAREN);
+				    syntax(Messages.MISSING_CLOSE_PAREN_BOOLEAN);
 			    getch();
 			    skipWhiteSpace();
 		    } else {
@@ -2193,7 +2193,7 @@ namespace CalsaLio
 				reference.setReference(id);
 				valqueue.AddLast(new Shunt(reference));
 
-				if (valcount != 0 || opcount != 0) syntax (Messages.BAD_OBJECT_RASSING_NOT_ALLOWED);
+				if (valcount != 0 || opcount != 0) syntax (Messages.BAD_OBJECT_PASSING_NOT_ALLOWED);
 
 				return;
 			}
