@@ -387,9 +387,9 @@ namespace CalsaLio
 					return true;
 				}
 			}
-			catch( Exception abe )
+			catch( Exception e )
 			{
-				handleException( abe );
+				handleException( e );
 				return false;
 			}
 
@@ -759,19 +759,19 @@ namespace CalsaLio
 					}
 
 				} // try
-				catch( Exception abe )
+				catch( Exception e )
 				{
-					if( (runningModule.exceptionActive) && ( abe is TorlafenBasicException ) )
+					if( (runningModule.exceptionActive) && ( e is TorlafenBasicException ) )
 					{
 						runningModule.exceptionActive = false;
 						exceptionRecovery = true;
 
 						currentBuffer.gotoLine( runningModule.exceptionLineNumber );
-						runningModule.exceptionCode = ((TorlafenBasicException)abe).Code;
+						runningModule.exceptionCode = ((TorlafenBasicException)e).Code;
 					}
-					else if( !(abe is TorlafenBasicRestartInterpreter ) )
+					else if( !(e is TorlafenBasicRestartInterpreter ) )
 					{
-						handleException( abe );
+						handleException( e );
 						endCurrentExecution();
 						if( !interactive )				// Interactive alway started with no commands
 						{
@@ -1402,10 +1402,10 @@ namespace CalsaLio
 				theModule.code.addLine( newLine );	// Replace
 				theModule.initStacks( );		// For new lines.
 			}
-			catch( TorlafenBasicSyntaxError abse )
+			catch( TorlafenBasicSyntaxError e )
 			{
 				// Return the error instead of an exception
-				return new Value( abse.SyntaxErrorString );
+				return new Value( e.SyntaxErrorString );
 			}
 
 			return new Value( "" );
