@@ -534,7 +534,7 @@ namespace CalsaLio
 							}
 						}
 
-          LineUnit opShunter;
+          LineUnit unit;
           int op;
 
 						if( currentBuffer.isAtEnd() )
@@ -542,10 +542,10 @@ namespace CalsaLio
 							endCurrentExecution();
 							break;
 						}
-						opShunter = currentBuffer.getCurrentUnit();
-						op = opShunter.getPrimaryOp();
+						unit = currentBuffer.getCurrentUnit();
+						op = unit.getPrimaryOp();
 
-						Output.debug( " Line " + currentBuffer.getCurrentLineNumber() + " Op : " + opShunter.getPrimaryOp() + " " + Op.getName( opShunter.getPrimaryOp() ), 5 );
+						Output.debug( " Line " + currentBuffer.getCurrentLineNumber() + " Op : " + unit.getPrimaryOp() + " " + Op.getName( unit.getPrimaryOp() ), 5 );
 
 						switch( op )
 						{
@@ -2146,10 +2146,10 @@ namespace CalsaLio
 			assertParams( "KEYPRESSED", 3, parameters );
       
       Value id = parameters.ElementAt( 0 );
-			Value k = parameters.ElementAt( 1 );
-			Value p = parameters.ElementAt( 2 );
+			Value key = parameters.ElementAt( 1 );
+			Value reset = parameters.ElementAt( 2 );
 
-			if( ( !k.isString() ) || ( !id.isInteger() ) || ( !p.isInteger() ) )
+			if( ( !key.isString() ) || ( !id.isInteger() ) || ( !reset.isInteger() ) )
 			{
 				Env.error( 219 );
 			}
@@ -2161,7 +2161,7 @@ namespace CalsaLio
 				if( screen == null ) Env.error( 175 );
         Boolean             result;
 
-				result = screen.keypressed( k.getString().ToUpper(), p.getInteger() );
+				result = screen.keypressed( key.getString().ToUpper(), reset.getInteger() );
 				if( result ) return new Value( 1 );
 				return new Value( 0 );
 			}
@@ -2178,10 +2178,10 @@ namespace CalsaLio
 			assertParams( "MOUSEPRESSED", 3, parameters );
 
 			Value id = parameters.ElementAt( 0 );
-			Value ox = parameters.ElementAt( 1 );
-			Value oy = parameters.ElementAt( 2 );
+			Value button = parameters.ElementAt( 1 );
+			Value reset = parameters.ElementAt( 2 );
 
-			if( (!ox.isInteger()) || (!id.isInteger()) || (!oy.isInteger()) )
+			if( (!button.isInteger()) || (!id.isInteger()) || (!reset.isInteger()) )
 			{
 				Env.error( 219 );
 			}
@@ -2194,7 +2194,7 @@ namespace CalsaLio
 
 			try
 			{
-				pos = gs.mousepressed( ox.getInteger(), oy.getInteger() );
+				pos = gs.mousepressed( button.getInteger(), reset.getInteger() );
 			}
 			catch
 			{
@@ -2440,9 +2440,9 @@ namespace CalsaLio
         GraphicsScreen gs = screenTable.getScreen(screenId);
 
 				if( gs == null ) Env.error();
-        Size z = gs.ScreenSize;
-				dimensions[0] = z.Width;
-				dimensions[1] = z.Height;
+        Size size = gs.ScreenSize;
+				dimensions[0] = size.Width;
+				dimensions[1] = size.Height;
 			}
 
 			return Value.createArrayOfInteger( dimensions );
