@@ -1884,9 +1884,7 @@ namespace CalsaLio
 			Value code = parameters.ElementAt( 0 );
 			if( !code.isInteger() ) Env.error( 64 );
 
-			string str = Env.getErrorString( code.getInteger() );
-
-			return new Value( str );
+			return new Value( Env.getErrorString( code.getInteger() ) );
 		}
 
 		private Value functionERRORcode( LinkedList<Value> parameters )
@@ -2086,9 +2084,7 @@ namespace CalsaLio
 
 			if( !main.isString() || !sub.isString() ) Env.error( 50 );
 
-			int			f = main.getString().IndexOf( sub.getString(), 0 );
-
-			return new Value( f );
+			return new Value( main.getString().IndexOf( sub.getString(), 0 ) );
 		}
 
 		private Value functionMATCHES( LinkedList<Value> parameters )
@@ -2229,9 +2225,7 @@ namespace CalsaLio
 
 			if( !arg.isInteger() ) Env.error( 79 );
 
-			string str = fileTable.readLine( arg.getInteger() );
-
-			return new Value( str );
+			return new Value( fileTable.readLine( arg.getInteger() ) );
 		}
 			
 		private Value functionFORMAT( LinkedList<Value> parameters )
