@@ -2834,7 +2834,7 @@ namespace CalsaLio
             }
 						else if( ( rightHand.isReference() ) || ( leftHand.isReference() ) )
 						{
-							Env.error( 250 );
+							Env.error( Messages.BAD_OBJECT_PASSING_NOT_ALLOWED );
 						}
 						else
 						{
