@@ -377,13 +377,13 @@ namespace CalsaLio {
             if (txt.Equals("")) {
                 return;
             }
-            bool lreturn = false;
+            bool submitLine = false;
             if (txt.EndsWith("\\n")) {
-                lreturn = true;
+                submitLine = true;
                 txt = txt.Replace("\\n", "");
             }
             consoleArea.AppendText(txt);
-            if (lreturn) {
+            if (submitLine) {
                 if (waitingForInput) {
                     waitingForInput = false;
                     inputReady.ReleaseMutex();

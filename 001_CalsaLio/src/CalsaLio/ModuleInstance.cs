@@ -70,17 +70,17 @@ namespace CalsaLio
 
         public ModuleInstance copy()
         {
-            var copyin = new ModuleInstance();
+            var result = new ModuleInstance();
 
-            copyin.ModuleId = ModuleId;
-            copyin.code = code == null ? null : code.copy();
-            copyin.data = data == null ? null : data.copy();
-            copyin.forStack = forStack == null ? null : forStack.copy();
-            copyin.description = description;
-            copyin.gosubStack = gosubStack == null ? null : gosubStack.copy();
-            copyin.departurePoint = departurePoint;
+            result.ModuleId = ModuleId;
+            result.code = code == null ? null : code.copy();
+            result.data = data == null ? null : data.copy();
+            result.forStack = forStack == null ? null : forStack.copy();
+            result.description = description;
+            result.gosubStack = gosubStack == null ? null : gosubStack.copy();
+            result.departurePoint = departurePoint;
 
-            return copyin;
+            return result;
         } // end copy
     } // end class
 } // end namespace
