@@ -1023,12 +1023,12 @@ namespace CalsaLio
         {
             try
             {
-                int iFull;
+                int i;
                 WaveFormat wf;
                 BufferDescription desc;
                 short[] waveData;
                 int amplitude;
-                int durSample;
+                int numSamples;
                 double sinArg;
 
                 wf = new WaveFormat();
@@ -1046,14 +1046,14 @@ namespace CalsaLio
                                             (float)(wf.AverageBytesPerSecond / wf.Channels));
                 desc.GlobalFocus = true;
 
-                durSample = (int)(((float)duration / (float)1000) * wf.SamplesPerSecond);
-                waveData = new short[durSample];
+                numSamples = (int)(((float)duration / (float)1000) * wf.SamplesPerSecond);
+                waveData = new short[numSamples];
                 amplitude = 32760;
                 sinArg = (2 * System.Math.PI) * freq /
                                                 (wf.SamplesPerSecond * wf.Channels);
-                for (iFull = 0; iFull < durSample; iFull++)
+                for (i = 0; i < numSamples; i++)
                 {
-                    waveData[iFull] = (short)(amplitude * System.Math.Sin(sinArg * iFull));
+                    waveData[i] = (short)(amplitude * System.Math.Sin(sinArg * i));
                 }
 
 
@@ -1181,7 +1181,7 @@ namespace CalsaLio
         private void internalRenderNormalLine(bool bold, int mode, int sx, int sy, int dx, int dy, int color)
         {
             color = (color & 0x00FFFFFF) | unchecked((int)0xFF000000);
-            int oldColor = color;
+            int opaqueColor = color;
             color = color & 0x00FFFFFF;
 
             bool steep = Math.Abs(dy - sy) > Math.Abs(dx - sx);
@@ -1231,7 +1231,7 @@ namespace CalsaLio
                     px = x;
                     py = ytmp;
                 }
-                internalSetPixel(px, py, oldColor, mode);
+                internalSetPixel(px, py, opaqueColor, mode);
                 error = error - delta_y;
                 if (error < 0)
                 {
@@ -1248,7 +1248,7 @@ namespace CalsaLio
                             px = x;
                             py = ytmp;
                         }
-                        internalSetPixel(px, py, oldColor, mode);
+                        internalSetPixel(px, py, opaqueColor, mode);
                     }
                     error = error + delta_x;
                 }
