@@ -229,14 +229,14 @@ namespace CalsaLio
             if (jumpTable == null)
                 return new int[0];
 
-            int[] oldNumbers = (int[])jumpTable.Clone();
+            int[] newNumbers = (int[])jumpTable.Clone();
 
             int n = start;
             for (int i = 0; i < lines.Count; i++)
             {
                 Line line = lines.List.ElementAt(i);
                 int num = line.getLineNumber();
-                oldNumbers[num] = n;
+                newNumbers[num] = n;
 
                 line.setLineNumber(n);
                 n += increment;
@@ -244,7 +244,7 @@ namespace CalsaLio
 
             rehashLines();
 
-            return oldNumbers;
+            return newNumbers;
         }
 
         public int[] renumber(int start)
