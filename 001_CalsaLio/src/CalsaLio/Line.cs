@@ -955,7 +955,7 @@ namespace CalsaLio
 		    {
 			    units.AddLast(new Assignment(var, args, rvalue));
 		    } else {
-			    units.AddLast(new Assignment(var, (LinkedList<Expression>)null, rvalue));
+			    units.AddLast(new Assignment(var, null, rvalue));
 		    }
 	    }
 
@@ -1327,7 +1327,7 @@ namespace CalsaLio
 	    void doFor()
 	    {
 		    String index;
-		    Expression start, condition;
+		    Expression start, limit;
 		    Expression increment = null;
 
 		    index = getIdentifier();
@@ -1354,7 +1354,7 @@ namespace CalsaLio
 		    skipWhiteSpace();
 		    checkEOL();
 
-		    condition = doExpression();
+		    limit = doExpression();
 
 		    skipWhiteSpace();
 
@@ -1371,7 +1371,7 @@ namespace CalsaLio
 			    }
 		    }
 
-		    units.AddLast (new For(index, start, condition, increment));
+		    units.AddLast (new For(index, start, limit, increment));
 	    }
 
 	    void doIf()
@@ -1916,8 +1916,8 @@ namespace CalsaLio
 
 	    LogicalExpression logicalExpression()
 	    {
-		    BooleanExpression boolx = new BooleanExpression();
-		    LogicalExpression lopx = new LogicalExpression();
+		    BooleanExpression comparison = new BooleanExpression();
+		    LogicalExpression result = new LogicalExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1930,10 +1930,10 @@ namespace CalsaLio
 		    {
 			    skipWhiteSpace();
 			    checkEOL();
-			    lopx.LogicalOp = LogicalExpression.NOT;
-			    lopx.Right = logicalExpression();
+			    result.LogicalOp = LogicalExpression.NOT;
+			    result.Right = logicalExpression();
 			    skipWhiteSpace();
-			    return lopx;
+			    return result;
 		    }
 
 		    //	case 2: '!'
@@ -1944,15 +1944,15 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 			    checkEOL();
-			    lopx.LogicalOp = LogicalExpression.NOT;
-			    lopx.Right = logicalExpression();
+			    result.LogicalOp = LogicalExpression.NOT;
+			    result.Right = logicalExpression();
 			    skipWhiteSpace();
-			    return lopx;
+			    return result;
 		    }
 
-		    boolx = booleanExpression();
-		    lopx.LogicalOp = LogicalExpression.BEXPR;
-		    lopx.Left = boolx;
+		    comparison = booleanExpression();
+		    result.LogicalOp = LogicalExpression.BEXPR;
+		    result.Left = comparison;
 
 		    mark();
 		    getNextKeyword();
@@ -1962,31 +1962,31 @@ namespace CalsaLio
 		    if (isIn(tok, new int[] {Op.AND_TOKEN, Op.OR_TOKEN, Op.XOR_TOKEN}))
 		    {
 			    if (tok == Op.AND_TOKEN) 
-				    lopx.LogicalOp = LogicalExpression.AND;
+				    result.LogicalOp = LogicalExpression.AND;
 			    else if (tok == Op.OR_TOKEN) 
-				    lopx.LogicalOp = LogicalExpression.OR;
+				    result.LogicalOp = LogicalExpression.OR;
 			    else if (tok == Op.XOR_TOKEN)
-				    lopx.LogicalOp = LogicalExpression.XOR;
+				    result.LogicalOp = LogicalExpression.XOR;
 
-			    lopx.Right = logicalExpression();
-			    return lopx;
+			    result.Right = logicalExpression();
+			    return result;
 		    }
 
 		    current = markIndex;
-		    return lopx;
+		    return result;
 	    }
 
 
 	    //*****************************************************
-	    //	boolx << operand [relop:=|=:=|=:<|=:>|>|>=|>:<]:id  operand
-	    //	boolx << '(' lopx ')'
+	    //	booleanExpression << operand [relop:=|=:=|=:<|=:>|>|>=|>:<]:id  operand
+	    //	booleanExpression << '(' logicalExpression ')'
 	    //*****************************************************
 		
 	    BooleanExpression booleanExpression()
 	    {
 		    Expression lhs, rhs;
 		    LogicalExpression nested;
-		    BooleanExpression boolx = new BooleanExpression();
+		    BooleanExpression result = new BooleanExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1996,9 +1996,9 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 			    checkEOL();
-			    boolx.Relop = BooleanExpression.BEX_NESTED;
+			    result.Relop = BooleanExpression.BEX_NESTED;
 			    nested = logicalExpression();
-			    boolx.Nested = nested;
+			    result.Nested = nested;
 			    skipWhiteSpace();
 			    checkEOL();
 			    if (peekch() != Char.Parse(")")) 
@@ -2009,7 +2009,7 @@ namespace CalsaLio
 			    int operator_ = BooleanExpression.BEX_UNDEFINED;
 
 			    lhs = doExpression();
-			    boolx.Left = lhs;
+			    result.Left = lhs;
 
 			    skipWhiteSpace();
 			    checkEOL();
@@ -2088,13 +2088,13 @@ namespace CalsaLio
 
 			    rhs = doExpression();
 
-			    boolx.Relop = operator_;
-			    boolx.Right = rhs;
+			    result.Relop = operator_;
+			    result.Right = rhs;
 
 			    skipWhiteSpace();
 		    }
 		
-		    return boolx;
+		    return result;
 	    }
 
 	    void appendToShuntList (LinkedList<Shunt> list, Shunt [] array)
