@@ -969,8 +969,7 @@ namespace CalsaLio
 	    void doCircle()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[10];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 10)
 			    syntax(Messages.INVALID_CIRCLE_PARM);
@@ -982,8 +981,7 @@ namespace CalsaLio
 	    void doLine()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[8];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 8)
 			    syntax(Messages.INVALID_LINE_PARM);
@@ -995,8 +993,7 @@ namespace CalsaLio
 	    void doPaint()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[4];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 4)
 			    syntax(Messages.INVALID_PAINT_PARM);
@@ -1007,8 +1004,7 @@ namespace CalsaLio
 	    void doPlot()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[4];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 4)
 			    syntax(Messages.INVALID_PLOT_PARM);
@@ -1114,8 +1110,7 @@ namespace CalsaLio
 	    void doScroll()
 	    {
 		    skipWhiteSpace();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    units.AddLast(new Scroll(args[0]));
 	    }
@@ -1123,8 +1118,7 @@ namespace CalsaLio
 	    void doCursor()
 	    {
 		    skipWhiteSpace();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length < 2)
 			    syntax(233);
@@ -1217,8 +1211,7 @@ namespace CalsaLio
 		    {
 			    units.AddLast(new Statements.Void());
 		    } else {
-			    Expression[] args = new Expression[1];
-			    args = getArgs(null).ToArray();
+			    Expression[] args = getArgs(null).ToArray();
 			    units.AddLast(new Statements.Void(args));
 		    }
 	    }
@@ -1847,8 +1840,7 @@ namespace CalsaLio
 		    skipWhiteSpace();
 		    checkEOL();
 
-		    Expression[] args = new Expression[1];
-            args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 
 		    Sound s = null;
 
@@ -1866,8 +1858,7 @@ namespace CalsaLio
 	    {
 		    //	act just like circle
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 5)
 			    syntax(Messages.INVALID_SPRITE_PARM);
@@ -1879,8 +1870,7 @@ namespace CalsaLio
 	    {
 		    //	act just like circle
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 8)
 			    syntax(Messages.INVALID_SPRITE_PARM);
@@ -1897,8 +1887,7 @@ namespace CalsaLio
 	    {
 		    //	optional buffer
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length == 6)
 			    units.AddLast(new Write(args[0],args[1],args[2], args[3], args[4], 
