@@ -416,26 +416,26 @@ namespace CalsaLio
                 int theType = 0;
                 Value b;
                 int N = measure.Length;
-                int[] I = new int[N];
-                int[] T = new int[N];
+                int[] index = new int[N];
+                int[] lastIndex = new int[N];
 
                 for(int x = 0; x < N; x++)
                 {
-                    T[x] = measure[x].getInteger() - 1;
-                    I[x] = 0;
+                    lastIndex[x] = measure[x].getInteger() - 1;
+                    index[x] = 0;
                 }
-                RenroNor.Output.debug("Determining element type "+value.convertToString()+" : "+RenroNor.Formatting.formatIntList(I, true), 3);
+                RenroNor.Output.debug("Determining element type "+value.convertToString()+" : "+RenroNor.Formatting.formatIntList(index, true), 3);
                 theType = Value.getElementType(value);
                 if((theType != Value.Float) && (theType != Value.Integer) && 
                   (theType != Value.String)) return false;
                 RenroNor.Output.debug("Ready to scan all elements", 3);
                 while(true)
                 {
-                    if(nextIndex(I,T)) return true;
+                    if(nextIndex(index,lastIndex)) return true;
                     else
                     {
-                        RenroNor.Output.debug(" + Scanning an element "+RenroNor.Formatting.formatIntList(I, true), 3);
-                        b = Value.getArrayElement(value, I);
+                        RenroNor.Output.debug(" + Scanning an element "+RenroNor.Formatting.formatIntList(index, true), 3);
+                        b = Value.getArrayElement(value, index);
                         if(b == null)
                         {
                             RenroNor.Output.debug(" X got a null element", 3);
