@@ -1371,13 +1371,13 @@ namespace CalsaLio
             {
                 if (Op.ops[i].token == Op.TO_TOKEN || Op.ops[i].token == Op.STEP_TOKEN || Op.ops[i].token == Op.ASSIGNMENT_TOKEN)
                     continue;
-                int[] otokens = buffer.countOperations(Op.ops[i].token, true);
-                result += "[" + Op.ops[i].name + " : " + ((otokens == null) ? 0 : otokens.Length) + "]" + "\r\n";
-                if (otokens != null)
+                int[] occurrences = buffer.countOperations(Op.ops[i].token, true);
+                result += "[" + Op.ops[i].name + " : " + ((occurrences == null) ? 0 : occurrences.Length) + "]" + "\r\n";
+                if (occurrences != null)
                 {
                     if (Op.ops[i].token == Op.REM_TOKEN)
                     {
-                        comments = otokens.Length;
+                        comments = occurrences.Length;
                     }
                 }
             }
