@@ -955,7 +955,7 @@ namespace CalsaLio
 		    {
 			    units.AddLast(new Assignment(var, args, rvalue));
 		    } else {
-			    units.AddLast(new Assignment(var, (LinkedList<Expression>)null, rvalue));
+			    units.AddLast(new Assignment(var, null, rvalue));
 		    }
 	    }
 
@@ -969,8 +969,7 @@ namespace CalsaLio
 	    void doCircle()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[10];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 10)
 			    syntax(Messages.INVALID_CIRCLE_PARM);
@@ -982,8 +981,7 @@ namespace CalsaLio
 	    void doLine()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[8];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 8)
 			    syntax(Messages.INVALID_LINE_PARM);
@@ -995,8 +993,7 @@ namespace CalsaLio
 	    void doPaint()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[4];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 4)
 			    syntax(Messages.INVALID_PAINT_PARM);
@@ -1007,8 +1004,7 @@ namespace CalsaLio
 	    void doPlot()
 	    {
 		    checkEOL();
-		    Expression[] args = new Expression[4];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 4)
 			    syntax(Messages.INVALID_PLOT_PARM);
@@ -1114,8 +1110,7 @@ namespace CalsaLio
 	    void doScroll()
 	    {
 		    skipWhiteSpace();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    units.AddLast(new Scroll(args[0]));
 	    }
@@ -1123,8 +1118,7 @@ namespace CalsaLio
 	    void doCursor()
 	    {
 		    skipWhiteSpace();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length < 2)
 			    syntax(233);
@@ -1217,8 +1211,7 @@ namespace CalsaLio
 		    {
 			    units.AddLast(new Statements.Void());
 		    } else {
-			    Expression[] args = new Expression[1];
-			    args = getArgs(null).ToArray();
+			    Expression[] args = getArgs(null).ToArray();
 			    units.AddLast(new Statements.Void(args));
 		    }
 	    }
@@ -1327,7 +1320,7 @@ namespace CalsaLio
 	    void doFor()
 	    {
 		    String index;
-		    Expression start, condition;
+		    Expression start, limit;
 		    Expression increment = null;
 
 		    index = getIdentifier();
@@ -1354,7 +1347,7 @@ namespace CalsaLio
 		    skipWhiteSpace();
 		    checkEOL();
 
-		    condition = doExpression();
+		    limit = doExpression();
 
 		    skipWhiteSpace();
 
@@ -1371,7 +1364,7 @@ namespace CalsaLio
 			    }
 		    }
 
-		    units.AddLast (new For(index, start, condition, increment));
+		    units.AddLast (new For(index, start, limit, increment));
 	    }
 
 	    void doIf()
@@ -1847,8 +1840,7 @@ namespace CalsaLio
 		    skipWhiteSpace();
 		    checkEOL();
 
-		    Expression[] args = new Expression[1];
-            args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 
 		    Sound s = null;
 
@@ -1866,8 +1858,7 @@ namespace CalsaLio
 	    {
 		    //	act just like circle
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 5)
 			    syntax(Messages.INVALID_SPRITE_PARM);
@@ -1879,8 +1870,7 @@ namespace CalsaLio
 	    {
 		    //	act just like circle
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length != 8)
 			    syntax(Messages.INVALID_SPRITE_PARM);
@@ -1897,8 +1887,7 @@ namespace CalsaLio
 	    {
 		    //	optional buffer
 		    checkEOL();
-		    Expression[] args = new Expression[1];
-		    args = getArgs(null).ToArray();
+		    Expression[] args = getArgs(null).ToArray();
 		
 		    if (args.Length == 6)
 			    units.AddLast(new Write(args[0],args[1],args[2], args[3], args[4], 
@@ -1916,8 +1905,8 @@ namespace CalsaLio
 
 	    LogicalExpression logicalExpression()
 	    {
-		    BooleanExpression boolx = new BooleanExpression();
-		    LogicalExpression lopx = new LogicalExpression();
+		    BooleanExpression comparison = new BooleanExpression();
+		    LogicalExpression result = new LogicalExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1930,10 +1919,10 @@ namespace CalsaLio
 		    {
 			    skipWhiteSpace();
 			    checkEOL();
-			    lopx.LogicalOp = LogicalExpression.NOT;
-			    lopx.Right = logicalExpression();
+			    result.LogicalOp = LogicalExpression.NOT;
+			    result.Right = logicalExpression();
 			    skipWhiteSpace();
-			    return lopx;
+			    return result;
 		    }
 
 		    //	case 2: '!'
@@ -1944,15 +1933,15 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 			    checkEOL();
-			    lopx.LogicalOp = LogicalExpression.NOT;
-			    lopx.Right = logicalExpression();
+			    result.LogicalOp = LogicalExpression.NOT;
+			    result.Right = logicalExpression();
 			    skipWhiteSpace();
-			    return lopx;
+			    return result;
 		    }
 
-		    boolx = booleanExpression();
-		    lopx.LogicalOp = LogicalExpression.BEXPR;
-		    lopx.Left = boolx;
+		    comparison = booleanExpression();
+		    result.LogicalOp = LogicalExpression.BEXPR;
+		    result.Left = comparison;
 
 		    mark();
 		    getNextKeyword();
@@ -1962,31 +1951,31 @@ namespace CalsaLio
 		    if (isIn(tok, new int[] {Op.AND_TOKEN, Op.OR_TOKEN, Op.XOR_TOKEN}))
 		    {
 			    if (tok == Op.AND_TOKEN) 
-				    lopx.LogicalOp = LogicalExpression.AND;
+				    result.LogicalOp = LogicalExpression.AND;
 			    else if (tok == Op.OR_TOKEN) 
-				    lopx.LogicalOp = LogicalExpression.OR;
+				    result.LogicalOp = LogicalExpression.OR;
 			    else if (tok == Op.XOR_TOKEN)
-				    lopx.LogicalOp = LogicalExpression.XOR;
+				    result.LogicalOp = LogicalExpression.XOR;
 
-			    lopx.Right = logicalExpression();
-			    return lopx;
+			    result.Right = logicalExpression();
+			    return result;
 		    }
 
 		    current = markIndex;
-		    return lopx;
+		    return result;
 	    }
 
 
 	    //*****************************************************
-	    //	boolx << operand [relop:=|=:=|=:<|=:>|>|>=|>:<]:id  operand
-	    //	boolx << '(' lopx ')'
+	    //	booleanExpression << operand [relop:=|=:=|=:<|=:>|>|>=|>:<]:id  operand
+	    //	booleanExpression << '(' logicalExpression ')'
 	    //*****************************************************
 		
 	    BooleanExpression booleanExpression()
 	    {
 		    Expression lhs, rhs;
 		    LogicalExpression nested;
-		    BooleanExpression boolx = new BooleanExpression();
+		    BooleanExpression result = new BooleanExpression();
 
 		    skipWhiteSpace();
 		    checkEOL();
@@ -1996,9 +1985,9 @@ namespace CalsaLio
 			    getch();
 			    skipWhiteSpace();
 			    checkEOL();
-			    boolx.Relop = BooleanExpression.BEX_NESTED;
+			    result.Relop = BooleanExpression.BEX_NESTED;
 			    nested = logicalExpression();
-			    boolx.Nested = nested;
+			    result.Nested = nested;
 			    skipWhiteSpace();
 			    checkEOL();
 			    if (peekch() != Char.Parse(")")) 
@@ -2009,7 +1998,7 @@ namespace CalsaLio
 			    int operator_ = BooleanExpression.BEX_UNDEFINED;
 
 			    lhs = doExpression();
-			    boolx.Left = lhs;
+			    result.Left = lhs;
 
 			    skipWhiteSpace();
 			    checkEOL();
@@ -2088,13 +2077,13 @@ namespace CalsaLio
 
 			    rhs = doExpression();
 
-			    boolx.Relop = operator_;
-			    boolx.Right = rhs;
+			    result.Relop = operator_;
+			    result.Right = rhs;
 
 			    skipWhiteSpace();
 		    }
 		
-		    return boolx;
+		    return result;
 	    }
 
 	    void appendToShuntList (LinkedList<Shunt> list, Shunt [] array)
