@@ -5454,10 +5454,10 @@ namespace CalsaLio
 			
       Expression theFile = theStatement.Filename;
       Expression statsArray = theStatement.StatsVector;
-      Expression numStats = theStatement.NumDimensions;
+      Expression numStats = theStatement.NumStats;
 			
-      String numArrayStr;
-      String numDimsStr;
+      String statsArrayStr;
+      String numStatsStr;
 			
       if( ( theFile == null ) || ( statsArray == null ) || ( numStats == null ) )
 			{
@@ -5470,8 +5470,8 @@ namespace CalsaLio
 			
       if( !fileName.isString() ) Env.error( 192 );
 			
-      Value numArrayVal = null;
-      Value numDimsVal = new Value( 0 );
+      Value statsArrayVal = null;
+      Value numStatsVal = new Value( 0 );
         
 			
       String afile = fileName.getString();
@@ -5514,21 +5514,21 @@ namespace CalsaLio
         if (FileOperations.isFile(qualified)) localStats[6] = (int)new FileInfo(qualified).Length;
       }
 
-      numArrayVal = Value.createArrayOfInteger(localStats);
+      statsArrayVal = Value.createArrayOfInteger(localStats);
 			
-      numDimsVal.setInteger( localStats.Length );
+      numStatsVal.setInteger( localStats.Length );
 			
-      numArrayStr = statsArray.getIdentifier();
+      statsArrayStr = statsArray.getIdentifier();
 			
-      numDimsStr = numStats.getIdentifier();
+      numStatsStr = numStats.getIdentifier();
 
-      currentNamespace.defineLocal( numArrayStr, numArrayVal );
+      currentNamespace.defineLocal( statsArrayStr, statsArrayVal );
 
-			announceChange( numArrayStr, numArrayVal );
+			announceChange( statsArrayStr, statsArrayVal );
 			
-      currentNamespace.defineLocal( numDimsStr, numDimsVal );
+      currentNamespace.defineLocal( numStatsStr, numStatsVal );
 
-			announceChange( numDimsStr, numDimsVal );
+			announceChange( numStatsStr, numStatsVal );
 		}
 
     // Test to ensure a string variable does end with a '$' and the other way around in READ and INPUT

@@ -7,25 +7,25 @@ namespace CalsaLio.Statements
     {
         private Expression filename;
         private Expression statsVector;
-        private Expression numDimensions;
+        private Expression numStats;
 
         public Expression Filename { get { return filename; } set { filename = value; } }
         public Expression StatsVector { get { return statsVector; } set { statsVector = value; } }
-        public Expression NumDimensions { get { return numDimensions; } set { numDimensions = value; } }
+        public Expression NumStats { get { return numStats; } set { numStats = value; } }
 
         public Stats()
         {
             filename = null;
             statsVector = null;
-            numDimensions = null;
+            numStats = null;
             setPrimaryOp(Op.STATS_TOKEN);
         }
 
-        public Stats(Expression filename, Expression statsVector, Expression numDimensions)
+        public Stats(Expression filename, Expression statsVector, Expression numStats)
         {
             this.filename = filename;
             this.statsVector = statsVector;
-            this.numDimensions = numDimensions;
+            this.numStats = numStats;
             setPrimaryOp(Op.STATS_TOKEN);
         }
 
@@ -38,7 +38,7 @@ namespace CalsaLio.Statements
             string returnValue = "STATS ";
             returnValue += filename.toString() + ",";
             returnValue += statsVector.toString() + ",";
-            returnValue += numDimensions.toString();
+            returnValue += numStats.toString();
             return returnValue;
         }
     } // end class
