@@ -3485,15 +3485,15 @@ namespace CalsaLio
 
 		private void dumpFiles( string wild )
 		{
-      String[] alls = RenroNor.FileOperations.getFiles(defaultPath, false, true, FileOperations.QueryType.FILES_AND_FOLDERS, wild, wild);
+      String[] entries = RenroNor.FileOperations.getFiles(defaultPath, false, true, FileOperations.QueryType.FILES_AND_FOLDERS, wild, wild);
 
-      if( alls == null )
+      if( entries == null )
 			{
 				shellOutput( "No files or folders found\r\n" );
 				return;
 			}
       String decoration;
-			foreach( String file in alls )
+			foreach( String file in entries )
 			{
 				decoration = "[";
         String fullPath = defaultPath + Path.DirectorySeparatorChar + file;
@@ -4032,32 +4032,32 @@ namespace CalsaLio
 
 					startShellCommand( stream, fullArgs );
 					int i = 1;
-          String thebit = "";
+          String item = "";
 					for( ; i < args.Length; i++ )
 					{
-						thebit = args[i].ToLower();
+						item = args[i].ToLower();
 
-            if (thebit.Equals("all"))
+            if (item.Equals("all"))
             {
               args = Tools.concatArrays<string>(args, new string[] { "plugins", "observers", "screens", "bitmaps", "modules", "gosub", "namespace",
                                    "sprites", "runtime", "chars", "files", "for", "data" });
             }
-            else if (thebit.Equals("runtime"))
+            else if (item.Equals("runtime"))
 						{
 							initContext( true, true, true );
 							runtimeStack.clear();
 							runtimeStack.push( runningModule );
 						}
-            else if (thebit.Equals("screens"))
+            else if (item.Equals("screens"))
 						{
               if (screenTable != null) screenTable.removeAll();
 							screenTable = new ScreenTable();
 						}
-            else if (thebit.Equals("observers"))
+            else if (item.Equals("observers"))
             {
               if (varobs != null) varobs = new IndexableLinkedList<VariableObserver>();
             }
-            else if (thebit.Equals("modules"))
+            else if (item.Equals("modules"))
 						{
               if (moduleTable != null) moduleTable.clear();
 							moduleTable = new GrowableTable<ModuleInstance>();
@@ -4066,63 +4066,63 @@ namespace CalsaLio
 							moduleTable.add( 0, globalModule );
 							currentModuleIndex = 0;
 						}
-            else if (thebit.Equals("sprites"))
+            else if (item.Equals("sprites"))
 						{
               if (spriteTable != null) spriteTable.clear();
 							spriteTable = new GrowableTable<ImageRecord>();
 						}
-            else if (thebit.Equals("plugins"))
+            else if (item.Equals("plugins"))
 						{
               if (pluginTable != null) pluginTable.Clear();
 							pluginTable = new Hashtable();
 						}
-            else if (thebit.Equals("bitmaps"))
+            else if (item.Equals("bitmaps"))
 						{
               if (bitmapTable != null) bitmapTable.clear();
 							bitmapTable = new GrowableTable<ImageRecord>();
 						}
-            else if (thebit.Equals("files"))
+            else if (item.Equals("files"))
 						{
               if (fileTable != null) fileTable.reset();
 							fileTable = new FileTable();
 						}
-            else if (thebit.Equals("lines"))
+            else if (item.Equals("lines"))
 						{
 							moduleInstance.code.deleteAll();
 							moduleInstance.init();
 							moduleInstance.description = ( currentModuleIndex == 0 ) ? "[default]" : "(empty)";
 						}
-            else if (thebit.Equals("namespace"))
+            else if (item.Equals("namespace"))
 						{
 							currentNamespace = new Namespace();
 							announceChange( null, null );
 						}
-            else if (thebit.Equals("names"))
+            else if (item.Equals("names"))
 						{
 							currentNamespace.undefineAllGlobal();
 							announceChange( null, null );
 						}
-            else if (thebit.Equals("locals"))
+            else if (item.Equals("locals"))
 						{
 							currentNamespace.undefineAllLocal();
 							announceAll();
 						}
-            else if (thebit.Equals("data"))
+            else if (item.Equals("data"))
 						{
 							data = new DataQueue();
 							moduleInstance.data = data;
 						}
-            else if (thebit.Equals("for"))
+            else if (item.Equals("for"))
             {
               forStack = new Stack();
               moduleInstance.forStack = forStack;
             }
-            else if (thebit.Equals("gosub"))
+            else if (item.Equals("gosub"))
             {
               gosubStack = new Stack();
               moduleInstance.gosubStack = gosubStack;
             }
-            else if (thebit.Equals("chars"))
+            else if (item.Equals("chars"))
             {
               charTable = CharManager.restoredCharSet();
               CharManager.hashCharTableAll(charTable);
@@ -4218,7 +4218,7 @@ namespace CalsaLio
 
 					startShellCommand( stream, fullArgs );
 					int i = 1;
-          String thebit = "";
+          String item = "";
 
           if( args[i].Equals("all"))
           {
@@ -4228,14 +4228,14 @@ namespace CalsaLio
 
 					for( ; i<args.Length; i++)
 					{
-						thebit = args[i].ToLower();
-            if (thebit.Equals("data"))
+						item = args[i].ToLower();
+            if (item.Equals("data"))
 						{
 							prerun( moduleInstance );
 							shellOutput( Env.dumpDataHeap( moduleInstance.data ) + "\r\n" );
 							moduleInstance.data.clear();
 						}
-            else if( thebit.Equals("observers"))
+            else if( item.Equals("observers"))
             {
               shellOutput( Formatting.formatHeading( "Variable Observers", true, true ) );
               if (varobs == null)
@@ -4257,12 +4257,12 @@ namespace CalsaLio
                 }
               }
             }
-            else if (thebit.Equals("modules"))
+            else if (item.Equals("modules"))
             {
               shellOutput( Env.dumpModuleTable( moduleTable, currentModuleIndex ) );
               shellOutput( Env.dumpModuleStack( runtimeStack ) );
             }
-						else if(  thebit.Equals("shunt") )
+						else if(  item.Equals("shunt") )
 						{
 							if( outputStack.Size == 0 )
 							{
@@ -4278,53 +4278,53 @@ namespace CalsaLio
 								}
 							}
 						}
-            else if( thebit.Equals("for"))
+            else if( item.Equals("for"))
 						{
 							shellOutput( Env.dumpForStack( forStack ) + "\r\n" );
 						}
-            else if( thebit.Equals("gosub"))
+            else if( item.Equals("gosub"))
 						{
 							shellOutput( Env.dumpGosubStack( gosubStack ) + "\r\n" );
 						}
-            else if( thebit.Equals("screens"))
+            else if( item.Equals("screens"))
 						{
 							shellOutput( Env.dumpScreenTable( screenTable ) + "\r\n" );
 						}
-            else if( thebit.Equals("plugins"))
+            else if( item.Equals("plugins"))
 						{
 							shellOutput( Env.dumpPluginTable( pluginTable ) + "\r\n" );
 						}
-            else if( thebit.Equals("sprites"))
+            else if( item.Equals("sprites"))
 						{
 							shellOutput( Env.dumpImageTable( "Sprite Table", spriteTable ) + "\r\n" );
 						}
-						else if( thebit.Equals("bitmaps") )
+						else if( item.Equals("bitmaps") )
 						{
 							shellOutput( Env.dumpImageTable( "Bitmap Table", bitmapTable ) + "\r\n" );
 						}
-            else if (thebit.Equals("chars"))
+            else if (item.Equals("chars"))
             {
               shellOutput(Env.dumpCharTable(charTable) + "\r\n");
             }
-						else if( thebit.Equals("namespace") )
+						else if( item.Equals("namespace") )
 						{
 							shellOutput( Env.dumpNamespace( currentNamespace ) + "\r\n" );
 						}
-            else if (thebit.Equals("names"))
+            else if (item.Equals("names"))
 						{
 							shellOutput( Env.dumpVisibleNames( currentNamespace ) + "\r\n" );
 						}
-						else if( thebit.Equals("locals") )
+						else if( item.Equals("locals") )
 						{
 							shellOutput( Env.dumpLocalNames( currentNamespace ) + "\r\n" );
 						}
-						else if( thebit.Equals("files") )
+						else if( item.Equals("files") )
 						{
 							shellOutput( Env.dumpFileTable( fileTable ) + "\r\n" );
 						}
 						else
 						{
-							shellOutput( "Unknown option: " + thebit + "\r\n" );
+							shellOutput( "Unknown option: " + item + "\r\n" );
 						}
 					}
 					endShellCommand( fullArgs );
@@ -4480,12 +4480,12 @@ namespace CalsaLio
 					}
 					else
 					{
-            int lN = int.Parse(args[1]);
-						Line oldVersion = moduleInstance.code.getLine(lN);
+            int lineNumber = int.Parse(args[1]);
+						Line oldVersion = moduleInstance.code.getLine(lineNumber);
 
 						if( oldVersion != null )
 						{
-              String temp = lN + oldVersion.getOriginalText();
+              String temp = lineNumber + oldVersion.getOriginalText();
 
 							temp = ioObject.editLine( temp );
 
