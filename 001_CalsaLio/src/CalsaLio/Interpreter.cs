@@ -4921,15 +4921,15 @@ namespace CalsaLio
     {
       var theStatement = (CalsaLio.Statements.Comment)currentBuffer.getCurrentUnit();
       String teststr = theStatement.CommentText.Trim();
-      String lab;
+      String pragma;
 
       if (!teststr.StartsWith("@@")) return;
 
       var pieces = Tokeniser.parseShellStyleString(teststr);
 
-      lab = pieces[0].ToLower();
+      pragma = pieces[0].ToLower();
 
-      if (lab.Equals("@@debug"))
+      if (pragma.Equals("@@debug"))
       {
         if (pieces.Length > 1)
         {
@@ -4942,12 +4942,12 @@ namespace CalsaLio
           Output.debug("Debug level: " + Output.DebugLevel, 1);
         }
       }
-      else if (lab.Equals("@@gc"))
+      else if (pragma.Equals("@@gc"))
       {
         Output.debug("Garbage Collection pragma invoked", 1);
         System.GC.Collect();
       }
-      else if (lab.Equals("@@minver"))
+      else if (pragma.Equals("@@minver"))
       {
         Output.debug("Checking minimum version", 1);
         if (pieces.Length > 1)
@@ -4960,7 +4960,7 @@ namespace CalsaLio
           }
         }
       }
-      else if (lab.Equals("@@requires"))
+      else if (pragma.Equals("@@requires"))
       {
         for (int i = 1; i < pieces.Length; i++)
         {
@@ -4970,7 +4970,7 @@ namespace CalsaLio
           }
         }
       }
-      else if (lab.Equals("@@info"))
+      else if (pragma.Equals("@@info"))
       {
         if (pieces.Length > 1)
         {
@@ -5188,8 +5188,8 @@ namespace CalsaLio
     void doScroll()
     {
       var theStatement = (CalsaLio.Statements.Scroll)currentBuffer.getCurrentUnit();
-      Value numChars = evaluateExpression(theStatement.Lines);
-			ioObject.scroll(numChars.getInteger());
+      Value numLines = evaluateExpression(theStatement.Lines);
+			ioObject.scroll(numLines.getInteger());
 		}
 
 		// CURSOR x , y
@@ -5248,11 +5248,11 @@ namespace CalsaLio
       Value ratio = evaluateExpression( theStatement.Ratio );
       Value style = evaluateExpression( theStatement.StyleType );
       Value color = evaluateExpression( theStatement.Color );
-      Value mode_v = evaluateExpression( theStatement.Mode );
+      Value modeValue = evaluateExpression( theStatement.Mode );
 			
       if( ( !screenId.isInteger() ) || ( !x.isInteger() ) || ( !y.isInteger() )
 				|| ( !radius.isInteger() ) || ( !startAngle.isFloat() ) || ( !endAngle.isFloat() )
-				|| ( !ratio.isFloat() ) || ( !style.isInteger() ) || ( !mode_v.isInteger() )
+				|| ( !ratio.isFloat() ) || ( !style.isInteger() ) || ( !modeValue.isInteger() )
 				|| ( !color.isInteger() ) )
 			{
 				Env.error( 47 );
@@ -5273,7 +5273,7 @@ namespace CalsaLio
       int colorint = color.getInteger();
 			float aspectratio = ratio.getFloat();
 			
-      int modeint = mode_v.getInteger();
+      int modeint = modeValue.getInteger();
 			
       GraphicsScreen gs = screenTable.getScreen(screenint);
 
@@ -5592,7 +5592,7 @@ namespace CalsaLio
 					}
           h = currentNamespace.getGlobal(expid);
 
-          Value val_noderef = h;
+          Value arrayValue = h;
 
 					if( !h.isArray() )
 					{
@@ -5601,7 +5601,7 @@ namespace CalsaLio
 
 					h = evaluateExpression( exp );
 					Value.assignValue( h, val );
-					announceChange( expid, val_noderef );
+					announceChange( expid, arrayValue );
 				}
 				else
 				{
@@ -5718,7 +5718,7 @@ namespace CalsaLio
 			}
 			h = currentNamespace.getGlobal( expid );
 
-          Value val_noderef = h;
+          Value arrayValue = h;
 
 			if( !h.isArray() ) Env.error( 227 );
 
@@ -5739,7 +5739,7 @@ namespace CalsaLio
 			}
 
 			Value.assignValue( h, val );
-			announceChange( expid, val_noderef );
+			announceChange( expid, arrayValue );
 		}
 		else
 		{
@@ -6418,28 +6418,28 @@ namespace CalsaLio
 				Env.error( 212 );
 			}
 
-			float a; 
+			float angle; 
 			bool rotateon = false;
 
 			if( rotation != null )
 			{
-				a = rotation.getNumber();
+				angle = rotation.getNumber();
 				rotateon = true;
 			}
 			else
 			{
-				a = 0f;
+				angle = 0f;
 			}
 
 			GraphicsScreen		gs = screenTable.getScreen( screenId.getInteger() );
 
 			if( gs == null ) Env.error( 175 );
 
-      var fontX = font.getString();
+      var fontName = font.getString();
 
-      if (fontX.ToLower().StartsWith("sega-"))
+      if (fontName.ToLower().StartsWith("sega-"))
       {
-        var scaleSpec = fontX.Substring(5);
+        var scaleSpec = fontName.Substring(5);
         var part = scaleSpec.Split('x');
         if (part.Length != 2)
         {
@@ -6454,7 +6454,7 @@ namespace CalsaLio
         }
         try
         {
-          gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, a);
+          gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, angle);
         }
         catch (Exception e)
         {
@@ -6466,7 +6466,7 @@ namespace CalsaLio
         var f = Tools.decodeFont(font.getString());
         try
         {
-          gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, a);
+          gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, angle);
         }
         catch (Exception e)
         {
@@ -6486,9 +6486,9 @@ namespace CalsaLio
 
 			if( v == null )
 			{
-				Value funv = new Value( theStatement );
-				currentNamespace.defineLocal( fname, funv );
-				announceChange( fname, funv );
+				Value lambdaValue = new Value( theStatement );
+				currentNamespace.defineLocal( fname, lambdaValue );
+				announceChange( fname, lambdaValue );
 			}
 			else
 			{
