@@ -3479,15 +3479,15 @@ namespace CalsaLio
 
 		private void dumpFiles( string wild )
 		{
-      String[] alls = RenroNor.FileOperations.getFiles(defaultPath, false, true, FileOperations.QueryType.FILES_AND_FOLDERS, wild, wild);
+      String[] entries = RenroNor.FileOperations.getFiles(defaultPath, false, true, FileOperations.QueryType.FILES_AND_FOLDERS, wild, wild);
 
-      if( alls == null )
+      if( entries == null )
 			{
 				shellOutput( "No files or folders found\r\n" );
 				return;
 			}
       String decoration;
-			foreach( String file in alls )
+			foreach( String file in entries )
 			{
 				decoration = "[";
         String fullPath = defaultPath + Path.DirectorySeparatorChar + file;
@@ -4026,32 +4026,32 @@ namespace CalsaLio
 
 					startShellCommand( stream, fullArgs );
 					int i = 1;
-          String thebit = "";
+          String item = "";
 					for( ; i < args.Length; i++ )
 					{
-						thebit = args[i].ToLower();
+						item = args[i].ToLower();
 
-            if (thebit.Equals("all"))
+            if (item.Equals("all"))
             {
               args = Tools.concatArrays<string>(args, new string[] { "plugins", "observers", "screens", "bitmaps", "modules", "gosub", "namespace",
                                    "sprites", "runtime", "chars", "files", "for", "data" });
             }
-            else if (thebit.Equals("runtime"))
+            else if (item.Equals("runtime"))
 						{
 							initContext( true, true, true );
 							runtimeStack.clear();
 							runtimeStack.push( runningModule );
 						}
-            else if (thebit.Equals("screens"))
+            else if (item.Equals("screens"))
 						{
               if (screenTable != null) screenTable.removeAll();
 							screenTable = new ScreenTable();
 						}
-            else if (thebit.Equals("observers"))
+            else if (item.Equals("observers"))
             {
               if (varobs != null) varobs = new IndexableLinkedList<VariableObserver>();
             }
-            else if (thebit.Equals("modules"))
+            else if (item.Equals("modules"))
 						{
               if (moduleTable != null) moduleTable.clear();
 							moduleTable = new GrowableTable<ModuleInstance>();
@@ -4060,63 +4060,63 @@ namespace CalsaLio
 							moduleTable.add( 0, globalModule );
 							currentModuleIndex = 0;
 						}
-            else if (thebit.Equals("sprites"))
+            else if (item.Equals("sprites"))
 						{
               if (spriteTable != null) spriteTable.clear();
 							spriteTable = new GrowableTable<ImageRecord>();
 						}
-            else if (thebit.Equals("plugins"))
+            else if (item.Equals("plugins"))
 						{
               if (pluginTable != null) pluginTable.Clear();
 							pluginTable = new Hashtable();
 						}
-            else if (thebit.Equals("bitmaps"))
+            else if (item.Equals("bitmaps"))
 						{
               if (bitmapTable != null) bitmapTable.clear();
 							bitmapTable = new GrowableTable<ImageRecord>();
 						}
-            else if (thebit.Equals("files"))
+            else if (item.Equals("files"))
 						{
               if (fileTable != null) fileTable.reset();
 							fileTable = new FileTable();
 						}
-            else if (thebit.Equals("lines"))
+            else if (item.Equals("lines"))
 						{
 							moduleInstance.code.deleteAll();
 							moduleInstance.init();
 							moduleInstance.description = ( currentModuleIndex == 0 ) ? "[default]" : "(empty)";
 						}
-            else if (thebit.Equals("namespace"))
+            else if (item.Equals("namespace"))
 						{
 							currentNamespace = new Namespace();
 							announceChange( null, null );
 						}
-            else if (thebit.Equals("names"))
+            else if (item.Equals("names"))
 						{
 							currentNamespace.undefineAllGlobal();
 							announceChange( null, null );
 						}
-            else if (thebit.Equals("locals"))
+            else if (item.Equals("locals"))
 						{
 							currentNamespace.undefineAllLocal();
 							announceAll();
 						}
-            else if (thebit.Equals("data"))
+            else if (item.Equals("data"))
 						{
 							data = new DataQueue();
 							moduleInstance.data = data;
 						}
-            else if (thebit.Equals("for"))
+            else if (item.Equals("for"))
             {
               forStack = new Stack();
               moduleInstance.forStack = forStack;
             }
-            else if (thebit.Equals("gosub"))
+            else if (item.Equals("gosub"))
             {
               gosubStack = new Stack();
               moduleInstance.gosubStack = gosubStack;
             }
-            else if (thebit.Equals("chars"))
+            else if (item.Equals("chars"))
             {
               charTable = CharManager.restoredCharSet();
               CharManager.hashCharTableAll(charTable);
@@ -4212,7 +4212,7 @@ namespace CalsaLio
 
 					startShellCommand( stream, fullArgs );
 					int i = 1;
-          String thebit = "";
+          String item = "";
 
           if( args[i].Equals("all"))
           {
@@ -4222,14 +4222,14 @@ namespace CalsaLio
 
 					for( ; i<args.Length; i++)
 					{
-						thebit = args[i].ToLower();
-            if (thebit.Equals("data"))
+						item = args[i].ToLower();
+            if (item.Equals("data"))
 						{
 							prerun( moduleInstance );
 							shellOutput( Env.dumpDataHeap( moduleInstance.data ) + "\r\n" );
 							moduleInstance.data.clear();
 						}
-            else if( thebit.Equals("observers"))
+            else if( item.Equals("observers"))
             {
               shellOutput( Formatting.formatHeading( "Variable Observers", true, true ) );
               if (varobs == null)
@@ -4251,12 +4251,12 @@ namespace CalsaLio
                 }
               }
             }
-            else if (thebit.Equals("modules"))
+            else if (item.Equals("modules"))
             {
               shellOutput( Env.dumpModuleTable( moduleTable, currentModuleIndex ) );
               shellOutput( Env.dumpModuleStack( runtimeStack ) );
             }
-						else if(  thebit.Equals("shunt") )
+						else if(  item.Equals("shunt") )
 						{
 							if( outputStack.Size == 0 )
 							{
@@ -4272,53 +4272,53 @@ namespace CalsaLio
 								}
 							}
 						}
-            else if( thebit.Equals("for"))
+            else if( item.Equals("for"))
 						{
 							shellOutput( Env.dumpForStack( forStack ) + "\r\n" );
 						}
-            else if( thebit.Equals("gosub"))
+            else if( item.Equals("gosub"))
 						{
 							shellOutput( Env.dumpGosubStack( gosubStack ) + "\r\n" );
 						}
-            else if( thebit.Equals("screens"))
+            else if( item.Equals("screens"))
 						{
 							shellOutput( Env.dumpScreenTable( screenTable ) + "\r\n" );
 						}
-            else if( thebit.Equals("plugins"))
+            else if( item.Equals("plugins"))
 						{
 							shellOutput( Env.dumpPluginTable( pluginTable ) + "\r\n" );
 						}
-            else if( thebit.Equals("sprites"))
+            else if( item.Equals("sprites"))
 						{
 							shellOutput( Env.dumpImageTable( "Sprite Table", spriteTable ) + "\r\n" );
 						}
-						else if( thebit.Equals("bitmaps") )
+						else if( item.Equals("bitmaps") )
 						{
 							shellOutput( Env.dumpImageTable( "Bitmap Table", bitmapTable ) + "\r\n" );
 						}
-            else if (thebit.Equals("chars"))
+            else if (item.Equals("chars"))
             {
               shellOutput(Env.dumpCharTable(charTable) + "\r\n");
             }
-						else if( thebit.Equals("namespace") )
+						else if( item.Equals("namespace") )
 						{
 							shellOutput( Env.dumpNamespace( currentNamespace ) + "\r\n" );
 						}
-            else if (thebit.Equals("names"))
+            else if (item.Equals("names"))
 						{
 							shellOutput( Env.dumpVisibleNames( currentNamespace ) + "\r\n" );
 						}
-						else if( thebit.Equals("locals") )
+						else if( item.Equals("locals") )
 						{
 							shellOutput( Env.dumpLocalNames( currentNamespace ) + "\r\n" );
 						}
-						else if( thebit.Equals("files") )
+						else if( item.Equals("files") )
 						{
 							shellOutput( Env.dumpFileTable( fileTable ) + "\r\n" );
 						}
 						else
 						{
-							shellOutput( "Unknown option: " + thebit + "\r\n" );
+							shellOutput( "Unknown option: " + item + "\r\n" );
 						}
 					}
 					endShellCommand( fullArgs );
@@ -4474,12 +4474,12 @@ namespace CalsaLio
 					}
 					else
 					{
-            int lN = int.Parse(args[1]);
-						Line oldVersion = moduleInstance.code.getLine(lN);
+            int lineNumber = int.Parse(args[1]);
+						Line oldVersion = moduleInstance.code.getLine(lineNumber);
 
 						if( oldVersion != null )
 						{
-              String temp = lN + oldVersion.getOriginalText();
+              String temp = lineNumber + oldVersion.getOriginalText();
 
 							temp = ioObject.editLine( temp );
 
@@ -4915,15 +4915,15 @@ namespace CalsaLio
     {
       var theStatement = (CalsaLio.Statements.Comment)currentBuffer.getCurrentUnit();
       String teststr = theStatement.CommentText.Trim();
-      String lab;
+      String pragma;
 
       if (!teststr.StartsWith("@@")) return;
 
       var pieces = Tokeniser.parseShellStyleString(teststr);
 
-      lab = pieces[0].ToLower();
+      pragma = pieces[0].ToLower();
 
-      if (lab.Equals("@@debug"))
+      if (pragma.Equals("@@debug"))
       {
         if (pieces.Length > 1)
         {
@@ -4936,12 +4936,12 @@ namespace CalsaLio
           Output.debug("Debug level: " + Output.DebugLevel, 1);
         }
       }
-      else if (lab.Equals("@@gc"))
+      else if (pragma.Equals("@@gc"))
       {
         Output.debug("Garbage Collection pragma invoked", 1);
         System.GC.Collect();
       }
-      else if (lab.Equals("@@minver"))
+      else if (pragma.Equals("@@minver"))
       {
         Output.debug("Checking minimum version", 1);
         if (pieces.Length > 1)
@@ -4954,7 +4954,7 @@ namespace CalsaLio
           }
         }
       }
-      else if (lab.Equals("@@requires"))
+      else if (pragma.Equals("@@requires"))
       {
         for (int i = 1; i < pieces.Length; i++)
         {
@@ -4964,7 +4964,7 @@ namespace CalsaLio
           }
         }
       }
-      else if (lab.Equals("@@info"))
+      else if (pragma.Equals("@@info"))
       {
         if (pieces.Length > 1)
         {
@@ -5182,8 +5182,8 @@ namespace CalsaLio
     void doScroll()
     {
       var theStatement = (CalsaLio.Statements.Scroll)currentBuffer.getCurrentUnit();
-      Value numChars = evaluateExpression(theStatement.Lines);
-			ioObject.scroll(numChars.getInteger());
+      Value numLines = evaluateExpression(theStatement.Lines);
+			ioObject.scroll(numLines.getInteger());
 		}
 
 		// CURSOR x , y
@@ -5242,11 +5242,11 @@ namespace CalsaLio
       Value ratio = evaluateExpression( theStatement.Ratio );
       Value style = evaluateExpression( theStatement.StyleType );
       Value color = evaluateExpression( theStatement.Color );
-      Value mode_v = evaluateExpression( theStatement.Mode );
+      Value modeValue = evaluateExpression( theStatement.Mode );
 			
       if( ( !screenId.isInteger() ) || ( !x.isInteger() ) || ( !y.isInteger() )
 				|| ( !radius.isInteger() ) || ( !startAngle.isFloat() ) || ( !endAngle.isFloat() )
-				|| ( !ratio.isFloat() ) || ( !style.isInteger() ) || ( !mode_v.isInteger() )
+				|| ( !ratio.isFloat() ) || ( !style.isInteger() ) || ( !modeValue.isInteger() )
 				|| ( !color.isInteger() ) )
 			{
 				Env.error( 47 );
@@ -5267,7 +5267,7 @@ namespace CalsaLio
       int colorint = color.getInteger();
 			float aspectratio = ratio.getFloat();
 			
-      int modeint = mode_v.getInteger();
+      int modeint = modeValue.getInteger();
 			
       GraphicsScreen gs = screenTable.getScreen(screenint);
 
@@ -5448,10 +5448,10 @@ namespace CalsaLio
 			
       Expression theFile = theStatement.Filename;
       Expression statsArray = theStatement.StatsVector;
-      Expression numStats = theStatement.NumDimensions;
+      Expression numStats = theStatement.NumStats;
 			
-      String numArrayStr;
-      String numDimsStr;
+      String statsArrayStr;
+      String numStatsStr;
 			
       if( ( theFile == null ) || ( statsArray == null ) || ( numStats == null ) )
 			{
@@ -5464,8 +5464,8 @@ namespace CalsaLio
 			
       if( !fileName.isString() ) Env.error( 192 );
 			
-      Value numArrayVal = null;
-      Value numDimsVal = new Value( 0 );
+      Value statsArrayVal = null;
+      Value numStatsVal = new Value( 0 );
         
 			
       String afile = fileName.getString();
@@ -5508,21 +5508,21 @@ namespace CalsaLio
         if (FileOperations.isFile(qualified)) localStats[6] = (int)new FileInfo(qualified).Length;
       }
 
-      numArrayVal = Value.createArrayOfInteger(localStats);
+      statsArrayVal = Value.createArrayOfInteger(localStats);
 			
-      numDimsVal.setInteger( localStats.Length );
+      numStatsVal.setInteger( localStats.Length );
 			
-      numArrayStr = statsArray.getIdentifier();
+      statsArrayStr = statsArray.getIdentifier();
 			
-      numDimsStr = numStats.getIdentifier();
+      numStatsStr = numStats.getIdentifier();
 
-      currentNamespace.defineLocal( numArrayStr, numArrayVal );
+      currentNamespace.defineLocal( statsArrayStr, statsArrayVal );
 
-			announceChange( numArrayStr, numArrayVal );
+			announceChange( statsArrayStr, statsArrayVal );
 			
-      currentNamespace.defineLocal( numDimsStr, numDimsVal );
+      currentNamespace.defineLocal( numStatsStr, numStatsVal );
 
-			announceChange( numDimsStr, numDimsVal );
+			announceChange( numStatsStr, numStatsVal );
 		}
 
     // Test to ensure a string variable does end with a '$' and the other way around in READ and INPUT
@@ -5586,7 +5586,7 @@ namespace CalsaLio
 					}
           h = currentNamespace.getGlobal(expid);
 
-          Value val_noderef = h;
+          Value arrayValue = h;
 
 					if( !h.isArray() )
 					{
@@ -5595,7 +5595,7 @@ namespace CalsaLio
 
 					h = evaluateExpression( exp );
 					Value.assignValue( h, val );
-					announceChange( expid, val_noderef );
+					announceChange( expid, arrayValue );
 				}
 				else
 				{
@@ -5712,7 +5712,7 @@ namespace CalsaLio
 			}
 			h = currentNamespace.getGlobal( expid );
 
-          Value val_noderef = h;
+          Value arrayValue = h;
 
 			if( !h.isArray() ) Env.error( 227 );
 
@@ -5733,7 +5733,7 @@ namespace CalsaLio
 			}
 
 			Value.assignValue( h, val );
-			announceChange( expid, val_noderef );
+			announceChange( expid, arrayValue );
 		}
 		else
 		{
@@ -6412,28 +6412,28 @@ namespace CalsaLio
 				Env.error( 212 );
 			}
 
-			float a; 
+			float angle; 
 			bool rotateon = false;
 
 			if( rotation != null )
 			{
-				a = rotation.getNumber();
+				angle = rotation.getNumber();
 				rotateon = true;
 			}
 			else
 			{
-				a = 0f;
+				angle = 0f;
 			}
 
 			GraphicsScreen		gs = screenTable.getScreen( screenId.getInteger() );
 
 			if( gs == null ) Env.error( 175 );
 
-      var fontX = font.getString();
+      var fontName = font.getString();
 
-      if (fontX.ToLower().StartsWith("sega-"))
+      if (fontName.ToLower().StartsWith("sega-"))
       {
-        var scaleSpec = fontX.Substring(5);
+        var scaleSpec = fontName.Substring(5);
         var part = scaleSpec.Split('x');
         if (part.Length != 2)
         {
@@ -6448,7 +6448,7 @@ namespace CalsaLio
         }
         try
         {
-          gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, a);
+          gs.renderCharDirect(txt, x.getInteger(), y.getInteger(), px, py, color.getInteger() | unchecked( (int) 0xff000000 ), mode, rotateon, angle);
         }
         catch (Exception e)
         {
@@ -6460,7 +6460,7 @@ namespace CalsaLio
         var f = Tools.decodeFont(font.getString());
         try
         {
-          gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, a);
+          gs.renderText(text.getString(), f, color.getInteger() | unchecked( (int) 0xff000000 ), x.getInteger(), y.getInteger(), mode, rotateon, angle);
         }
         catch (Exception e)
         {
@@ -6480,9 +6480,9 @@ namespace CalsaLio
 
 			if( v == null )
 			{
-				Value funv = new Value( theStatement );
-				currentNamespace.defineLocal( fname, funv );
-				announceChange( fname, funv );
+				Value lambdaValue = new Value( theStatement );
+				currentNamespace.defineLocal( fname, lambdaValue );
+				announceChange( fname, lambdaValue );
 			}
 			else
 			{
