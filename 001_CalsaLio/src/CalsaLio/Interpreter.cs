@@ -3427,10 +3427,10 @@ namespace CalsaLio
 						}
 					}
 				}
-				catch( Exception abe )
+				catch( Exception e )
 				{
 					// Report the compile error but continue loading...
-					handleException( abe );
+					handleException( e );
 					bAborted = true;
 				}
 			}
@@ -3540,26 +3540,26 @@ namespace CalsaLio
 		}
 
 		// Only for exceptions outside system execution!
-		private void handleException( Exception abe )
+		private void handleException( Exception e )
 		{
 			try
 			{
-				if( abe is TorlafenBasicUserInterrupt )
+				if( e is TorlafenBasicUserInterrupt )
 				{
 					resetUserInterrupt();
 					outputDiag( " ** User stopped execution **\r\n" );
 				}
-				else if( abe is TorlafenBasicSyntaxError )
+				else if( e is TorlafenBasicSyntaxError )
 				{
-					outputError( ( ( TorlafenBasicSyntaxError ) abe ).SyntaxErrorString + "\r\n" );
+					outputError( ( ( TorlafenBasicSyntaxError ) e ).SyntaxErrorString + "\r\n" );
 				}
-				else if( abe is TorlafenBasicException )
+				else if( e is TorlafenBasicException )
 				{
-					outputError( "[Runtime Error] " + Env.formatErrorString( ((TorlafenBasicException)abe).toString() + ( ( Output.DebugLevel > 3 ) ? Env.formatExceptionDetails( abe ) : "" ), currentBuffer ) );
+					outputError( "[Runtime Error] " + Env.formatErrorString( ((TorlafenBasicException)e).toString() + ( ( Output.DebugLevel > 3 ) ? Env.formatExceptionDetails( e ) : "" ), currentBuffer ) );
 				}
 				else
         {
-          outputError("[System Error] " + Env.formatErrorString(abe.Message + "\r\n", currentBuffer) + Env.formatExceptionDetails(abe));
+          outputError("[System Error] " + Env.formatErrorString(e.Message + "\r\n", currentBuffer) + Env.formatExceptionDetails(e));
 				}
 			}
 			catch( Exception ioe )
