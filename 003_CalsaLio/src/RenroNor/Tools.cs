@@ -349,12 +349,12 @@ namespace RenroNor {
 			if (sl.Count == 0) {
 				return null;
 			}
-			string[] str = new string[sl.Count];
+			string[] strings = new string[sl.Count];
 			for (i = 0; i < sl.Count; ++i) {
-				str[i] = sl.ElementAt<string>(i);
+				strings[i] = sl.ElementAt<string>(i);
 			}
 
-			return str;
+			return strings;
 		}
 
 		/// <summary>
