@@ -437,7 +437,7 @@ namespace RenroNor {
 				}
 				char c = src.peekch();
 				if (isWhitespace(c)) {
-					c = src.getch();
+					src.getch();
 					continue;
 				}
 				break;
