@@ -9,8 +9,7 @@ namespace CalsaLio.Statements {
 
         // toString
         public override string toString() {
-            String str = "CONT";
-            return str;
+            return "CONT";
         }
 
         // no args

@@ -9,8 +9,7 @@ namespace CalsaLio.Statements {
 
         // toString
         public override string toString() {
-            String str = "DESCOPE";
-            return str;
+            return "DESCOPE";
         }
 
         // no args

@@ -11,8 +11,7 @@ namespace CalsaLio.Statements
         // toString
         public override string toString()
         {
-            String str = "END";
-            return str;
+            return "END";
         }
 
         // no args

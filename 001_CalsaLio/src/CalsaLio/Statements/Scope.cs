@@ -9,8 +9,7 @@ namespace CalsaLio.Statements {
 
         // toString
         public override string toString() {
-            String str = "SCOPE";
-            return str;
+            return "SCOPE";
         }
 
         // no args

@@ -9,8 +9,7 @@ namespace CalsaLio.Statements {
 
         // toString
         public override string toString() {
-            String str = "STOP";
-            return str;
+            return "STOP";
         }
 
         // no args
