@@ -2650,10 +2650,10 @@ namespace CalsaLio
 
 		private Value evaluateLambda(	CalsaLio.Statements.DefFn	lambda, LinkedList<Value> parameters )
 		{
-			LinkedList<string>			parameterNames = lambda.LambdaNames;
+			LinkedList<string>			parameterNames = lambda.ParameterNames;
 			Expression					anExpression = lambda.LambdaExpression;
 
-			if( parameterNames.Count != parameters.Count ) Env.error( 156, lambda.LambdaFunction );
+			if( parameterNames.Count != parameters.Count ) Env.error( 156, lambda.FunctionName );
 
 			// Setup environment
 
@@ -6475,7 +6475,7 @@ namespace CalsaLio
 		{
 			var theStatement = (CalsaLio.Statements.DefFn)currentBuffer.getCurrentUnit();
 			
-			string fname = theStatement.LambdaFunction;
+			string fname = theStatement.FunctionName;
 			Value v = currentNamespace.getIfDefinedLocal( fname );
 
 			if( v == null )

@@ -15,17 +15,17 @@ namespace CalsaLio.Statements
     public class DefFn : LineUnit
     {
         // the function name
-        private String lambdaFunction;
-        public String LambdaFunction
+        private String functionName;
+        public String FunctionName
         {
-            get { return this.lambdaFunction; }
+            get { return this.functionName; }
         }
 
         // the parameter names, in order (empty when there are none)
-        private LinkedList<String> lambdaNames;
-        public LinkedList<String> LambdaNames
+        private LinkedList<String> parameterNames;
+        public LinkedList<String> ParameterNames
         {
-            get { return this.lambdaNames; }
+            get { return this.parameterNames; }
         }
 
         // the function body
@@ -37,24 +37,24 @@ namespace CalsaLio.Statements
 
         /**
          * constructor which specifies the function
-         * @param String lambdaFunction - the function name
-         * @param LinkedList<String> lambdaNames - the parameter names
+         * @param String functionName - the function name
+         * @param LinkedList<String> parameterNames - the parameter names
          * @param Expression lambdaExpression - the function body
          */
-        public DefFn(String lambdaFunction, LinkedList<String> lambdaNames, Expression lambdaExpression)
+        public DefFn(String functionName, LinkedList<String> parameterNames, Expression lambdaExpression)
         {
             this.setPrimaryOp(Op.DEFFN_TOKEN);
-            this.lambdaFunction = lambdaFunction;
-            this.lambdaNames = lambdaNames;
+            this.functionName = functionName;
+            this.parameterNames = parameterNames;
             this.lambdaExpression = lambdaExpression;
         }
 
         // toString - also the text of a lambda Value
         public override string toString()
         {
-            String str = "DEFFN " + lambdaFunction;
-            if (lambdaNames != null && lambdaNames.Count > 0)
-                str += "(" + String.Join(", ", lambdaNames) + ")";
+            String str = "DEFFN " + functionName;
+            if (parameterNames != null && parameterNames.Count > 0)
+                str += "(" + String.Join(", ", parameterNames) + ")";
             str += " = " + lambdaExpression.toString();
             return str;
         }
