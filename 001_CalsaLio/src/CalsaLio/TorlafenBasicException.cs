@@ -18,7 +18,7 @@ namespace CalsaLio
          * @param errorCode - index into the error table
          */
         public TorlafenBasicException(int errorCode)
-            : this(errorCode, (string[])null)
+            : this(errorCode, null)
         {
         }
 

@@ -22,7 +22,7 @@ namespace CalsaLio
          * @param errorCode - the error code 
          * @param syntaxErrorString - the syntax error string
          */
-        public TorlafenBasicSyntaxError(int errorCode, string syntaxErrorString) : base(errorCode, (string[])null) {
+        public TorlafenBasicSyntaxError(int errorCode, string syntaxErrorString) : base(errorCode, null) {
             this.syntaxErrorString = syntaxErrorString;
         }
         /**
