@@ -46,10 +46,10 @@ namespace CalsaLio.Statements {
          * @param LinkedList<Expression> indices - the index expressions
          * @param Expression exp - the expression being assigned
          */
-        public Assignment(String var, LinkedList<Expression> indicies, Expression exp) {
+        public Assignment(String var, LinkedList<Expression> indices, Expression exp) {
             this.var = var;
             this.exp = exp;
-            this.indices = indicies;
+            this.indices = indices;
             this.setPrimaryOp(Op.ASSIGNMENT_TOKEN);
         }
 
