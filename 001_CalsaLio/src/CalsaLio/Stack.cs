@@ -25,9 +25,9 @@ namespace CalsaLio
 			{
 				stk.AddLast(this.stack.ElementAt(q));
 			}
-			Stack m = new Stack();
-			m.stack = stk;
-			return m;
+			Stack result = new Stack();
+			result.stack = stk;
+			return result;
 		}
 
 		public void push(CodeRef codeRef)
